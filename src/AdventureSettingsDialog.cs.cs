@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using LitJson;
-using UnityEngine.SceneManagement;
-using sdkbox;
 
 /// <summary>
 /// Settings dialog for the adventure view: each button toggles one display preference stored in

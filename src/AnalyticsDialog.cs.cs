@@ -4,9 +4,6 @@ using UnityEngine.UI.Extensions;
 using UnityEngine.EventSystems;
 using System;
 using System.Collections.Generic;
-using LitJson;
-using UnityEngine.SceneManagement;
-using sdkbox;
 
 /// <summary>
 /// Shows radar charts of customer weapon and armor fulfilment plus a list of overall sales totals.

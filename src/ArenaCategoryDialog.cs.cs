@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Purchasing;
 using UnityEngine.EventSystems;
-using LitJson;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Lists the arena team sizes as clickable blocks; the chosen category is passed to the arena

@@ -1,12 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Purchasing;
 using UnityEngine.EventSystems;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using LitJson;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Paged list of arena battles, ten per page, loaded from the server and cached in TempData;

@@ -26,7 +26,7 @@ public class ArenaRankingDialog : MyDialog {
     List<ArenaRanking> remainList = new List<ArenaRanking>();
     int currIndex;
     int page;
-    Challenge.Category currCategory = Challenge.Category.unknown;
+    Challenge.Category currCategory = Challenge.Category.Unknown;
     GameObject selectedBlock = null;
     float totalHeight = 0;
     protected override void Awake()
@@ -53,7 +53,7 @@ public class ArenaRankingDialog : MyDialog {
         if (base.show(MyDialog.AnimationMode.Slide, true)) {
             // The format is picked only on first show: the current challenge's format if there is
             // one, otherwise v44. After that the last format the player chose is kept.
-            if (currCategory == Challenge.Category.unknown) {
+            if (currCategory == Challenge.Category.Unknown) {
                 if (TempData.instance.arenaData != null) {
                     currCategory = TempData.instance.arenaData.category;
                 } else {
@@ -163,8 +163,8 @@ public class ArenaRankingDialog : MyDialog {
                 Utils.setColor(tmpObj, new Color32(214, 102, 41, 255));
             }
         } else {
-            Transform ttmpTr = rankingPanel.transform.Find("Text");
-            Utils.changeText(ttmpTr, rank.ToString());
+            Transform rankTr = rankingPanel.transform.Find("Text");
+            Utils.changeText(rankTr, rank.ToString());
         }
 
         tmpTr = tmpObj.transform.Find("UID");

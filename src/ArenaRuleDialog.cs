@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using LitJson;
 
 /// <summary>
 /// Lists arena rules as tappable rows. Tapping a row passes that rule to the arena scene.

@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Collections;
 using System.Collections.Generic;
-using DG.Tweening;
 
 public class DailyRewardDialog : MyDialog
 {

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using LitJson;
 using System;
 using System.Collections.Generic;
-using DG.Tweening;
 
 
 public class DataMenuDialog : MyDialog

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine.UI;
-using DataModel;
 
 /// <summary>
 /// Pixel-picture editor. The picture lives only in the drawing panel's sprite texture, which is

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 
-using LitJson;
 
 /// <summary>
 /// A timed status on a monster. affectMonster applies it, decreseRemainTime counts it down, and

@@ -146,7 +146,7 @@ public class EventView : MonoBehaviour
 			}
 			else
 			{
-				character = Monster.createImageObjByType(eventData.characterType);
+				character = Monster.createImageObjByType(eventData.characterType, 1, MyColor.white);
 			}
 			character.name = "Character";
 			character.transform.SetParent(transform);

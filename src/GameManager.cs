@@ -231,7 +231,7 @@ public class GameManager : Singleton<GameManager> {
 	 * 获得护甲基础数据
 	 */
 	public JsonData getArmorBasicData(Armor.Type type) {
-		if(type != Armor.Type.None) {
+		if(type != Armor.Type.Unknown) {
 			string strType = ((int)type).ToString();
 			return armorBasicDatas[strType];
 		} else {
@@ -425,7 +425,7 @@ public class GameManager : Singleton<GameManager> {
 		
 		// 如果属于需要特殊处理的NPC角色
 		if(bossIdx > 0) {
-			Monster.Type bossType = Monster.Type.Desert_King + bossIdx - 1;
+			Monster.Type bossType = Monster.Type.Swordman + bossIdx - 1;
 			return bossType;
 		}
 		
@@ -436,7 +436,7 @@ public class GameManager : Singleton<GameManager> {
 	public static int getLandIndexByBossType(Monster.Type type) {
 		int result = 0;
 		if(type != Monster.Type.King) {
-			int tempIndex = (int)type - (int)Monster.Type.Desert_King;
+			int tempIndex = (int)type - (int)Monster.Type.Swordman;
 			result = (tempIndex + 1) * 5;
 		} else {
 			result = 44;
@@ -515,7 +515,7 @@ public class GameManager : Singleton<GameManager> {
 			weaponTypes.Add(type, 0);
 		}
 		for(int idx=0; idx<30; idx++) {
-			Monster.Type type = Monster.Type.Red_Slime + idx;
+			Monster.Type type = Monster.Type.Orc + idx;
 			Monster monster = Monster.getInstance(type, 1);
 			float totalGrowPts = monster.growCon + monster.growStr + monster.growDex + monster.growInte;
 			Utils.log(monster.getName() + " > [" + monster.growCon + "," + monster.growStr + "," + monster.growDex + "," + monster.growInte + "], totalGrowPts = " + totalGrowPts 
@@ -641,7 +641,7 @@ public class GameManager : Singleton<GameManager> {
 	public static void checkAllBosses() {
 		Utils.log("=============== check all bosses ===============");
 		for(int idx=0; idx<9; idx++) {
-			Monster.Type type = Monster.Type.Desert_King + idx;
+			Monster.Type type = Monster.Type.Swordman + idx;
 			int level = 99;
 			Monster monster = Monster.getInstance(type, level);
 			monster.setAsBoss();
@@ -685,7 +685,7 @@ public class GameManager : Singleton<GameManager> {
 			float randMax = attrFactor * 1.5f;
 			Utils.log("=============== check all item attributes, level: " + level + ", factor: " + attrFactor + " ===============");
 			for(int idx=0; idx<39; idx++) {
-				ItemAttr.Type type = ItemAttr.Type.Strength + idx;
+				ItemAttr.Type type = ItemAttr.Type.CriticalChance + idx;
 				string name = ItemAttr.getName(type, false);
 				int min = ItemAttr.calculateValue(type, randMin);
 				int max = ItemAttr.calculateValue(type, randMax);

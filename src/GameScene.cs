@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UnityEngine.Rendering;
 using DG.Tweening;
 
 /// <summary>
@@ -5740,7 +5739,7 @@ public class GameScene : MyScene
     /// </summary>
     private void testing3()
     {
-        List<Item> items = GameData.instance.getAllShopItems();
+        List<Item> items = GameData.instance.getAllShopItems(false);
 
         foreach (Item item in items)
         {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DG.Tweening;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
@@ -36,9 +35,9 @@ public class LanguageDialog : MyDialog {
     // language list
     List<Const.Language> getLanguageList() {
         List<Const.Language> list = new List<Const.Language>();
-        // Relies on Unknown being the last enum member, so every value below it is a selectable
+        // Total counts the real languages, so every value from 0 below it is a selectable
         // language.
-        int n = (int)Const.Language.Unknown;
+        int n = (int)Const.Language.Total;
         for (int i = 0; i < n; ++i) {
             Const.Language lang = (Const.Language)i;
             list.Add(lang);

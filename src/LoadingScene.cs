@@ -1,9 +1,6 @@
 using UnityEngine;
-using GameAnalyticsSDK;
 using UnityEngine.UI;
 using DynamicLight2D;
-using DG.Tweening;
-using CodeStage.AntiCheat.ObscuredTypes;
 
 public class LoadingScene : MyScene
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using DG.Tweening;
 using DigitalRuby.ThunderAndLightning;
-using UnityEngine.Advertisements;
 
 public class MagicSystem : MonoBehaviour
 {

@@ -1488,7 +1488,7 @@ public class Monster : MyJsonObject
 
 				// 護甲
 				for (int i = 0; i < 8; i++) {
-					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Helmet + i);
+					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
 					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.DodgeChance);
@@ -1538,7 +1538,7 @@ public class Monster : MyJsonObject
 				// 護甲
 				for (int i = 0; i < 8; i++) {
 
-					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Helmet + i);
+					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
 					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
@@ -1590,7 +1590,7 @@ public class Monster : MyJsonObject
 				// 護甲
 				for (int i = 0; i < 8; i++) {
 					
-					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Helmet + i);
+					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
 					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
@@ -1643,7 +1643,7 @@ public class Monster : MyJsonObject
 				// 護甲
 				for (int i = 0; i < 8; i++) {
 					
-					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Helmet + i);
+					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
 					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.DodgeChance);
@@ -1698,7 +1698,7 @@ public class Monster : MyJsonObject
 				// 護甲
 				for (int i = 0; i < 8; i++) {
 					
-					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Helmet + i);
+					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
 					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
@@ -1772,7 +1772,7 @@ public class Monster : MyJsonObject
 				// 護甲
 				for (int i = 0; i < 8; i++) {
 					
-					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Helmet + i);
+					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
 					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
@@ -1842,7 +1842,7 @@ public class Monster : MyJsonObject
 				// 護甲
 				for (int i = 0; i < 8; i++) {
 					
-					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Helmet + i);
+					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
 					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
@@ -1910,7 +1910,7 @@ public class Monster : MyJsonObject
 				// 護甲
 				for (int i = 0; i < 8; i++) {
 					
-					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Helmet + i);
+					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
 					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
@@ -1980,7 +1980,7 @@ public class Monster : MyJsonObject
 				// 護甲
 				for (int i = 0; i < 8; i++) {
 					
-					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Helmet + i);
+					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
 					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
@@ -2105,7 +2105,7 @@ public class Monster : MyJsonObject
 			// Each of the 8 armor slots is rolled on its own, so a creature may carry anywhere
 			// from none to all of them.
 			if (Utils.chance (dice)) {
-				Armor.Type armorType = (Armor.Type)(Armor.Type.Helmet + i) ;
+				Armor.Type armorType = (Armor.Type)(Armor.Type.Body + i) ;
 				Armor item = (Armor)Armor.getInstance (armorType, weaponLevel, quality, true);
 				if (this.enemyType != EnemyType.Normal) {
 					// higher armor attr for special enemy
@@ -2157,7 +2157,7 @@ public class Monster : MyJsonObject
 		
 		// armors
 		for (int i = 0; i < 8; i++) {
-			Armor.Type type = (Armor.Type)(Armor.Type.Helmet + i);
+			Armor.Type type = (Armor.Type)(Armor.Type.Body + i);
 			
 			Armor item = this.getArmor(type);
 			if(item == null || (item != null && item.level < wepLv && item.quality != Item.Quality.Epic))

@@ -333,9 +333,9 @@ public class MonsterInfoDialog : MyDialog
 		Utils.changeText(dreamWeaponField, Utils.getString("S_DREAM_WEAPON") + ": ");
 		int weaponType = (int) monster.dreamWeapon;
 		string iconFilename = Weapon.getSpriteFilenameByTypeAndLevel((Weapon.Type) weaponType, 1);
-		Sprite tmpSprite = Utils.getSpriteFromSheet(iconFilename, "items_atlas");
-		if (tmpSprite != null) {
-			Utils.changeImage(dreamWeaponIcon, tmpSprite);
+		Sprite dreamWeaponSprite = Utils.getSpriteFromSheet(iconFilename, "items_atlas");
+		if (dreamWeaponSprite != null) {
+			Utils.changeImage(dreamWeaponIcon, dreamWeaponSprite);
 			dreamWeaponPanel.SetActive(true);
 		} else {
 			dreamWeaponPanel.SetActive(false);

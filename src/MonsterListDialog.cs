@@ -201,7 +201,7 @@ public class MonsterListDialog : MyDialog
         base.doClose();
 
 		if (scene.bTutorialEnabled) {
-			scene.showTutorial(TutorialManager.Code.Intro_图鉴);
+			scene.showTutorial((int)TutorialManager.Code.Intro_图鉴);
 		}
     }
 

@@ -2,8 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using DG.Tweening;
-using DG.Tweening.Core;
-using DG.Tweening.Plugins.Options;
 
 public partial class MonsterSprite : MyObject {
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
 using System.Collections.Generic;
-using DG.Tweening;
 
 public partial class MonsterSprite : MyObject {
 
@@ -79,7 +78,7 @@ public partial class MonsterSprite : MyObject {
 	}
 
 	public bool isPassingBy() {
-		return dataobj.status == Monster.Status.Standby ||
+		return dataobj.status == Monster.Status.Unknown ||
 				dataobj.status == Monster.Status.Leaving;
 	}
 
@@ -681,7 +680,7 @@ public partial class MonsterSprite : MyObject {
 				if (bDidAction == false && dataobj.hasSummonMagic() && chance(90)) {
 
 					// 타겟 있을 경우만 소환한다.
-					MonsterSprite target = getARandomAttackableHostileTargetWithin();
+					MonsterSprite target = getARandomAttackableHostileTargetWithin(4f);
 					if (target != null) {
 						Magic.Type mt = dataobj.getARandomSummonMagic();
 						if (attemptCastMagic(mt)) {
@@ -1017,7 +1016,7 @@ public partial class MonsterSprite : MyObject {
 		// Standby always moves to Leaving first; only a monster in the outside area that passes
 		// willEnterShop is switched to Coming, so a failed roll or a monster elsewhere just walks
 		// away.
-		if (dataobj.status == Monster.Status.Standby) {
+		if (dataobj.status == Monster.Status.Unknown) {
 			dataobj.status = Monster.Status.Leaving;
 
 			if (gameScene.isMonsterOnOutsideArea(this)) {
@@ -1085,7 +1084,7 @@ public partial class MonsterSprite : MyObject {
 
 		if (isActionable && !gameScene.isPaused()) {
 			
-			if (status == Monster.Status.Standby) {
+			if (status == Monster.Status.Unknown) {
 				// go to shop or leave
 				goOutsideArea();
 			} else {

@@ -1367,7 +1367,7 @@ public partial class MonsterSprite : MyObject
 	{
 		if (gameScene != null && isAbleToRepair())
 		{
-            ItemInfoDialog.Mode mode = (bAdvance == true ? ItemInfoDialog.Mode.RepairAdvance : ItemInfoDialog.Mode.Repair);
+            ItemInfoDialog.Mode mode = (bAdvance == true ? ItemInfoDialog.Mode.AdvanceRepair : ItemInfoDialog.Mode.GeneralRepair);
 			gameScene.showMonsterInfo (dataobj, mode);
 
             // hide dialog <

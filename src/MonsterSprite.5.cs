@@ -204,7 +204,7 @@ public partial class MonsterSprite : MyObject {
 		if (adventureScene != null && player != null && dataobj.isMonster(true)
 					&& boss == player) {
 			Const.Command command = adventureScene.getCommand();
-			if (command == Const.Command.Decide && targetEnemy == null && 
+			if (command == Const.Command.Follow && targetEnemy == null && 
 						!bControlling && isActionable && isMovable) {
 				// Following is deferred one call interval and adds a small jitter so companions do
 				// not stack exactly on their follow point.

@@ -85,7 +85,7 @@ public partial class MonsterSprite : MyObject
 			});
 	}
 
-	public virtual void hurt(int physicalDmg, int magicalDmg, MonsterSprite attacker, bool bCritical = false, bool bReflection = false) {
+	public virtual void hurt(int physicalDmg, int magicalDmg, MonsterSprite attacker = null, bool bCritical = false, bool bReflection = false) {
 		if (isAttackable) {
 			// The arena factor scales both damage parts before anything else, so shields,
 			// reflection and tallies all see the scaled values.

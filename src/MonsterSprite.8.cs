@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using DG.Tweening;
 using System.Linq;
 
 public partial class MonsterSprite : MyObject
@@ -1051,8 +1050,8 @@ public partial class MonsterSprite : MyObject
             playSmokeAnimation(true);
             yield return new WaitForSeconds(0.5f);
 
-            // Humans and Angels become Slime, and every other type becomes Bat.
-            Monster.Type newType = (dataobj.isHuman(false) || dataobj.type == Monster.Type.Angel) ? Monster.Type.Slime : Monster.Type.Bat;
+            // Humans and Angels become Orc, and every other type becomes Bat.
+            Monster.Type newType = (dataobj.isHuman(false) || dataobj.type == Monster.Type.Angel) ? Monster.Type.Orc : Monster.Type.Bat;
 
             dataobj = new Monster();
             dataobj.initWithType(newType, true);

@@ -412,8 +412,6 @@ public partial class MonsterSprite : MyObject
 		Dead
 	}
 	
-	public delegate void DelayProcessDelegate(MonsterSprite ms);
-	
 	public enum Emotion
 	{
 		Happy = 0,
@@ -463,7 +461,7 @@ public partial class MonsterSprite : MyObject
 		
 		Utils.createCheckPoint(getTriggerPos());
 		
-		Utils.createCheckPoint(getTalkingPos());
+		Utils.createCheckPoint(getTalkingPos(bFaceRight));
 	}
 	
 	protected void testing_drinkPotion()

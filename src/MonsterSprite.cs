@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using DG.Tweening;
 
 public partial class MonsterSprite : MyObject
 {
@@ -229,19 +228,6 @@ public partial class MonsterSprite : MyObject
 
 	Color32 CHECKOUT_DIALOG_COLOR = new Color32(255, 230, 107, 255);
 
-	public enum AnimStatus {
-		Idle,
-		Walking,
-		Rushing,
-		Running,
-		Drinking,
-		CastingMagic,
-		Taking,
-		Attacking,
-		Dead,
-		Hurt,
-		Hitting,
-	}
 	private AnimStatus animStatus;
 	private int animState;
 	IEnumerator currAnimCoroutine;
@@ -785,7 +771,7 @@ public partial class MonsterSprite : MyObject
 			int category = -1;
 
 			if (gameScene != null && !gameScene.isPaused()) {
-				if (dataobj.status == Const.Status.Idle) {
+				if (dataobj.status == Monster.Status.Unknown) {
 					bThinking = Utils.chance(THINKING_CHANCE);
 					// In the shop scene, only idle characters may think, with a 7 percent chance
 					// each second; other unpaused scenes use 3 percent and no category.

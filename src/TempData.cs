@@ -212,13 +212,13 @@ public class TempData {
 	#region player command
 	
 	/// <summary>
-	/// Moves to the next command and wraps from DefendPost back to Follow. This relies on the enum
-	/// members being consecutive, from Follow through DefendPost.
+	/// Moves to the next command and wraps from Hold back to Follow. This relies on the enum
+	/// members being consecutive, from Follow through Hold.
 	/// </summary>
 	public void switchCommand()
 	{
 		command = (Const.Command)(((int)command) + 1);
-		if ((int)command > (int)(Const.Command.DefendPost)) {
+		if ((int)command > (int)(Const.Command.Hold)) {
 			command = Const.Command.Follow;
 		}
 	}

@@ -51,7 +51,7 @@ public class Totem : MyObject
 			totem.initSortingOrder ();
 
 			MyObject behaviour = tmpObj.GetComponent<MyObject> ();
-			Const.Direction hDir = bJumpRight ? Const.Direction.right : Const.Direction.left;
+			Const.Direction hDir = bJumpRight ? Const.Direction.Right : Const.Direction.Left;
 			behaviour.jumpByDirection (hDir, 0.5f);
 			// Particles start and sorting is refreshed only once the jump lands.
 			behaviour.onJumpCB = (MyObject obj) => {

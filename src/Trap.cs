@@ -31,7 +31,7 @@ public class Trap : TriggerableObject
 			trap.initSortingOrder (SORTING_ORDER_OFFSET);
 
 			MyObject behaviour = tmpObj.GetComponent<MyObject> ();
-			Const.Direction hDir = bJumpRight ? Const.Direction.right : Const.Direction.left;
+			Const.Direction hDir = bJumpRight ? Const.Direction.Right : Const.Direction.Left;
 			behaviour.jumpByDirection (hDir, 1f);
 
 			SoundManager.playJump ();
@@ -98,7 +98,7 @@ public class Trap : TriggerableObject
 				// Bosses are stunned for 11 / 5 = 2 seconds under integer division.
 				duration /= 5;
 			}
-			ms.affectEffect (Effect.Type.Stunned, duration);
+			ms.affectEffect (Effect.Type.Stunned, duration, 0);
 
 			// Triggering is turned off right away so a second creature cannot spring the same trap
 			// while it fades.

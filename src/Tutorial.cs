@@ -46,6 +46,15 @@ public class Tutorial : MonoBehaviour {
     /// </summary>
     public const int OP_TUTORIAL_STATE_END = 92000;
 
+	// market steps: 50 points at the tavern, 52 follows the tavern dialog, 55 shows the back
+	// button and 56 is the checkpoint saved on leaving.
+	public enum State {
+		ShopIntro		= 50,
+		PubToolsIntro	= 52,
+		PubToolsDone	= 55,
+		GoBack			= 56,
+	}
+
 
 	public MyScene scene = null;
 	public GameObject teacher = null;

@@ -1,0 +1,196 @@
+// Stand-in for Unity's engine: scene and prefab data are not written, so the serialized reference fields that a
+// scene or prefab would have filled in get placeholder objects instead (engine not rebuilt).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+
+namespace UnityEngine
+{
+	internal static class Placeholders
+	{
+		const int MaxDepth = 3;
+		const int ListCount = 3;
+		const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+		static readonly Dictionary<Type, List<FieldInfo>> fieldCache = new Dictionary<Type, List<FieldInfo>>();
+		static readonly Dictionary<string, Type> concreteCache = new Dictionary<string, Type>();
+
+		// Adds a component whose serialized reference fields are filled before its Awake.
+		internal static Component AddFilled(GameObject go, Type type, int depth)
+		{
+			Component c = Engine.CreateComponent(go, type);
+			if (c == null) {
+				return null;
+			}
+			MonoBehaviour mb = c as MonoBehaviour;
+			if (mb != null) {
+				mb.holdMessages = true;
+			}
+			Fill(c, depth);
+			if (mb != null) {
+				mb.holdMessages = false;
+				Engine.Refresh(mb);
+			}
+			return c;
+		}
+
+		internal static void Fill(Component c, int depth)
+		{
+			if (depth >= MaxDepth) {
+				return;
+			}
+			foreach (FieldInfo f in SerializedFields(c.GetType())) {
+				if (f.GetValue(c) != null) {
+					continue;
+				}
+				object v = MakeValue(c, f.FieldType, f.Name, depth);
+				if (v != null) {
+					f.SetValue(c, v);
+				}
+			}
+		}
+
+		static List<FieldInfo> SerializedFields(Type type)
+		{
+			List<FieldInfo> list;
+			if (fieldCache.TryGetValue(type, out list)) {
+				return list;
+			}
+			list = new List<FieldInfo>();
+			for (Type t = type; t != null && !Cloner.IsEngineBase(t); t = t.BaseType) {
+				foreach (FieldInfo f in t.GetFields(AnyInstance)) {
+					if (f.IsLiteral || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) {
+						continue;
+					}
+					if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), true)) {
+						continue;
+					}
+					if (f.IsDefined(typeof(HideInInspector), true)) {
+						continue;
+					}
+					if (ElementType(f.FieldType) != null) {
+						list.Add(f);
+					}
+				}
+			}
+			fieldCache[type] = list;
+			return list;
+		}
+
+		// The engine object type a field holds (itself, or the element type of an array or List), or null.
+		static Type ElementType(Type t)
+		{
+			if (t.IsArray && t.GetArrayRank() == 1) {
+				t = t.GetElementType();
+			}
+			else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) {
+				t = t.GetGenericArguments()[0];
+			}
+			if (!typeof(Object).IsAssignableFrom(t) || t == typeof(Object) || t.ContainsGenericParameters) {
+				return null;
+			}
+			return t;
+		}
+
+		static object MakeValue(Component owner, Type type, string name, int depth)
+		{
+			if (type.IsArray) {
+				Type e = type.GetElementType();
+				Array a = Array.CreateInstance(e, ListCount);
+				for (int i = 0; i < ListCount; i++) {
+					a.SetValue(MakeSingle(owner, e, name + "_" + i, depth), i);
+				}
+				return a;
+			}
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) {
+				Type e = type.GetGenericArguments()[0];
+				IList list = (IList)Activator.CreateInstance(type);
+				for (int i = 0; i < ListCount; i++) {
+					object v = MakeSingle(owner, e, name + "_" + i, depth);
+					if (v != null) {
+						list.Add(v);
+					}
+				}
+				return list;
+			}
+			return MakeSingle(owner, type, name, depth);
+		}
+
+		static object MakeSingle(Component owner, Type type, string name, int depth)
+		{
+			if (type == typeof(GameObject)) {
+				return NewChild(owner, name);
+			}
+			if (typeof(Component).IsAssignableFrom(type)) {
+				if (typeof(Transform).IsAssignableFrom(type)) {
+					return NewChild(owner, name).transform;
+				}
+				Type concrete = PickConcrete(type, name);
+				if (concrete == null) {
+					return null;
+				}
+				return AddFilled(NewChild(owner, name), concrete, depth + 1);
+			}
+			Type assetType = type.IsAbstract ? PickConcrete(type, name) : type;
+			if (assetType == null) {
+				return null;
+			}
+			try {
+				Object asset = (Object)Activator.CreateInstance(assetType, true);
+				asset.name = name;
+				return asset;
+			}
+			catch (Exception) {
+				return null;
+			}
+		}
+
+		static GameObject NewChild(Component owner, string name)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.SetParent(owner.transform, false);
+			return go;
+		}
+
+		// For an abstract or base declared type: the concrete subclass whose name shares the longest
+		// case-insensitive prefix (at least 4 letters) with the field name; else the declared type if concrete.
+		internal static Type PickConcrete(Type declared, string fieldName)
+		{
+			string key = declared.AssemblyQualifiedName + "|" + fieldName;
+			Type found;
+			if (concreteCache.TryGetValue(key, out found)) {
+				return found;
+			}
+			List<Type> candidates = Engine.ConcreteSubtypes(declared);
+			Type best = null;
+			int bestLen = 3;
+			foreach (Type t in candidates) {
+				int len = CommonPrefix(t.Name, fieldName);
+				if (len > bestLen || (len == bestLen && best != null && (t == declared || (best != declared && t.Name.Length < best.Name.Length)))) {
+					best = t;
+					bestLen = len;
+				}
+			}
+			if (best == null && !declared.IsAbstract && !declared.IsInterface) {
+				best = declared;
+			}
+			concreteCache[key] = best;
+			return best;
+		}
+
+		static int CommonPrefix(string a, string b)
+		{
+			int n = Math.Min(a.Length, b.Length);
+			int i = 0;
+			while (i < n && char.ToLowerInvariant(a[i]) == char.ToLowerInvariant(b[i])) {
+				i++;
+			}
+			return i;
+		}
+
+		internal static void ClearCaches()
+		{
+			concreteCache.Clear();
+		}
+	}
+}

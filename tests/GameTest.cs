@@ -1,0 +1,31 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine is one static world, as in a running game: tests take turns.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test starts the engine afresh with saved data in a temporary GAME_DATA_DIR.
+public abstract class GameTest : IDisposable
+{
+	protected readonly string dataDir;
+
+	protected GameTest()
+	{
+		dataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(dataDir);
+		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
+		EngineHost.Reset();
+	}
+
+	public void Dispose()
+	{
+		EngineHost.Reset();
+		try {
+			Directory.Delete(dataDir, true);
+		}
+		catch (IOException) {
+		}
+	}
+}
