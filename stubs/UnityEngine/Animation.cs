@@ -87,12 +87,9 @@ namespace UnityEngine
 		internal string stateName;
 		internal float stateLength;
 		internal float stateNormalizedTime;
-		internal float stateSpeed;
 
 		public float length => stateLength;
 		public float normalizedTime => stateNormalizedTime;
-		public float speed => stateSpeed;
-		public int shortNameHash => Animator.StringToHash(stateName ?? "");
 
 		public bool IsName(string name) => name == stateName;
 	}
@@ -145,13 +142,11 @@ namespace UnityEngine
 			return new AnimatorStateInfo {
 				stateName = currentState,
 				stateLength = len,
-				stateNormalizedTime = stateTime / len,
-				stateSpeed = speed
+				stateNormalizedTime = stateTime / len
 			};
 		}
 
 		public void SetTrigger(string name) { parameters[name] = true; }
-		public void ResetTrigger(string name) { parameters[name] = false; }
 		public void SetBool(string name, bool value) { parameters[name] = value; }
 		public void SetInteger(string name, int value) { parameters[name] = value; }
 		public void SetFloat(string name, float value) { parameters[name] = value; }
@@ -159,15 +154,5 @@ namespace UnityEngine
 		public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
 		public int GetInteger(string name) => parameters.TryGetValue(name, out object v) && v is int i ? i : 0;
 		public float GetFloat(string name) => parameters.TryGetValue(name, out object v) && v is float f ? f : 0f;
-
-		public static int StringToHash(string name)
-		{
-			// A stable hash (FNV-1a), the same for the same name in every run.
-			unchecked {
-				uint h = 2166136261;
-				foreach (char c in name) { h ^= c; h *= 16777619; }
-				return (int)h;
-			}
-		}
 	}
 }

@@ -64,20 +64,9 @@ namespace UnityEngine
 			widthValue = width;
 			heightValue = height;
 			format = textureFormat;
-			mipmapCount = mipChain ? MipCount(width, height) : 1;
 		}
 
 		public TextureFormat format { get; private set; }
-		public int mipmapCount { get; private set; }
-		public bool isReadable => readable;
-
-		static int MipCount(int w, int h)
-		{
-			int n = 1;
-			int m = Math.Max(w, h);
-			while (m > 1) { m >>= 1; n++; }
-			return n;
-		}
 
 		// Pixels are kept on the CPU side only, allocated on first use (transparent black).
 		Color[] Pixels {
@@ -184,14 +173,6 @@ namespace UnityEngine
 		public void ReadPixels(Rect source, int destX, int destY)
 		{
 			ReadPixels(source, destX, destY, true);
-		}
-
-		public bool Resize(int width, int height)
-		{
-			widthValue = width;
-			heightValue = height;
-			pixels = null;
-			return true;
 		}
 
 		// Replaces size and contents with a decoded image.
@@ -459,7 +440,6 @@ namespace UnityEngine
 
 		public Texture2D texture => spriteTexture;
 		public Rect rect => spriteRect;
-		public Rect textureRect => spriteRect;
 		public Vector2 pivot => spritePivot;
 		public float pixelsPerUnit => spritePixelsPerUnit;
 

@@ -59,6 +59,7 @@ namespace UnityEngine
 			go.tag = src.tag;
 			go.layer = src.layer;
 			go.activeSelfFlag = src.activeSelfFlag;
+			go.isPlaceholder = src.isPlaceholder;
 			go.transform.CopyPlacementFrom(src.transform);
 			if (parent != null) {
 				go.transform.parentRef = parent;

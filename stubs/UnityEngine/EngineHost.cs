@@ -88,7 +88,7 @@ namespace UnityEngine
 				EventSystem.Execute<IPointerDownHandler>(go, h => h.OnPointerDown(data));
 				EventSystem.Execute<IPointerUpHandler>(go, h => h.OnPointerUp(data));
 				EventSystem.Execute<IPointerClickHandler>(go, h => h.OnPointerClick(data));
-				Collider2D col = go.GetComponent<Collider2D>();
+				Collider2D col = (Collider2D)go.FindComponent(typeof(Collider2D));
 				if (col != null && col.enabled && !go.destroyed) {
 					Engine.SendToObject(go, "OnMouseUpAsButton");
 				}
@@ -119,7 +119,13 @@ namespace UnityEngine
 					}
 					Component target = c;
 					RunFrame(1f / 60f, () => {
-						EventSystem.current.SetSelectedGameObject(target.gameObject);
+						// The clicked object: kept when the player has just touched an object inside the
+						// component's object (the button wired to METHOD), else the component's object.
+						EventSystem es = EventSystem.current;
+						GameObject sel = es.currentSelectedGameObject;
+						if (sel == null || !sel.activeInHierarchy || !IsInside(sel.transform, target.transform)) {
+							es.SetSelectedGameObject(target.gameObject);
+						}
 						try {
 							m.Invoke(target, values);
 						}
@@ -127,6 +133,16 @@ namespace UnityEngine
 							Debug.LogException(e.InnerException ?? e);
 						}
 					});
+					return true;
+				}
+			}
+			return false;
+		}
+
+		static bool IsInside(Transform t, Transform ancestor)
+		{
+			for (; t != null; t = t.parentRef) {
+				if (t == ancestor) {
 					return true;
 				}
 			}
@@ -217,9 +233,20 @@ namespace UnityEngine
 			}
 		}
 
+		// NAME, or a path "Parent/Child" from an active object down to an active child (names need not be unique).
 		public static GameObject FindActive(string name)
 		{
-			return Engine.FindActive(name);
+			GameObject go = Engine.FindActive(name);
+			string[] parts = name.Split('/');
+			if (go != null || parts.Length < 2) {
+				return go;
+			}
+			go = Engine.FindActive(parts[0]);
+			for (int i = 1; i < parts.Length && go != null; i++) {
+				Transform child = go.transform.children.Find(t => t.gameObject.activeSelf && t.gameObject.name == parts[i]);
+				go = child == null ? null : child.gameObject;
+			}
+			return go;
 		}
 
 		// One frame of the player loop. INPUT runs where Unity handles input events: before Start and Update.

@@ -10,6 +10,7 @@ namespace UnityEngine
 		internal bool activeSelfFlag = true;
 		internal bool dontDestroyOnLoad;
 		internal bool isPrefabAsset;
+		internal bool isPlaceholder;
 		internal bool beingDestroyed;
 		readonly Transform tr;
 
@@ -98,7 +99,18 @@ namespace UnityEngine
 			return c == null ? default(T) : (T)(object)c;
 		}
 
+		// A placeholder object (standing for an unwritten scene or prefab object) carries the engine or plug-in
+		// component that the code looks for on it, as the scene would have given it.
 		public Component GetComponent(Type type)
+		{
+			Component found = FindComponent(type);
+			if (found == null && isPlaceholder && !destroyed) {
+				found = Placeholders.Supply(this, type);
+			}
+			return found;
+		}
+
+		internal Component FindComponent(Type type)
 		{
 			foreach (Component c in components) {
 				if (!c.destroyed && type.IsInstanceOfType(c)) {

@@ -125,6 +125,14 @@ namespace UnityEngine
 				if (typeof(Transform).IsAssignableFrom(type)) {
 					return NewChild(owner, name).transform;
 				}
+				// A reference to a component that the owner or one of its parents carries (the scene, the
+				// dialog...) points at that one, as the scene data would.
+				for (Transform t = owner.transform; t != null; t = t.parentRef) {
+					Component up = t.gameObject.FindComponent(type);
+					if (up != null) {
+						return up;
+					}
+				}
 				Type concrete = PickConcrete(type, name);
 				if (concrete == null) {
 					return null;
@@ -148,8 +156,23 @@ namespace UnityEngine
 		static GameObject NewChild(Component owner, string name)
 		{
 			GameObject go = new GameObject(name);
+			go.isPlaceholder = true;
 			go.transform.SetParent(owner.transform, false);
 			return go;
+		}
+
+		// The component of an outside library (engine or plug-in, in a namespace) that code asks a placeholder object
+		// for, added on the spot; the game's own classes (global namespace) are never made up this way.
+		internal static Component Supply(GameObject go, Type type)
+		{
+			if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type) || type.Namespace == null) {
+				return null;
+			}
+			Type concrete = PickConcrete(type, go.name);
+			if (concrete == null || concrete.Namespace == null || typeof(EventSystems.EventSystem).IsAssignableFrom(concrete)) {
+				return null;
+			}
+			return AddFilled(go, concrete, MaxDepth);
 		}
 
 		// For an abstract or base declared type: the concrete subclass whose name shares the longest

@@ -77,7 +77,7 @@ namespace UnityEngine
 			}
 			if (typeof(Component).IsAssignableFrom(type)) {
 				GameObject go = Prefab(path);
-				return go == null ? null : go.GetComponent(type);
+				return go == null ? null : go.FindComponent(type);
 			}
 			return Asset(path, type);
 		}
@@ -112,8 +112,10 @@ namespace UnityEngine
 			string n = LastPart(path);
 			go = new GameObject(n);
 			go.isPrefabAsset = true;
+			go.isPlaceholder = true;
 			go.activeSelfFlag = false;
-			Type type = Engine.FindMonoBehaviourType(n, true);
+			// The game names a prefab's class after it, or after it with "Sprite" or "Object" (Monster: MonsterSprite).
+			Type type = Engine.FindMonoBehaviourType(n, true) ?? Engine.FindMonoBehaviourType(n + "Sprite", true) ?? Engine.FindMonoBehaviourType(n + "Object", true);
 			if (type != null) {
 				Placeholders.AddFilled(go, type, 0);
 			}

@@ -83,6 +83,7 @@ namespace UnityEngine.SceneManagement
 					Debug.LogError("No EventSystem could be created.");
 				}
 				GameObject root = new GameObject(sceneName);
+				root.isPlaceholder = true;
 				Placeholders.AddFilled(root, type, 0);
 			}
 			finally {

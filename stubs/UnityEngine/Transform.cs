@@ -99,12 +99,21 @@ namespace UnityEngine
 			return children[index];
 		}
 
+		// Direct children by name. A placeholder object (standing for an unwritten scene or prefab object) has
+		// the child that the code looks for: a placeholder child of that name is made when missing.
 		public Transform Find(string n)
 		{
 			foreach (Transform c in children) {
 				if (c.name == n) {
 					return c;
 				}
+			}
+			GameObject go = gameObject;
+			if (go != null && go.isPlaceholder && !go.destroyed && !string.IsNullOrEmpty(n)) {
+				GameObject child = new GameObject(n);
+				child.isPlaceholder = true;
+				child.transform.SetParent(this, false);
+				return child.transform;
 			}
 			return null;
 		}

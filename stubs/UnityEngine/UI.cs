@@ -632,21 +632,26 @@ namespace UnityEngine.UI
 			content.localPosition = new Vector3(lp.x + delta.x, lp.y + delta.y, lp.z);
 		}
 
-		// Keeps the content covering the view (Elastic settles at once here).
+		// Keeps the content covering the view on the scrolling axes (Elastic settles at once here).
+		// Content smaller than the view counts as view-sized, grown around its pivot.
 		void Clamp()
 		{
 			if (movementType == MovementType.Unrestricted) return;
 			Rect c = ContentInView(), v = viewRect.rect;
+			Vector2 pivot = m_Content.pivot;
 			Vector2 shift = Vector2.zero;
 			for (int axis = 0; axis < 2; axis++) {
+				if (axis == 0 ? !horizontal : !vertical) continue;
 				float cMin = axis == 0 ? c.xMin : c.yMin, cMax = axis == 0 ? c.xMax : c.yMax;
 				float vMin = axis == 0 ? v.xMin : v.yMin, vMax = axis == 0 ? v.xMax : v.yMax;
-				float s = 0f;
-				if (cMax - cMin <= vMax - vMin) {
-					// Content smaller than the view keeps its top (vertical) or left (horizontal) edge at the view's.
-					s = axis == 0 ? vMin - cMin : vMax - cMax;
+				float excess = (vMax - vMin) - (cMax - cMin);
+				if (excess > 0f) {
+					float p = axis == 0 ? pivot.x : pivot.y;
+					cMin -= excess * p;
+					cMax += excess * (1f - p);
 				}
-				else if (cMin > vMin) s = vMin - cMin;
+				float s = 0f;
+				if (cMin > vMin) s = vMin - cMin;
 				else if (cMax < vMax) s = vMax - cMax;
 				if (axis == 0) shift.x = s; else shift.y = s;
 			}
