@@ -161,11 +161,12 @@ namespace UnityEngine
 			return go;
 		}
 
-		// The component of an outside library (engine or plug-in, in a namespace) that code asks a placeholder object
-		// for, added on the spot; the game's own classes (global namespace) are never made up this way.
+		// The component of an outside library (engine or plug-in, in a namespace; the SpriteMask plug-in sits in the
+		// global namespace) that code asks a placeholder object for, added on the spot; the game's own classes
+		// (global namespace) are never made up this way.
 		internal static Component Supply(GameObject go, Type type)
 		{
-			if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type) || type.Namespace == null) {
+			if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type) || (type.Namespace == null && type != typeof(global::SpriteMask))) {
 				return null;
 			}
 			Type concrete = PickConcrete(type, go.name);
