@@ -128,9 +128,14 @@ public class EquipmentListDialog : MyDialog
 
 	private void buy(Equipment proto)
 	{
+		// The basic tutorial (step 16) asks for a level 1 weapon rack and checkout counter; only those
+		// two are sold then, once each.
 		if (scene.bTutorialEnabled) {
-			scene.showDisableUIMsg();
-			return;
+			bool bAsked = (proto.type == Equipment.Type.WeaponRack || proto.type == Equipment.Type.CheckoutCounter) && proto.level == 1;
+			if (scene.tutorial.state != 16 || !bAsked || GameData.instance.getEquipments(proto.type).Count > 0) {
+				scene.showDisableUIMsg();
+				return;
+			}
 		}
 
 		int reqLevel = proto.getRequiredLevel();
@@ -181,6 +186,11 @@ public class EquipmentListDialog : MyDialog
 
 		if (GameScene.instance != null) {
 			GameScene.instance.updateToolbar();
+		}
+
+		// With both asked pieces bought, the tutorial goes on to placing them (step 17).
+		if (scene.bTutorialEnabled && GameData.instance.getEquipments(Equipment.Type.WeaponRack).Count > 0 && GameData.instance.getEquipments(Equipment.Type.CheckoutCounter).Count > 0) {
+			scene.showTutorial(17);
 		}
 	}
 }

@@ -52,6 +52,10 @@ public class MyDialog : MonoBehaviour {
 	private IEnumerator slideCoroutine = null;
 
 	protected virtual void Awake() {
+		// The scene it belongs to, for dialogs that read it before the scene's setupDialog runs.
+		if (scene == null) {
+			scene = GetComponentInParent<MyScene>();
+		}
 		restLocalPos = transform.localPosition;
 		// A dialog stays hidden until show() is called.
 		gameObject.SetActive(false);

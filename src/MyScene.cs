@@ -577,10 +577,11 @@ public class MyScene : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// True while the tutorial overlay shows or one of its arrows points at something.
+	/// True while the tutorial overlay shows, or all along a tutorial that runs the scene in tutorial
+	/// mode (GameScene's basic tutorial), also while its panel is hidden between steps.
 	/// </summary>
 	public bool isShowingTutorial() {
-		return (tutorial != null && tutorial.isActiveAndEnabled) || indicators.Count > 0;
+		return (tutorial != null && tutorial.isActiveAndEnabled) || bTutorialEnabled;
 	}
 
 	/// <summary>

@@ -6,7 +6,7 @@ using Xunit;
 // The engine is one static world, as in a running game: tests take turns.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test starts the engine afresh with saved data in a temporary GAME_DATA_DIR.
+// Each test starts the program afresh with saved data in a temporary GAME_DATA_DIR.
 public abstract class GameTest : IDisposable
 {
 	protected readonly string dataDir;
@@ -17,6 +17,9 @@ public abstract class GameTest : IDisposable
 		Directory.CreateDirectory(dataDir);
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
 		EngineHost.Reset();
+		// A fresh program start: no game loaded yet.
+		GameData.instance = null;
+		PersistentData.instance = null;
 	}
 
 	public void Dispose()

@@ -65,7 +65,7 @@ namespace UnityEngine
 			} while (Time.timeScale > 0f ? Time.time < end - 1e-5f : Time.unscaledTime < endUnscaled - 1e-5f);
 		}
 
-		// The player touches the active object NAME: the UI pointer handlers, or OnMouseUpAsButton of an object with a collider.
+		// The player touches the active object NAME: the UI pointer handlers, or OnMouseUpAsButton of an object with a collider (or a placeholder).
 		public static bool Tap(string name)
 		{
 			GameObject go = FindActive(name);
@@ -88,8 +88,9 @@ namespace UnityEngine
 				EventSystem.Execute<IPointerDownHandler>(go, h => h.OnPointerDown(data));
 				EventSystem.Execute<IPointerUpHandler>(go, h => h.OnPointerUp(data));
 				EventSystem.Execute<IPointerClickHandler>(go, h => h.OnPointerClick(data));
+				// A placeholder stands for a scene or prefab object whose collider is not written: the tap reaches it.
 				Collider2D col = (Collider2D)go.FindComponent(typeof(Collider2D));
-				if (col != null && col.enabled && !go.destroyed) {
+				if (((col != null && col.enabled) || (col == null && go.isPlaceholder)) && !go.destroyed) {
 					Engine.SendToObject(go, "OnMouseUpAsButton");
 				}
 			});
@@ -243,8 +244,15 @@ namespace UnityEngine
 			}
 			go = Engine.FindActive(parts[0]);
 			for (int i = 1; i < parts.Length && go != null; i++) {
-				Transform child = go.transform.children.Find(t => t.gameObject.activeSelf && t.gameObject.name == parts[i]);
-				go = child == null ? null : child.gameObject;
+				// "Child[N]" picks the N-th (from 0) active child of that name, as among a dialog's list blocks.
+				string part = parts[i];
+				int nth = 0;
+				int open = part.LastIndexOf('[');
+				if (open > 0 && part.EndsWith("]") && int.TryParse(part.Substring(open + 1, part.Length - open - 2), NumberStyles.Integer, CultureInfo.InvariantCulture, out nth)) {
+					part = part.Substring(0, open);
+				}
+				List<Transform> found = go.transform.children.FindAll(t => t.gameObject.activeSelf && t.gameObject.name == part);
+				go = nth < found.Count ? found[nth].gameObject : null;
 			}
 			return go;
 		}

@@ -99,13 +99,19 @@ namespace UnityEngine
 			return c == null ? default(T) : (T)(object)c;
 		}
 
-		// A placeholder object (standing for an unwritten scene or prefab object) carries the engine or plug-in
-		// component that the code looks for on it, as the scene would have given it.
+		// A placeholder object (standing for an unwritten scene or prefab object) carries the component that the
+		// code looks for on it, as the scene would have given it: any engine or plug-in one, and a game class
+		// only when asked of the object itself (not while searching children or parents).
 		public Component GetComponent(Type type)
+		{
+			return GetComponent(type, true);
+		}
+
+		internal Component GetComponent(Type type, bool asked)
 		{
 			Component found = FindComponent(type);
 			if (found == null && isPlaceholder && !destroyed) {
-				found = Placeholders.Supply(this, type);
+				found = Placeholders.Supply(this, type, asked);
 			}
 			return found;
 		}
@@ -148,7 +154,7 @@ namespace UnityEngine
 				if (!includeInactive && !go.activeInHierarchy) {
 					continue;
 				}
-				Component c = go.GetComponent(type);
+				Component c = go.GetComponent(type, false);
 				if (c != null) {
 					return c;
 				}
@@ -178,9 +184,9 @@ namespace UnityEngine
 				if (!t.gameObject.activeInHierarchy) {
 					continue;
 				}
-				T c = t.gameObject.GetComponent<T>();
+				Component c = t.gameObject.GetComponent(typeof(T), false);
 				if (c != null) {
-					return c;
+					return (T)(object)c;
 				}
 			}
 			return default(T);

@@ -11,6 +11,7 @@ namespace UnityEngine
 	{
 		const int MaxDepth = 3;
 		const int ListCount = 3;
+		const BindingFlags AnyInstanceInherited = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 		const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 		static readonly Dictionary<Type, List<FieldInfo>> fieldCache = new Dictionary<Type, List<FieldInfo>>();
 		static readonly Dictionary<string, Type> concreteCache = new Dictionary<string, Type>();
@@ -137,7 +138,14 @@ namespace UnityEngine
 				if (concrete == null) {
 					return null;
 				}
-				return AddFilled(NewChild(owner, name), concrete, depth + 1);
+				GameObject child = NewChild(owner, name);
+				// A scene object whose component answers trigger messages (an exit, a portal...) carries the
+				// trigger collider that the scene gives it.
+				if (concrete.GetMethod("OnTriggerEnter2D", AnyInstanceInherited) != null || concrete.GetMethod("OnTriggerStay2D", AnyInstanceInherited) != null) {
+					Collider2D col = (Collider2D)Engine.CreateComponent(child, typeof(BoxCollider2D));
+					col.isTrigger = true;
+				}
+				return AddFilled(child, concrete, depth + 1);
 			}
 			Type assetType = type.IsAbstract ? PickConcrete(type, name) : type;
 			if (assetType == null) {
@@ -161,19 +169,25 @@ namespace UnityEngine
 			return go;
 		}
 
-		// The component of an outside library (engine or plug-in, in a namespace; the SpriteMask plug-in sits in the
-		// global namespace) that code asks a placeholder object for, added on the spot; the game's own classes
-		// (global namespace) are never made up this way.
-		internal static Component Supply(GameObject go, Type type)
+		// The component that code asks a placeholder object for, added on the spot: one of an outside library
+		// (engine or plug-in, in a namespace; the SpriteMask plug-in sits in the global namespace), or a game class
+		// (global namespace) when asked of the object itself, as the scene object would carry it (frontWalls,
+		// shop furniture with MyObject...).
+		internal static Component Supply(GameObject go, Type type, bool asked)
 		{
-			if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type) || (type.Namespace == null && type != typeof(global::SpriteMask))) {
+			if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type) || (!asked && !Outside(type))) {
 				return null;
 			}
 			Type concrete = PickConcrete(type, go.name);
-			if (concrete == null || concrete.Namespace == null || typeof(EventSystems.EventSystem).IsAssignableFrom(concrete)) {
+			if (concrete == null || (!asked && !Outside(concrete)) || typeof(EventSystems.EventSystem).IsAssignableFrom(concrete)) {
 				return null;
 			}
 			return AddFilled(go, concrete, MaxDepth);
+		}
+
+		static bool Outside(Type type)
+		{
+			return type.Namespace != null || type == typeof(global::SpriteMask);
 		}
 
 		// For an abstract or base declared type: the concrete subclass whose name shares the longest
