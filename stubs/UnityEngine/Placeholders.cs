@@ -182,6 +182,11 @@ namespace UnityEngine
 			if (concrete == null || (!asked && !Outside(concrete)) || typeof(EventSystems.EventSystem).IsAssignableFrom(concrete)) {
 				return null;
 			}
+			// An object that already carries a game class (a prefab with its class) answers for that class alone:
+			// asking a weapon's sprite for RackSprite finds none.
+			if (!Outside(concrete) && go.components.Exists(c => !Outside(c.GetType()))) {
+				return null;
+			}
 			return AddFilled(go, concrete, MaxDepth);
 		}
 
