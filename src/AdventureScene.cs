@@ -32,7 +32,6 @@ public class AdventureScene : MyScene
 	private const float NATURE_PERIOD_INTERVAL = 0.5f;
 	// Totem.process counts one call per second.
 	private const float TOTEM_PERIOD_INTERVAL = 1f;
-	private const float SPAWN_RADIUS = 0.5f;
 	// The first summon of a cast waits this long before it acts, so the cast is seen first.
 	private const float SUMMON_PAUSE = 0.5f;
 	private const int PORTAL_CHANCE = 10;
@@ -245,11 +244,6 @@ public class AdventureScene : MyScene
 			}
 		}
 		return pos;
-	}
-
-	private Vector2 getSpawnOffset()
-	{
-		return new Vector2(Utils.randomWithin(-SPAWN_RADIUS, SPAWN_RADIUS), Utils.randomWithin(-SPAWN_RADIUS, SPAWN_RADIUS));
 	}
 
 	#endregion
@@ -770,20 +764,6 @@ public class AdventureScene : MyScene
 			list.Add(ms);
 		}
 		return list;
-	}
-
-	private IEnumerator removeFakeAfter(MonsterSprite ms, int duration)
-	{
-		float remain = duration;
-		while (remain > 0f) {
-			yield return null;
-			if (!isPaused()) {
-				remain -= Time.deltaTime;
-			}
-		}
-		if (ms != null) {
-			ms.removeSelf(1);
-		}
 	}
 
 	/// <summary>

@@ -20,7 +20,6 @@ public class ArenaScene : MyScene
 	private const float TEAM_FRONT_X = 2f;
 	private const float TEAM_SPACING = 0.8f;
 	// How far summons and illusions appear from their caster.
-	private const float SPAWN_RADIUS = 0.5f;
 	// The first summon of a cast waits this long before it acts, so the cast is seen first.
 	private const float SUMMON_PAUSE = 0.5f;
 
@@ -539,30 +538,11 @@ public class ArenaScene : MyScene
 			ms.bFake = true;
 			ms.summoner = src;
 			ms.activate();
-			StartCoroutine(removeIllusionAfter(ms, duration));
+			StartCoroutine(removeFakeAfter(ms, duration));
 
 			list.Add(ms);
 		}
 		return list;
-	}
-
-	private IEnumerator removeIllusionAfter(MonsterSprite ms, int duration)
-	{
-		float remain = duration;
-		while (remain > 0f) {
-			yield return null;
-			if (!isPaused()) {
-				remain -= Time.deltaTime;
-			}
-		}
-		if (ms != null) {
-			ms.removeSelf(1);
-		}
-	}
-
-	private Vector2 getSpawnOffset()
-	{
-		return new Vector2(Utils.randomWithin(-SPAWN_RADIUS, SPAWN_RADIUS), Utils.randomWithin(-SPAWN_RADIUS, SPAWN_RADIUS));
 	}
 
 	/// <summary>

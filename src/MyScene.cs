@@ -12,6 +12,7 @@ public class MyScene : MonoBehaviour {
 	private const float GROWL_DURATION = Const.AUTO_HIDE_DIALOG_DURATION;
 	private const float SAVING_MASK_DURATION = 1f;
 	private const float FLYING_ICON_DURATION = 0.6f;
+	protected const float SPAWN_RADIUS = 0.5f;
 	private const int MAX_FLYING_ICONS = 10;
 
 	// layers
@@ -525,6 +526,29 @@ public class MyScene : MonoBehaviour {
 
 	public bool isPaused() {
 		return bPaused;
+	}
+
+	/// <summary>
+	/// Where a summoned or illusory creature appears: a random offset within SPAWN_RADIUS of its caster.
+	/// </summary>
+	protected Vector2 getSpawnOffset() {
+		return new Vector2(Utils.randomWithin(-SPAWN_RADIUS, SPAWN_RADIUS), Utils.randomWithin(-SPAWN_RADIUS, SPAWN_RADIUS));
+	}
+
+	/// <summary>
+	/// Removes an illusion or fake creature once it has lasted DURATION seconds of unpaused play.
+	/// </summary>
+	protected IEnumerator removeFakeAfter(MonsterSprite ms, int duration) {
+		float remain = duration;
+		while (remain > 0f) {
+			yield return null;
+			if (!isPaused()) {
+				remain -= Time.deltaTime;
+			}
+		}
+		if (ms != null) {
+			ms.removeSelf(1);
+		}
 	}
 
 	/// <summary>
