@@ -127,11 +127,7 @@ public class ArenaScene : MyScene
 
 	private void leaveArena()
 	{
-		if (!bLeaving) {
-			bLeaving = true;
-			SoundManager.play("beep");
-			Singleton<GameManager>.Instance.changeScene("GameScene");
-		}
+		leaveTo("GameScene");
 	}
 
 	public void didFinishTutorial()

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using System.Collections.Generic;
 
 /// <summary>
@@ -116,20 +115,7 @@ public class EnchantItemDialog : MyDialog
 	/// </summary>
 	public void doSelectAttr()
 	{
-		GameObject clickObj = EventSystem.current.currentSelectedGameObject;
-		if (clickObj == null) {
-			return;
-		}
-
-		Transform tr = clickObj.transform;
-		while (tr != null && tr.parent != displayPanel.transform) {
-			tr = tr.parent;
-		}
-		if (tr == null) {
-			return;
-		}
-
-		int index = tr.GetSiblingIndex();
+		int index = getPressedBlockIndex();
 		if (index >= 0 && index < dataList.Count) {
 			enchant(dataList[index]);
 		}

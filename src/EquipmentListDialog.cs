@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.EventSystems;
 using System.Collections.Generic;
 
 /// <summary>
@@ -104,22 +103,7 @@ public class EquipmentListDialog : MyDialog
 	/// </summary>
 	public void doBuy()
 	{
-		GameObject clickObj = EventSystem.current.currentSelectedGameObject;
-		if (clickObj == null) {
-			return;
-		}
-
-		// The button may be the block itself or one of its children.
-		Transform tr = clickObj.transform;
-		while (tr != null && tr.parent != displayPanel.transform) {
-			tr = tr.parent;
-		}
-		if (tr == null) {
-			logWarning("cannot find the equipment block!");
-			return;
-		}
-
-		int index = tr.GetSiblingIndex();
+		int index = getPressedBlockIndex();
 		if (index < 0 || index >= dataList.Count) {
 			return;
 		}

@@ -88,11 +88,7 @@ public class MapScene : MyScene
 			return;
 		}
 
-		if (!bLeaving) {
-			bLeaving = true;
-			SoundManager.play("beep");
-			Singleton<GameManager>.Instance.changeScene("GameScene");
-		}
+		leaveTo("GameScene");
 	}
 
 	#region lands

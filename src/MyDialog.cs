@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using System.Collections;
 
 /// <summary>
@@ -279,6 +280,19 @@ public class MyDialog : MonoBehaviour {
 			}
 		}
 		rt.sizeDelta = new Vector2(rt.sizeDelta.x, height);
+	}
+
+	/// <summary>
+	/// The index in the display panel of the block whose button was pressed (the EventSystem's
+	/// current selection: the block itself or one of its children), or -1.
+	/// </summary>
+	protected int getPressedBlockIndex() {
+		GameObject clickObj = EventSystem.current.currentSelectedGameObject;
+		Transform tr = clickObj == null ? null : clickObj.transform;
+		while (tr != null && tr.parent != displayPanel.transform) {
+			tr = tr.parent;
+		}
+		return tr == null ? -1 : tr.GetSiblingIndex();
 	}
 
 	/// <summary>

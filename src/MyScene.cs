@@ -230,10 +230,17 @@ public class MyScene : MonoBehaviour {
 			showDisableUIMsg();
 			return;
 		}
+		leaveTo("MainScene");
+	}
+
+	/// <summary>
+	/// Changes to the scene once: a second back press while the scene changes is ignored.
+	/// </summary>
+	protected void leaveTo(string sceneName) {
 		if (!bLeaving) {
 			bLeaving = true;
 			SoundManager.play("beep");
-			Singleton<GameManager>.Instance.changeScene("MainScene");
+			Singleton<GameManager>.Instance.changeScene(sceneName);
 		}
 	}
 
