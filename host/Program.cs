@@ -1,6 +1,6 @@
 // The start: does the engine's part. Loads LoadingScene through the engine stand-in, runs frames at a
 // fixed step, and reads typed input from standard input, one command a line:
-//   tap NAME | call TYPE METHOD [ARG...] | wait SECONDS | show | quit
+//   tap NAME | drag FROM TO | type NAME TEXT | call TYPE METHOD [ARG...] | wait SECONDS | show | quit
 using System;
 using UnityEngine;
 
@@ -26,6 +26,16 @@ public static class Program
 					Console.WriteLine("no active object to tap: " + line);
 				}
 				break;
+			case "drag":
+				if (words.Length != 3 || !EngineHost.Drag(words[1], words[2])) {
+					Console.WriteLine("no active object to drag, or no place to drop: " + line);
+				}
+				break;
+			case "type":
+				if (words.Length < 2 || !EngineHost.Type(words[1], string.Join(" ", words, 2, words.Length - 2))) {
+					Console.WriteLine("no active input field: " + line);
+				}
+				break;
 			case "call":
 				if (words.Length < 3 || !EngineHost.Call(words[1], words[2], words[3..])) {
 					Console.WriteLine("no active component and method for: " + line);
@@ -46,7 +56,7 @@ public static class Program
 			case "quit":
 				return 0;
 			default:
-				Console.WriteLine("unknown command: " + words[0] + " (tap, call, wait, show, quit)");
+				Console.WriteLine("unknown command: " + words[0] + " (tap, drag, type, call, wait, show, quit)");
 				break;
 			}
 		}

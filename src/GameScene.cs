@@ -1806,7 +1806,7 @@ public class GameScene : MyScene
 
             if (!data.bStashed)
             {
-                EquipmentSprite eqs = EquipmentSprite.getInstance(data);
+                EquipmentSprite eqs = data.isRack() ? RackSprite.getInstance((Rack) data) : EquipmentSprite.getInstance(data);
                 if (eqs != null)
                 {
                     eqs.transform.SetParent(this.objectLayer);
@@ -1874,7 +1874,7 @@ public class GameScene : MyScene
 
             if (eq.isRack())
             {
-                egs = EquipmentSprite.getInstance(eq);
+                egs = RackSprite.getInstance((Rack) eq);
             }
             else
             {

@@ -572,6 +572,10 @@ public class MyScene : MonoBehaviour {
 			}
 		}
 		SoundManager.play("beep");
+		// The basic tutorial's pause step (32) goes on to the racks.
+		if (bTutorialEnabled && tutorial.state == 32) {
+			showTutorial(33);
+		}
 	}
 
 	/// <summary>

@@ -97,6 +97,83 @@ namespace UnityEngine
 			return true;
 		}
 
+		// The player presses on the active object FROM, moves the pointer to TO (an active object, or a world position
+		// "x,y") and lets go, as Unity's input reports it: the pointer and button each frame (what Draggable and the
+		// game's polling read), OnMouseDown/OnMouseDrag/OnMouseUp of FROM when it has a collider, FROM's UI drag
+		// handlers, and the drop handler of TO.
+		public static bool Drag(string from, string to)
+		{
+			GameObject go = FindActive(from);
+			GameObject toGo = null;
+			string[] xy = to.Split(',');
+			float x = 0f, y = 0f;
+			if (go == null || (xy.Length != 2 || !float.TryParse(xy[0], NumberStyles.Float, CultureInfo.InvariantCulture, out x) || !float.TryParse(xy[1], NumberStyles.Float, CultureInfo.InvariantCulture, out y)) && (toGo = FindActive(to)) == null) {
+				return false;
+			}
+			Vector3 target = toGo != null ? toGo.transform.position : new Vector3(x, y, 0f);
+			Camera cam = Camera.main;
+			Vector3 start = cam == null ? go.transform.position : cam.WorldToScreenPoint(go.transform.position);
+			Vector3 end = cam == null ? target : cam.WorldToScreenPoint(target);
+			const int steps = 10;
+			Input.QueueDrag(start, end, steps, go);
+			Collider2D col = (Collider2D)go.FindComponent(typeof(Collider2D));
+			bool mouse = col != null && col.enabled;
+			EventSystem es = EventSystem.current;
+			PointerEventData data = new PointerEventData(es);
+			data.button = PointerEventData.InputButton.Left;
+			data.pressPosition = start;
+			data.pointerPress = go;
+			data.pointerDrag = go;
+			for (int i = 0; i <= steps + 1; i++) {
+				int frame = i;
+				RunFrame(1f / 60f, () => {
+					data.position = Input.mousePosition;
+					if (frame == 0) {
+						es.SetSelectedGameObject(go);
+						EventSystem.Execute<IPointerDownHandler>(go, h => h.OnPointerDown(data));
+						EventSystem.Execute<IBeginDragHandler>(go, h => h.OnBeginDrag(data));
+						if (mouse) {
+							Engine.SendToObject(go, "OnMouseDown");
+						}
+					}
+					else if (frame <= steps) {
+						EventSystem.Execute<IDragHandler>(go, h => h.OnDrag(data));
+						if (mouse && !go.destroyed) {
+							Engine.SendToObject(go, "OnMouseDrag");
+						}
+					}
+					else {
+						if (toGo != null && !toGo.destroyed) {
+							EventSystem.Execute<IDropHandler>(toGo, h => h.OnDrop(data));
+						}
+						EventSystem.Execute<IEndDragHandler>(go, h => h.OnEndDrag(data));
+						EventSystem.Execute<IPointerUpHandler>(go, h => h.OnPointerUp(data));
+						if (mouse && !go.destroyed) {
+							Engine.SendToObject(go, "OnMouseUp");
+						}
+					}
+				});
+			}
+			return true;
+		}
+
+		// The player types TEXT into the active InputField NAME and ends the edit.
+		public static bool Type(string name, string text)
+		{
+			GameObject go = FindActive(name);
+			UI.InputField field = go == null ? null : (UI.InputField)go.FindComponent(typeof(UI.InputField));
+			if (field == null) {
+				return false;
+			}
+			RunFrame(1f / 60f, () => {
+				EventSystem.current.SetSelectedGameObject(go);
+				field.ActivateInputField();
+				field.text = text;
+				field.DeactivateInputField();
+			});
+			return true;
+		}
+
 		// A persistent listener of the (unwritten) scene: METHOD of the active TYPE component, called by name.
 		public static bool Call(string type, string method, params string[] args)
 		{

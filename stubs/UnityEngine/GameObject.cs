@@ -11,6 +11,7 @@ namespace UnityEngine
 		internal bool dontDestroyOnLoad;
 		internal bool isPrefabAsset;
 		internal bool isPlaceholder;
+		internal bool foundByName;
 		internal bool beingDestroyed;
 		readonly Transform tr;
 

@@ -52,6 +52,7 @@ namespace UnityEngine
 			internal readonly HashSet<KeyCode> keyUp = new HashSet<KeyCode>();
 			internal readonly HashSet<KeyCode> keyHeld = new HashSet<KeyCode>();
 			internal GameObject pointerOver;
+			internal Vector3? pointer;
 		}
 
 		static FrameInput current = new FrameInput();
@@ -100,11 +101,32 @@ namespace UnityEngine
 			up.buttonUp.Add("Fire1");
 		}
 
+		// A press on OBJ at FROM, held while the pointer moves to TO in STEPS frames, released in the frame after.
+		internal static void QueueDrag(Vector3 from, Vector3 to, int steps, GameObject obj)
+		{
+			for (int i = 0; i <= steps + 1; i++) {
+				FrameInput f = Upcoming(i);
+				f.pointer = Vector3.Lerp(from, to, Mathf.Min(i, steps) / (float)steps);
+				f.pointerOver = i == 0 ? obj : null;
+				if (i <= steps) {
+					f.mouseHeld.Add(0);
+					f.buttonHeld.Add("Fire1");
+				}
+			}
+			Upcoming(0).mouseDown.Add(0);
+			Upcoming(0).buttonDown.Add("Fire1");
+			Upcoming(steps + 1).mouseUp.Add(0);
+			Upcoming(steps + 1).buttonUp.Add("Fire1");
+		}
+
 		internal static void BeginFrame()
 		{
 			if (pending.Count > 0) {
 				current = pending[0];
 				pending.RemoveAt(0);
+				if (current.pointer.HasValue) {
+					mousePosition = current.pointer.Value;
+				}
 			}
 			else {
 				current = new FrameInput();

@@ -123,6 +123,9 @@ namespace UnityEngine
 				return NewChild(owner, name);
 			}
 			if (typeof(Component).IsAssignableFrom(type)) {
+				if (RunTimeEntity(type)) {
+					return null;
+				}
 				if (typeof(Transform).IsAssignableFrom(type)) {
 					return NewChild(owner, name).transform;
 				}
@@ -161,11 +164,27 @@ namespace UnityEngine
 			}
 		}
 
+		// A creature or a piece of furniture (the game's MonsterSprite, EquipmentSprite or a subclass) is made at run
+		// time from the game's data, so no scene or prefab holds a reference to one: such a field stays empty.
+		static bool RunTimeEntity(Type type)
+		{
+			for (Type t = type; t != null; t = t.BaseType) {
+				if (t.Namespace == null && (t.Name == "MonsterSprite" || t.Name == "EquipmentSprite")) {
+					return true;
+				}
+			}
+			return false;
+		}
+
 		static GameObject NewChild(Component owner, string name)
 		{
 			GameObject go = new GameObject(name);
 			go.isPlaceholder = true;
 			go.transform.SetParent(owner.transform, false);
+			// A panel or an area holds blocks and cells that the code lays out inside it: it is wider than they are.
+			if (name.EndsWith("Panel", StringComparison.OrdinalIgnoreCase) || name.EndsWith("Area", StringComparison.OrdinalIgnoreCase)) {
+				((RectTransform)go.transform).sizeDelta = new Vector2(1000f, 600f);
+			}
 			return go;
 		}
 
@@ -179,6 +198,23 @@ namespace UnityEngine
 				return null;
 			}
 			Type concrete = PickConcrete(type, go.name);
+			// The scene gives an area or a piece of scenery (an object with no game class) that the code measures a
+			// box around its rect and the children it holds (the shop floor around its cells), or the engine's
+			// default box for a part that the code only finds by name.
+			if (type == typeof(Collider2D) && (concrete == null || concrete == type) && !go.components.Exists(c => !Outside(c.GetType()))) {
+				BoxCollider2D box = (BoxCollider2D)AddFilled(go, typeof(BoxCollider2D), MaxDepth);
+				if (!go.foundByName) {
+					Rect area = WorldRect(go.transform);
+					foreach (Transform child in go.transform) {
+						Rect r = WorldRect(child);
+						area = Rect.MinMaxRect(Math.Min(area.xMin, r.xMin), Math.Min(area.yMin, r.yMin), Math.Max(area.xMax, r.xMax), Math.Max(area.yMax, r.yMax));
+					}
+					Vector3 s = go.transform.lossyScale;
+					box.size = new Vector2(area.width / s.x, area.height / s.y);
+					box.offset = new Vector2((area.center.x - go.transform.position.x) / s.x, (area.center.y - go.transform.position.y) / s.y);
+				}
+				return box;
+			}
 			if (concrete == null || (!asked && !Outside(concrete)) || typeof(EventSystems.EventSystem).IsAssignableFrom(concrete)) {
 				return null;
 			}
@@ -188,6 +224,12 @@ namespace UnityEngine
 				return null;
 			}
 			return AddFilled(go, concrete, MaxDepth);
+		}
+
+		static Rect WorldRect(Transform t)
+		{
+			Vector2 size = Vector2.Scale(((RectTransform)t).rect.size, t.lossyScale);
+			return new Rect((Vector2)t.position - size / 2f, size);
 		}
 
 		static bool Outside(Type type)

@@ -32,6 +32,11 @@ namespace UnityEngine
 			set { m_width = value.x; m_height = value.y; }
 		}
 
+		public static Rect MinMaxRect(float xmin, float ymin, float xmax, float ymax)
+		{
+			return new Rect(xmin, ymin, xmax - xmin, ymax - ymin);
+		}
+
 		public Vector2 center {
 			get { return new Vector2(m_x + m_width / 2f, m_y + m_height / 2f); }
 			set { m_x = value.x - m_width / 2f; m_y = value.y - m_height / 2f; }

@@ -112,6 +112,7 @@ namespace UnityEngine
 			if (go != null && go.isPlaceholder && !go.destroyed && !string.IsNullOrEmpty(n)) {
 				GameObject child = new GameObject(n);
 				child.isPlaceholder = true;
+				child.foundByName = true;
 				child.transform.SetParent(this, false);
 				return child.transform;
 			}
