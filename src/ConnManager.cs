@@ -89,7 +89,8 @@ public class ConnManager : Singleton<ConnManager>
 	{ 
 		string url = string.Empty;
 
-		url = "https://api.example/goblinxshop";
+		// GAME_SERVER_URL, where set, points the game at another server (the stand-in in stubs/GameServer).
+		url = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL") ?? "https://api.example/goblinxshop";
 
 		url += uri;
 

@@ -40,6 +40,8 @@ public class LoadingScene : MyScene
 		}
 
 		UserPref.setDeveloperMode (false);
+		// The server requests send this device's id; it is made once, on the first start.
+		GameManager.generateDeviceId ();
 	}
 
 	protected override void Start()

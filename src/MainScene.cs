@@ -90,6 +90,18 @@ public class MainScene : MyScene
 
 		updateUserPanel();
 		updatePlayButton();
+
+		// The server's clock and ad switches are asked once a session; ConnManager keeps the clock
+		// in ServerInfo.systemTime before this callback runs.
+		if (!TempData.getInstance().bLoadServerInfo) {
+			Singleton<ConnManager>.Instance.loadServiceInfo(GameManager.getPlatform().ToString(), (result, respCode, data) => {
+				if (result && data != null) {
+					TempData.getInstance().bLoadServerInfo = true;
+					ServerInfo.Instance.bPlayInterstitialAd = data["play_interstitial_ad"].AsBool;
+					ServerInfo.Instance.bPlayRewardedVideoAd = data["play_rewarded_video_ad"].AsBool;
+				}
+			});
+		}
 	}
 
 	protected override void initText()

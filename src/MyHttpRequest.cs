@@ -51,10 +51,11 @@ public class MyHttpRequest
 
 			currCoroutine = processSend ();
 
-			// This class is not a MonoBehaviour, so a temporary GameObject hosts the coroutine;
-			// reset destroys it.
+			// This class is not a MonoBehaviour, so a temporary GameObject hosts the coroutine and
+			// calls Update each frame; reset destroys it.
 			GameObject tempObj = new GameObject ("Temp Object for Http Request");
 			_tempObj = tempObj.AddComponent<TempObject> ();
+			_tempObj.updateCB = Update;
 			_tempObj.StartCoroutine (currCoroutine);
 
 		} else {

@@ -9,7 +9,12 @@ using UnityEngine.UI;
 public class TempObject : MonoBehaviour
 {
 	/// <summary>
-	/// Start and Update have no behaviour; the component only acts as a tag on its object.
+	/// Called each frame when set: MyHttpRequest, not a MonoBehaviour, counts its timeout here.
+	/// </summary>
+	public System.Action updateCB;
+
+	/// <summary>
+	/// Start has no behaviour; without updateCB the component only acts as a tag on its object.
 	/// </summary>
 	void Start()
 	{
@@ -17,5 +22,6 @@ public class TempObject : MonoBehaviour
 
    void Update()
    {
+      if (updateCB != null) updateCB();
    }
 }

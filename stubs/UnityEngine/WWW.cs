@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -11,7 +12,7 @@ namespace UnityEngine
 	{
 		static readonly HttpClient client = new HttpClient();
 
-		volatile bool done;
+		readonly ManualResetEventSlim finished = new ManualResetEventSlim();
 		byte[] data = new byte[0];
 		string errorText;
 
@@ -52,7 +53,7 @@ namespace UnityEngine
 			}
 			catch (Exception e) {
 				errorText = e.Message;
-				done = true;
+				finished.Set();
 				return;
 			}
 			Task.Run(() => Send(request));
@@ -73,11 +74,15 @@ namespace UnityEngine
 			}
 			finally {
 				request.Dispose();
-				done = true;
+				finished.Set();
 			}
 		}
 
-		public override bool keepWaiting => !done;
+		// While the request is on the wire a frame lasts at least its real time, as frames do in Unity, so
+		// that game-time timeouts (MyHttpRequest's 7 s) are real seconds.
+		public override bool keepWaiting => !finished.Wait(TimeSpan.FromSeconds(Time.unscaledDeltaTime));
+
+		bool done => finished.IsSet;
 
 		public bool isDone => done;
 
