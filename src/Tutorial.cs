@@ -565,7 +565,7 @@ public class Tutorial : MonoBehaviour {
 		case 56:
 			
 			// Step 56 is reached in the market scene as a checkpoint. If it is resumed in the game
-			// scene instead, it advances at once to 57, since doShowNextTutorial() runs play(57).
+			// scene instead, it advances at once to 57 (the tap-skip delay does not apply).
 			if (marketScene != null) {
 				hide();
 				if (!bJustStarted) {
@@ -573,7 +573,7 @@ public class Tutorial : MonoBehaviour {
 				}
 			}
 			else if (gameScene != null) {
-				doShowNextTutorial();
+				play(57);
 			}
 			break;
 		case 57:

@@ -223,7 +223,8 @@ namespace UnityEngine
 			if (!Outside(concrete) && go.components.Exists(c => !Outside(c.GetType()))) {
 				return null;
 			}
-			return AddFilled(go, concrete, MaxDepth);
+			// A game class gets its own serialized fields, as its prefab would carry them.
+			return AddFilled(go, concrete, Outside(concrete) ? MaxDepth : MaxDepth - 1);
 		}
 
 		static Rect WorldRect(Transform t)
