@@ -42,6 +42,8 @@ public class LoadingScene : MyScene
 		UserPref.setDeveloperMode (false);
 		// The server requests send this device's id; it is made once, on the first start.
 		GameManager.generateDeviceId ();
+		// The ad networks are set up once, at the start.
+		Singleton<ADManager>.Instance.init ();
 	}
 
 	protected override void Start()

@@ -736,14 +736,16 @@ public class MyScene : MonoBehaviour {
 	public void playFlyingGoldAnimation(int count) {
 		GameObject target = (playerInfoPanel != null) ? playerInfoPanel.lblMoney : null;
 		StartCoroutine(flyIcons(Utils.getSpriteFromSheet("icon_gold"), count, target, () => {
+			// Gold is also bought with gems (the pawnshop), so every label is brought up to date.
 			if (playerInfoPanel != null) {
-				playerInfoPanel.showPlayerMoney(true);
+				playerInfoPanel.show(true);
 			}
 		}));
 	}
 
 	public void playFlyingMaterialAnimation(ItemMaterial.Type type, int count) {
-		StartCoroutine(flyIcons(ItemMaterial.getSpriteByType(type), count, null, null));
+		// Materials are also bought with gems (the material shop): the labels are brought up to date.
+		StartCoroutine(flyIcons(ItemMaterial.getSpriteByType(type), count, null, () => showPlayerInfo(true)));
 	}
 
 	/// <summary>
