@@ -36,6 +36,7 @@ public class MainScene : MyScene
 	public RecordDialog recordDlg;
 	public LanguageDialog languageDlg;
 	public AdventureSettingsDialog settingsDlg;
+	public MyInputDialog redeemDlg;
 
 	protected List<MonsterSprite> humans = new List<MonsterSprite>();
 	protected float elapsedTime;
@@ -75,6 +76,7 @@ public class MainScene : MyScene
 		setupDialog(recordDlg);
 		setupDialog(languageDlg);
 		setupDialog(settingsDlg);
+		setupDialog(redeemDlg);
 	}
 
 	protected override void Start()
@@ -184,6 +186,60 @@ public class MainScene : MyScene
 			+ "&uid=" + WWW.EscapeURL(account != null ? account : string.Empty)
 			+ "&device_id=" + WWW.EscapeURL(deviceId != null ? deviceId : string.Empty);
 		Utils.openURL(url);
+	}
+
+	/// <summary>
+	/// Ends the session on the server. The device stays connected with the account; only the ID
+	/// and token that LoginDialog stores are cleared.
+	/// </summary>
+	public void doLogout()
+	{
+		Singleton<ConnManager>.Instance.logoutUser(UserPref.getUserId(), UserPref.getToken(), (result, respCode, data) => {
+			if (result) {
+				UserPref.setUserId(null);
+				UserPref.setToken(null);
+				updateUserPanel();
+			} else {
+				alert(Utils.getString("S_ALERT_LOGOUT_FAILED", respCode));
+				SoundManager.playError();
+			}
+		});
+	}
+
+	/// <summary>
+	/// Asks for a gift code. A code this game has used is refused here; the server gives the gems
+	/// of a code it knows.
+	/// </summary>
+	public void doRedeemCode()
+	{
+		redeemDlg.clearInputtedText();
+		redeemDlg.didOkayCB = didInputRedeemCode;
+		redeemDlg.show(MyDialog.AnimationMode.Slide);
+	}
+
+	private void didInputRedeemCode(MyInputDialog dlg)
+	{
+		string code = dlg.getInputtedText();
+		if (GameData.instance.isReedemCodeUsed(code)) {
+			alert("S_ALERT_REDEEM_CODE_FAILED");
+			SoundManager.playError();
+			return;
+		}
+		dlg.hide(MyDialog.AnimationMode.Unknow);
+		Singleton<ConnManager>.Instance.sendRedeemCode(code, (result, respCode, data) => {
+			if (result && data != null) {
+				int gems = data["amount"].AsInt;
+				GameData.instance.setReedemCodeAsUsed(code);
+				GameData.instance.increaseGem(gems);
+				GameData.save();
+				playFlyingGemAnimation(gems);
+				alert(Utils.getString("S_ALERT_REDEEM_CODE_SUCCESS", gems));
+			} else if (respCode != ConnManager.RESP_CODE_UNKNOWN) {
+				// ConnManager has already told of a failed connection.
+				alert("S_ALERT_REDEEM_CODE_FAILED");
+				SoundManager.playError();
+			}
+		});
 	}
 
 	#endregion

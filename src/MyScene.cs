@@ -394,10 +394,12 @@ public class MyScene : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Hides the mask together with the saving note shown on it.
+	/// Hides the mask together with the saving note shown on it, and the alert mask
+	/// (DataMenuDialog.confirmedSave shows that one and ends with hideMask).
 	/// </summary>
 	public void hideMask() {
 		setActive(mask, false);
+		setActive(alertMask, false);
 		setActive(savingMask, false);
 	}
 
