@@ -145,6 +145,33 @@ public class TutorialTests : GameTest
 	}
 
 	[Fact]
+	public void APlacedDecomposerShowsItsTipWhenTheEditModeEnds()
+	{
+		saveGame(Tutorial.FINISH_STATE, 5);
+		playFromMenu();
+		GameData.instance.playerData.money = 5000;
+
+		Assert.True(EngineHost.Call("GameScene", "doShowEquipmentListDialog"));
+		EngineHost.Wait(1);
+		Assert.True(EngineHost.Tap("displayPanel/Equipment Block[12]"));
+		Assert.True(EngineHost.Call("EquipmentListDialog", "doBuy"));
+		EngineHost.Wait(1);
+		Assert.True(EngineHost.Call("MyConfirmDialog", "doOkay"));
+		EngineHost.Wait(1);
+		Assert.True(EngineHost.Call("EquipmentListDialog", "doClose"));
+		EngineHost.Wait(1);
+		Assert.Equal(3500, GameData.instance.playerData.money);
+
+		Assert.True(EngineHost.Call("GameScene", "doSwitchEditMode"));
+		EngineHost.Wait(1);
+		Assert.True(EngineHost.Drag("decomposer(Clone)", "gridArea/Grid(Clone)[60]"));
+		EngineHost.Wait(1);
+		Assert.True(EngineHost.Call("GameScene", "doSwitchEditMode"));
+		EngineHost.Wait(1);
+		Assert.Equal(Tutorial.DECOMPOSER_TUTORIAL_STATE, GameScene.instance.tutorial.state);
+	}
+
+	[Fact]
 	public void ExpDialogShowsThePlayersExpAndHidesAfterThreeSeconds()
 	{
 		saveGame(Tutorial.FINISH_STATE);
