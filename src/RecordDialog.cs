@@ -307,7 +307,7 @@ public class RecordDialog : MyDialog
     log("########## localFilePath: " + localFilePath);
     if (localFilePath != null)
     {
-      GameData data = GameData.load(localFilePath);
+      GameData data = GameData.load(localFilePath, true);
       if (data != null)
       {
         // The mask is hidden only on success.
