@@ -539,6 +539,9 @@ public partial class MonsterSprite : MyObject {
 			Const.Command command = Const.Command.Fight;
 			if (adventureScene != null) {
 				command = adventureScene.getCommand();
+			} else if (arenaScene != null) {
+				// The arena has no leader to stay near (Fight keeps within 6 units of one): each side chases its foes.
+				command = Const.Command.Follow;
 			}
 
 			bool bDidAction = false;

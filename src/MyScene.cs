@@ -410,9 +410,9 @@ public class MyScene : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The mask with the saving note; with bAutoHide it goes away after a second.
+	/// The mask with the saving note; with bAutoHide (as the arena reward's call leaves it) it goes away after a second.
 	/// </summary>
-	public void showSavingMask(bool bAutoHide = false) {
+	public void showSavingMask(bool bAutoHide = true) {
 		showMask();
 		setActive(savingMask, true);
 		if (hideSavingMaskCoroutine != null) {

@@ -130,10 +130,10 @@ namespace UnityEngine
 					return NewChild(owner, name).transform;
 				}
 				// A reference to a component that the owner or one of its parents carries (the scene, the
-				// dialog...) points at that one, as the scene data would.
+				// dialog...) points at that one, as the scene data would; a *Panel is a part of its own, not the owner.
 				for (Transform t = owner.transform; t != null; t = t.parentRef) {
 					Component up = t.gameObject.FindComponent(type);
-					if (up != null) {
+					if (up != null && !(up == owner && name.EndsWith("Panel", StringComparison.OrdinalIgnoreCase))) {
 						return up;
 					}
 				}
