@@ -1072,7 +1072,7 @@ public class ItemInfoDialog : MyDialog {
     public void doPutStash () {
 		GameScene scene = GameScene.instance;
 		if (scene != null) {
-			scene.arrangeItemIntoStash(item);
+			scene.arrangeItemIntoStash(item, true);
 		}
 		else {
 			Utils.logWarning ("there is not in GameScene.");
@@ -1084,7 +1084,7 @@ public class ItemInfoDialog : MyDialog {
     public void doPutRack () {
 		GameScene scene = GameScene.instance;
 		if (scene != null) {
-			scene.arrangeItemIntoRack(item);
+			scene.arrangeItemIntoRack(item, true);
 		}
 		else {
 			Utils.logWarning ("there is not in GameScene.");
