@@ -130,10 +130,11 @@ namespace UnityEngine
 					return NewChild(owner, name).transform;
 				}
 				// A reference to a component that the owner or one of its parents carries (the scene, the
-				// dialog...) points at that one, as the scene data would; a *Panel is a part of its own, not the owner.
+				// dialog...) points at that one, as the scene data would; never at the owner itself (a dialog's
+				// sub-panel typed MyDialog is another object).
 				for (Transform t = owner.transform; t != null; t = t.parentRef) {
 					Component up = t.gameObject.FindComponent(type);
-					if (up != null && !(up == owner && name.EndsWith("Panel", StringComparison.OrdinalIgnoreCase))) {
+					if (up != null && up != owner) {
 						return up;
 					}
 				}
