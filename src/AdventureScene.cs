@@ -22,8 +22,9 @@ public class AdventureScene : MyScene
 
 	private const float FOG_TILE_SIZE = 1f;
 	private const float FOG_REVEAL_RADIUS = 2.5f;
-	// A sleeping enemy wakes when the player comes this close.
-	private const float TRIGGER_ENEMY_DISTANCE = 4f;
+	// A sleeping enemy wakes when the player comes this close: a little beyond the range at which
+	// the player stops on seeing an enemy (MonsterSprite.detectEnemy), or it would never wake.
+	private const float TRIGGER_ENEMY_DISTANCE = MonsterSprite.DETECT_ENEMY_RANGE + 1f;
 	private const float ENEMY_SLEEPING_RADIUS = 1.5f;
 	// A bribe lures the nearest human within this range.
 	private const float BRIBE_RANGE = 5f;
@@ -115,6 +116,9 @@ public class AdventureScene : MyScene
 
 		exitArea.adventureScene = this;
 		portal.adventureScene = this;
+		// The exit and the portal stand on the land away from the arrival point, or the player would arrive in them.
+		exitArea.transform.position = getRandomPosInLand();
+		portal.transform.position = getRandomPosInLand();
 		// A portal to a secret world shows up now and then.
 		portal.gameObject.SetActive(Utils.chance(PORTAL_CHANCE));
 
@@ -369,14 +373,17 @@ public class AdventureScene : MyScene
 	private void createResources()
 	{
 		for (int i = 0; i < land.treeCount; i++) {
-			createResourceObject("Tree");
+			createResourceObject("Tree", ResourceObject.Type.Tree, land.woodTypes);
 		}
 		for (int i = 0; i < land.rockCount; i++) {
-			createResourceObject("Rock");
+			createResourceObject("Rock", ResourceObject.Type.Rock, land.oreTypes);
 		}
 	}
 
-	private ResourceObject createResourceObject(string prefabName)
+	/// <summary>
+	/// A tree gives one of the land's woods, a rock one of its ores.
+	/// </summary>
+	private ResourceObject createResourceObject(string prefabName, ResourceObject.Type type, List<ItemMaterial.Type> matTypes)
 	{
 		ResourceObject res = ResourceObject.getInstance(prefabName, this);
 		if (res == null) {
@@ -384,6 +391,10 @@ public class AdventureScene : MyScene
 			return null;
 		}
 
+		res.type = type;
+		if (matTypes.Count > 0) {
+			res.matType = matTypes[Utils.randomInt(matTypes.Count)];
+		}
 		res.transform.SetParent(objectLayer);
 		res.transform.position = getRandomPosInLand();
 		res.decideAmount();
@@ -1084,7 +1095,8 @@ public class AdventureScene : MyScene
 			showDisableUIMsg();
 			return false;
 		}
-		if (isPaused() || player == null || !player.isAlive()) {
+		// A tip pauses the battle and points at its button, which is then the one that works.
+		if ((isPaused() && indicatedTarget != btn) || player == null || !player.isAlive()) {
 			SoundManager.playError();
 			return false;
 		}
@@ -1119,7 +1131,8 @@ public class AdventureScene : MyScene
 		foreach (int state in states) {
 			string tipKey = Tutorial.getTipKey(state);
 			if (GameData.instance.getTipCount(tipKey) == 0) {
-				GameData.instance.setTipCount(tipKey, 1);
+				// setTipCount changes only a count already kept; the first showing makes it.
+				GameData.instance.increaseTipCount(tipKey);
 				tutorial.start(state, 2f);
 				return;
 			}
@@ -1374,6 +1387,11 @@ public class AdventureScene : MyScene
 			return;
 		}
 		bShowingResult = true;
+
+		// A quest is done once its trip ends, however it ends.
+		if (land.bFromQuest) {
+			GameData.instance.removeQuest(land.quest);
+		}
 
 		pause();
 		updatePauseButton(false);

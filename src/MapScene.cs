@@ -55,6 +55,7 @@ public class MapScene : MyScene
 		playerInfoPanel.gameObject.SetActive(true);
 
 		createLandSprites();
+		createQuests();
 
 		// Stamina regenerates while the player is away, so it is brought up to date on arrival.
 		GameData.instance.checkStamina();
@@ -158,6 +159,55 @@ public class MapScene : MyScene
 			clearIndicators();
 			Utils.delayProcess(MyDialog.ANIM_DURATION_SLIDE, () => { showTutorial(MAP_TUTORIAL_STATE + 2); });
 		}
+	}
+
+	#endregion
+
+	#region quests
+
+	/// <summary>
+	/// A quest comes every four hours (GameData.getNewQuestCount, up to four) on a land already
+	/// reached, and waits beside that land until its trip is over.
+	/// </summary>
+	private void createQuests()
+	{
+		int lastIndex = Mathf.Clamp(GameData.instance.unlockedLandIndex, 1, MAX_LAND_INDEX);
+		int count = GameData.instance.getNewQuestCount();
+		for (int i = 0; i < count; i++) {
+			Quest q = new Quest();
+			q.type = Utils.chance(50) ? Quest.Type.Loot : Quest.Type.Attack_Village;
+			q.landIndex = Utils.randomIntWithin(1, lastIndex);
+			GameData.instance.addQuest(q);
+		}
+
+		List<Quest> quests = GameData.instance.getQuests();
+		for (int i = 0; i < quests.Count; i++) {
+			GameObject questObj = Utils.createSpriteGameObject("icon_quest");
+			questObj.name = "Quest " + (i + 1);
+			questObj.transform.SetParent(landsPanel.transform);
+			questObj.transform.position = (Vector2)landsPanel.transform.position + getLandPos(quests[i].landIndex) + new Vector2(0f, LAND_SPACING / 2f);
+			questObj.AddComponent<BoxCollider2D>();
+			questObj.AddComponent<QuestObject>().dataobj = quests[i];
+			questObj.AddComponent<MyObject>().onClickCB = onClickQuest;
+		}
+	}
+
+	/// <summary>
+	/// A quest is taken like a land, with the quest and its description on it.
+	/// </summary>
+	private void onClickQuest(MyObject obj)
+	{
+		if (bTutorialEnabled) {
+			showDisableUIMsg();
+			return;
+		}
+
+		Quest q = obj.GetComponent<QuestObject>().dataobj;
+		Land land = Land.getInstance(q.landIndex);
+		land.bFromQuest = true;
+		land.quest = q;
+		land.desc = Utils.getString("S_QUEST_DESC_" + q.type.ToString().ToUpper());
+		landInfoDlg.show(land);
 	}
 
 	#endregion

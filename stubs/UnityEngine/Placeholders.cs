@@ -142,12 +142,7 @@ namespace UnityEngine
 					return null;
 				}
 				GameObject child = NewChild(owner, name);
-				// A scene object whose component answers trigger messages (an exit, a portal...) carries the
-				// trigger collider that the scene gives it.
-				if (concrete.GetMethod("OnTriggerEnter2D", AnyInstanceInherited) != null || concrete.GetMethod("OnTriggerStay2D", AnyInstanceInherited) != null) {
-					Collider2D col = (Collider2D)Engine.CreateComponent(child, typeof(BoxCollider2D));
-					col.isTrigger = true;
-				}
+				AddTriggerCollider(child, concrete);
 				return AddFilled(child, concrete, depth + 1);
 			}
 			Type assetType = type.IsAbstract ? PickConcrete(type, name) : type;
@@ -161,6 +156,16 @@ namespace UnityEngine
 			}
 			catch (Exception) {
 				return null;
+			}
+		}
+
+		// An object whose component answers trigger messages (an exit, a portal, a coin...) carries the trigger collider
+		// that its scene or prefab gives it.
+		internal static void AddTriggerCollider(GameObject go, Type concrete)
+		{
+			if (concrete.GetMethod("OnTriggerEnter2D", AnyInstanceInherited) != null || concrete.GetMethod("OnTriggerStay2D", AnyInstanceInherited) != null) {
+				Collider2D col = (Collider2D)Engine.CreateComponent(go, typeof(BoxCollider2D));
+				col.isTrigger = true;
 			}
 		}
 

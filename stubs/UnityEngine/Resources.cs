@@ -117,6 +117,7 @@ namespace UnityEngine
 			// The game names a prefab's class after it, or after it with "Sprite" or "Object" (Monster: MonsterSprite).
 			Type type = Engine.FindMonoBehaviourType(n, true) ?? Engine.FindMonoBehaviourType(n + "Sprite", true) ?? Engine.FindMonoBehaviourType(n + "Object", true);
 			if (type != null) {
+				Placeholders.AddTriggerCollider(go, type);
 				Placeholders.AddFilled(go, type, 0);
 			}
 			prefabs[path] = go;
