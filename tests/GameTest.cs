@@ -17,6 +17,7 @@ public abstract class GameTest : IDisposable
 		Directory.CreateDirectory(dataDir);
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", dataDir);
 		EngineHost.Reset();
+		UnityEngine.Random.InitState(7);
 		// A fresh program start: no game loaded yet.
 		GameData.instance = null;
 		PersistentData.instance = null;

@@ -71,7 +71,13 @@ namespace UnityEngine
 
 	public static class Random
 	{
-		static readonly System.Random rng = new System.Random();
+		static System.Random rng = new System.Random();
+
+		// The same seed gives the same numbers (the tests start each program with one).
+		public static void InitState(int seed)
+		{
+			rng = new System.Random(seed);
+		}
 
 		// A float in [0, 1].
 		public static float value => (float)rng.NextDouble();
