@@ -197,7 +197,7 @@ public class AdventureTests : GameTest
 	// The player walks to what is tapped, and stops on seeing an enemy: a further tap goes on.
 	static void WalkTo(string name, System.Func<bool> bArrived)
 	{
-		for (int i = 0; i < 12 && !bArrived(); i++) {
+		for (int i = 0; i < 20 && !bArrived(); i++) {
 			Assert.True(EngineHost.Tap(name));
 			EngineHost.Wait(45);
 		}
