@@ -307,7 +307,10 @@ public class MyScene : MonoBehaviour {
 	}
 
 	public void showMonsterInfo(Monster m, ItemInfoDialog.Mode mode = ItemInfoDialog.Mode.Unknown) {
-		monsterInfoDlg.show(this, m, mode);
+		// A repair, enchant or upgrade waits paused for the player's choice; GameScene resumes when it closes.
+		if (monsterInfoDlg.show(this, m, mode) && monsterInfoDlg.isForOperating()) {
+			pause();
+		}
 	}
 
 	public void hideMonsterInfo() {

@@ -21,6 +21,7 @@ public abstract class GameTest : IDisposable
 		// A fresh program start: no game loaded yet.
 		GameData.instance = null;
 		PersistentData.instance = null;
+		TempData.instance = null;
 	}
 
 	public void Dispose()

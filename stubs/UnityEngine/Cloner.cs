@@ -60,6 +60,7 @@ namespace UnityEngine
 			go.layer = src.layer;
 			go.activeSelfFlag = src.activeSelfFlag;
 			go.isPlaceholder = src.isPlaceholder;
+			go.runTimeChildren = src.runTimeChildren;
 			go.transform.CopyPlacementFrom(src.transform);
 			if (parent != null) {
 				go.transform.parentRef = parent;

@@ -12,6 +12,7 @@ namespace UnityEngine
 		internal bool isPrefabAsset;
 		internal bool isPlaceholder;
 		internal bool foundByName;
+		internal bool runTimeChildren;
 		internal bool beingDestroyed;
 		readonly Transform tr;
 

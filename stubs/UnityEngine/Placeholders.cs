@@ -161,10 +161,10 @@ namespace UnityEngine
 		}
 
 		// An object whose component answers trigger messages (an exit, a portal, a coin...) carries the trigger collider
-		// that its scene or prefab gives it.
+		// that its scene or prefab gives it (a creature's collider is the game's to switch).
 		internal static void AddTriggerCollider(GameObject go, Type concrete)
 		{
-			if (concrete.GetMethod("OnTriggerEnter2D", AnyInstanceInherited) != null || concrete.GetMethod("OnTriggerStay2D", AnyInstanceInherited) != null) {
+			if (!RunTimeEntity(concrete) && (concrete.GetMethod("OnTriggerEnter2D", AnyInstanceInherited) != null || concrete.GetMethod("OnTriggerStay2D", AnyInstanceInherited) != null)) {
 				Collider2D col = (Collider2D)Engine.CreateComponent(go, typeof(BoxCollider2D));
 				col.isTrigger = true;
 			}
@@ -172,10 +172,10 @@ namespace UnityEngine
 
 		// A creature or a piece of furniture (the game's MonsterSprite, EquipmentSprite or a subclass) is made at run
 		// time from the game's data, so no scene or prefab holds a reference to one: such a field stays empty.
-		static bool RunTimeEntity(Type type)
+		static bool RunTimeEntity(Type type, bool furniture = true)
 		{
 			for (Type t = type; t != null; t = t.BaseType) {
-				if (t.Namespace == null && (t.Name == "MonsterSprite" || t.Name == "EquipmentSprite")) {
+				if (t.Namespace == null && (t.Name == "MonsterSprite" || (furniture && t.Name == "EquipmentSprite"))) {
 					return true;
 				}
 			}
@@ -186,10 +186,16 @@ namespace UnityEngine
 		{
 			GameObject go = new GameObject(name);
 			go.isPlaceholder = true;
+			// A creature's canvas and panels hold the icons, packages and effects that the code adds at run time.
+			go.runTimeChildren = RunTimeEntity(owner.GetType()) && (name == "canvas" || name.EndsWith("Panel"));
 			go.transform.SetParent(owner.transform, false);
 			// A panel or an area holds blocks and cells that the code lays out inside it: it is wider than they are.
 			if (name.EndsWith("Panel", StringComparison.OrdinalIgnoreCase) || name.EndsWith("Area", StringComparison.OrdinalIgnoreCase)) {
 				((RectTransform)go.transform).sizeDelta = new Vector2(1000f, 600f);
+			}
+			// The spawn areas lie beyond the left and right edges, outside the shop and its other areas.
+			if (name.StartsWith("leftSpawnArea") || name.StartsWith("rightSpawnArea")) {
+				go.transform.localPosition = new Vector3(name[0] == 'l' ? -1000f : 1000f, 0f, 0f);
 			}
 			return go;
 		}
@@ -221,7 +227,8 @@ namespace UnityEngine
 				}
 				return box;
 			}
-			if (concrete == null || (!asked && !Outside(concrete)) || typeof(EventSystems.EventSystem).IsAssignableFrom(concrete)) {
+			// No creature is conjured either: a trigger asking an area for a MonsterSprite finds none.
+			if (concrete == null || (!asked && !Outside(concrete)) || RunTimeEntity(concrete, false) || typeof(EventSystems.EventSystem).IsAssignableFrom(concrete)) {
 				return null;
 			}
 			// An object that already carries a game class (a prefab with its class) answers for that class alone:

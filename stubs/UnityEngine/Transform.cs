@@ -109,7 +109,7 @@ namespace UnityEngine
 				}
 			}
 			GameObject go = gameObject;
-			if (go != null && go.isPlaceholder && !go.destroyed && !string.IsNullOrEmpty(n)) {
+			if (go != null && go.isPlaceholder && !go.runTimeChildren && !go.destroyed && !string.IsNullOrEmpty(n)) {
 				GameObject child = new GameObject(n);
 				child.isPlaceholder = true;
 				child.foundByName = true;

@@ -475,7 +475,7 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Slider : Selectable
+	public class Slider : Selectable, IDragHandler
 	{
 		[Serializable]
 		public class SliderEvent : UnityEvent<float>
@@ -517,6 +517,16 @@ namespace UnityEngine.UI
 			if (valueValue == v) return;
 			valueValue = v;
 			onValueChanged.Invoke(v);
+		}
+
+		// The player drags the handle: the value follows the pointer across the slider's width.
+		public void OnDrag(PointerEventData eventData)
+		{
+			Camera cam = Camera.main;
+			Vector3 p = cam == null ? (Vector3)eventData.position : cam.ScreenToWorldPoint(eventData.position);
+			Rect r = ((RectTransform)transform).rect;
+			float sx = transform.lossyScale.x;
+			value = Mathf.Lerp(minValue, maxValue, Mathf.Clamp01((p.x - transform.position.x - r.xMin * sx) / (r.width * sx)));
 		}
 	}
 
