@@ -182,7 +182,8 @@ public class AccountTests : ServerTests
 		press("MainScene", "doData", 1);
 		press("DataMenuDialog", "doSaveToServer");
 
-		Assert.StartsWith("Please wait 30", textOf("alertDlg/lblMessage"));
+		// the wait is counted on the real clock: a second may tick between the save and the press
+		Assert.Matches("^Please wait (299|300) seconds", textOf("alertDlg/lblMessage"));
 		Assert.Equal(0, send(cb => ConnManager.Instance.loadRecordList("hero1", token, cb)).Item3.Count);
 	}
 

@@ -237,6 +237,33 @@ public class ShopTests : GameTest
 	}
 
 	[Fact]
+	public void AdvanceRepairRaisesTheMaxDurabilityForGoldAndFiveGemsWhichThePlayerMustHave()
+	{
+		Monster m = null;
+		GameData d = openShop(g => {
+			place(g, Equipment.Type.AdvanceRepairer, 2f);
+			g.decreaseGem(46);
+			m = guest(Monster.Status.Coming);
+		});
+		int max = m.weapon.maxDurability;
+		int fee = m.weapon.getAdvanceRepairCost(false), own = m.weapon.getAdvanceRepairCost(true);
+		answer(m, "doAdvanceRepair");
+		call("MyConfirmDialog", "doOkay");
+		Assert.Equal("You cannot afford it.", text("alertDlg/lblMessage"));
+		call("MyAlertDialog", "doOkay");
+
+		d.increaseGem(5);
+		call("ItemInfoDialog", "doAdvanceRepair");
+		call("MyConfirmDialog", "doOkay");
+		EngineHost.Wait(20);
+		Assert.True(m.weapon.maxDurability > max);
+		Assert.Equal(m.weapon.maxDurability, m.weapon.durability);
+		Assert.Equal(4, d.getGem());
+		Assert.Equal(50000 + fee - own, d.playerData.money);
+		Assert.Equal(5000 - fee, m.money);
+	}
+
+	[Fact]
 	public void EnchanterAddsTheChosenAttributeForGoldAndMaterial()
 	{
 		Monster m = null;
