@@ -7,23 +7,8 @@ using Xunit;
 
 // The arena (ArenaScene, reached from GameScene) against the game server's stand-in: each player is a program start
 // of its own, with a level-30 save that the game's code wrote, an account registered in the main menu, and a party.
-public class ArenaTests : GameTest, IDisposable
+public class ArenaTests : ServerTests
 {
-	readonly GameServer server = new GameServer();
-
-	public ArenaTests()
-	{
-		server.Start();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
-	}
-
-	public new void Dispose()
-	{
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-		server.Stop();
-		base.Dispose();
-	}
-
 	// Player uid's save (player level, nine customers of monsterLv), written by the game's code; then the program starts.
 	void start(string uid, int level = 30, int monsterLv = 4, bool login = true)
 	{

@@ -24,6 +24,19 @@ public abstract class GameTest : IDisposable
 		TempData.instance = null;
 	}
 
+	// A new piece of furniture as the shop buys it (EquipmentListDialog.confirmedBuy): a rack is built as a Rack.
+	protected static Equipment furniture(Equipment.Type type)
+	{
+		Equipment e = Equipment.getInstance(type);
+		if (e.isRack()) {
+			Rack rack = new Rack();
+			rack.parseJSON(e.toJSON());
+			rack.init();
+			e = rack;
+		}
+		return e;
+	}
+
 	public void Dispose()
 	{
 		EngineHost.Reset();

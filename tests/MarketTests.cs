@@ -9,14 +9,10 @@ using Xunit;
 
 // The market's shops, the gem store and the ads, played from the start; the store and the ad networks pay or show only
 // when a test says so, and purchases are reported to the server's stand-in.
-public class MarketTests : GameTest, IDisposable
+public class MarketTests : ServerTests, IDisposable
 {
-	readonly GameServer server = new GameServer();
-
 	public MarketTests()
 	{
-		server.Start();
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", server.Url);
 		Singleton<GameManager>.Instance.init();
 		UserPref.setLanguage(Const.Language.English);
 		// A fresh session (no ad shown yet), and a game played past the tutorials and saved once.
@@ -29,8 +25,6 @@ public class MarketTests : GameTest, IDisposable
 	public new void Dispose()
 	{
 		Chartboost.SetAdsAvailableForTest(false);
-		Environment.SetEnvironmentVariable("GAME_SERVER_URL", null);
-		server.Stop();
 		base.Dispose();
 	}
 
@@ -70,17 +64,6 @@ public class MarketTests : GameTest, IDisposable
 		return GameData.instance.getGem();
 	}
 
-	static JsonData send(Action<ConnManager.SendRequestCallback> request)
-	{
-		bool done = false;
-		JsonData result = null;
-		request((r, c, data) => { done = true; result = data; });
-		while (!done) {
-			EngineHost.Step();
-		}
-		return result;
-	}
-
 	[Fact]
 	public void PaidGemPackAndFullVersionAreCreditedRecordedReportedAndSaved()
 	{
@@ -106,7 +89,7 @@ public class MarketTests : GameTest, IDisposable
 
 		List<IAPTransaction> records = PersistentData.load(true).getTransactions();
 		Assert.Equal(new[] { "com.example.shop.gem_1", "com.example.shop.full_version" }, records.ConvertAll(t => t.productId));
-		JsonData reported = send(cb => ConnManager.Instance.retrievePWTransaction("buyer", cb));
+		JsonData reported = send(cb => ConnManager.Instance.retrievePWTransaction("buyer", cb)).Item3;
 		Assert.Equal(2, reported.Count);
 		Assert.Equal(records[1].guid, (string)reported[1]["guid"]);
 		GameData saved = GameData.load(null, true);

@@ -32,13 +32,7 @@ public class ShopManagementTests : GameTest
 
 	static Equipment place(Equipment.Type type, bool bStashed = false)
 	{
-		Equipment e = Equipment.getInstance(type);
-		if (e.isRack()) {
-			Rack r = new Rack();
-			r.parseJSON(e.toJSON());
-			r.init();
-			e = r;
-		}
+		Equipment e = furniture(type);
 		e.bStashed = bStashed;
 		// each piece stands apart, clear of the shopkeeper's reach
 		e.x = 150 * data.getEquipments().Count;

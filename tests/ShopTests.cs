@@ -34,13 +34,7 @@ public class ShopTests : GameTest
 	// Furniture at x on the row the player stands by (customers stand at most 2.4 to either side).
 	static void place(GameData d, Equipment.Type type, float x)
 	{
-		Equipment e = Equipment.getInstance(type);
-		if (e.isRack()) {
-			Rack rk = new Rack();
-			rk.parseJSON(e.toJSON());
-			rk.init();
-			e = rk;
-		}
+		Equipment e = furniture(type);
 		e.x = x;
 		e.y = 50f;
 		d.addEquipment(e);
