@@ -122,6 +122,9 @@ public class MainScene : MyScene
 	public void resetText()
 	{
 		initText();
+		foreach (MyDialog dialog in GetComponentsInChildren<MyDialog>(true)) {
+			dialog.resetText();
+		}
 		updateUserPanel();
 		updatePlayButton();
 	}

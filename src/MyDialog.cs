@@ -94,6 +94,13 @@ public class MyDialog : MonoBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// Writes the texts again in the current language (after a language change).
+	/// </summary>
+	public void resetText() {
+		initText();
+	}
+
 	public virtual bool show(AnimationMode mode = AnimationMode.Slide, bool bPlaySoundEffect = true) {
 		return show((Vector2)transform.localScale, mode, bPlaySoundEffect);
 	}

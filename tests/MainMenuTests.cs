@@ -63,5 +63,22 @@ public class MainMenuTests : GameTest
 		Assert.Equal("MainScene", SceneManager.GetActiveScene().name);
 		Assert.Equal("語言", textOf("btnLanguage/Text"));
 		Assert.False(MainScene.instance.languageDlg.isVisible());
+		// The dialogs that the menu had already started read the new locale too.
+		Assert.Equal("關閉", MainScene.instance.confirmDlg.btnClose.transform.Find("Text").GetComponent<Text>().text);
+		Assert.True(EngineHost.Call("MainScene", "doLanguage"));
+		EngineHost.Wait(0.5f);
+		Assert.Equal("語言", textOf("languageDlg/lblTitle"));
+	}
+
+	[Fact]
+	public void BothChineseTablesHoldEveryEnglishText()
+	{
+		string english = Resources.Load<TextAsset>("Locales/en-US").text;
+		foreach (Const.Language language in new[] { Const.Language.TraditionalChinese, Const.Language.SimpleChinese }) {
+			UserPref.setLanguage(language);
+			foreach (System.Text.Json.JsonProperty entry in System.Text.Json.JsonDocument.Parse(english).RootElement.EnumerateObject()) {
+				Assert.NotEqual(entry.Name, Utils.getString(entry.Name));
+			}
+		}
 	}
 }
