@@ -153,10 +153,10 @@ public class EquipmentListDialog : MyDialog
 		}
 
 		// Racks must be built as Rack, the same way GameData loads them.
-		Equipment eq = proto;
+		Equipment eq = proto.copy();
 		if (proto.isRack()) {
 			Rack rk = new Rack();
-			rk.parseJSON(proto.toJSON());
+			rk.parseJSON(eq.toJSON());
 			rk.init();
 			eq = rk;
 		}

@@ -676,9 +676,9 @@ public class MarketScene : MyScene
 	public override void doBack()
 	{
 		if (bTutorialEnabled) {
-			// Leaving during the tutorial is allowed only once the pub tools step is done, and
-			// that state is saved as GoBack first.
-			if (tutorial.state != (int) Tutorial.State.PubToolsDone) {
+			// Leaving during the tutorial is allowed only once the pub tools step is done (its
+			// line may already be tapped away to GoBack), and that state is saved as GoBack first.
+			if (tutorial.state != (int) Tutorial.State.PubToolsDone && tutorial.state != (int) Tutorial.State.GoBack) {
 				showDisableUIMsg();
 				return;
 			}

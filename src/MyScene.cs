@@ -533,6 +533,9 @@ public class MyScene : MonoBehaviour {
 			return false;
 		}
 		bPaused = false;
+		// A real resume takes the "Paused" label down and gives the pause button back.
+		updatePauseLabel(false);
+		updatePauseButton();
 		return true;
 	}
 

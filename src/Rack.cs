@@ -100,6 +100,14 @@ public class Rack : Equipment {
         items.Clear();
     }
 
+    /// <summary>
+    /// A rack put back in the stash keeps no items.
+    /// </summary>
+    public override void reset() {
+        base.reset();
+        clearItems();
+    }
+
     public void makeAllItemsAppeared() {
         foreach (Item it in items) {
             it.bDisappear = false;

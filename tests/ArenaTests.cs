@@ -225,6 +225,17 @@ public class ArenaTests : ServerTests
 	}
 
 	[Fact]
+	public void TheOwnRowShowsBelowTheTopThree()
+	{
+		foreach (string uid in new[] { "rival1", "rival2", "rival3", "hero1" }) {
+			registeredPlayer(uid);
+		}
+		Assert.True(EngineHost.Call("ArenaScene", "doShowRanking"));
+		EngineHost.Wait(3);
+		Assert.Equal(new[] { "4", "hero1" }, new[] { text("Data 3/Ranking Panel/Text"), text("Data 3/Name") });
+	}
+
+	[Fact]
 	public void RankingRewardIsClaimedOnce()
 	{
 		registeredPlayer("hero1");

@@ -82,6 +82,10 @@ public class ShopManagementTests : GameTest
 		call("MyConfirmDialog", "doOkay");
 		Assert.True(data.getEquipments(Equipment.Type.Decomposer)[0].bStashed);
 		Assert.Equal(100000 - 1500, data.playerData.money);
+		// a second one is a piece of its own
+		pick("eqListDlg/displayPanel/Equipment Block[12]", "EquipmentListDialog", "doBuy");
+		call("MyConfirmDialog", "doOkay");
+		Assert.NotEqual(data.getEquipments(Equipment.Type.Decomposer)[0].guid, data.getEquipments(Equipment.Type.Decomposer)[1].guid);
 
 		// jobs 23 and 31: the operating table (and its face redrawing) is refused while unpaid
 		pick("eqListDlg/displayPanel/Equipment Block[22]", "EquipmentListDialog", "doBuy");
@@ -97,7 +101,7 @@ public class ShopManagementTests : GameTest
 	[Fact]
 	public void EditModeMovesFurnitureBetweenStashAndFloor()
 	{
-		openShop(d => { place(Equipment.Type.Decomposer, true); place(Equipment.Type.Repairer, true); });
+		openShop(d => { place(Equipment.Type.Decomposer, true); place(Equipment.Type.Repairer, true); rackWithSwords(2); });
 		call("GameScene", "doSwitchEditMode");
 		EngineHost.Wait(1);
 		Assert.True(EngineHost.Drag("decomposer(Clone)", "gridArea/Grid(Clone)[125]"));
@@ -106,7 +110,12 @@ public class ShopManagementTests : GameTest
 		Assert.True(EngineHost.Drag("decomposer(Clone)", "0,50"));
 		EngineHost.Wait(1);
 		Assert.True(data.getEquipments(Equipment.Type.Decomposer)[0].bStashed);
-		Assert.Equal(Equipment.Type.Decomposer, data.getEquipments()[1].type);
+		Assert.Equal(Equipment.Type.Decomposer, data.getEquipments()[2].type);
+		// a stocked rack put away drops its swords and keeps none
+		Assert.True(EngineHost.Drag("weapon_rack(Clone)", "0,50"));
+		EngineHost.Wait(1);
+		Assert.Empty(((Rack)data.getEquipments(Equipment.Type.WeaponRack)[0]).getItems());
+		Assert.Equal(2, data.getLostItems().Count);
 	}
 
 	[Fact]
@@ -146,7 +155,7 @@ public class ShopManagementTests : GameTest
 		Assert.Single(rack.getItems());
 		Assert.Single(data.getStashItems());
 		call("ItemListDialog", "doAutoArrangeIntoStash");
-		Assert.Empty(rack.getItems());
+		Assert.Empty(((Rack)data.getEquipments(Equipment.Type.WeaponRack)[0]).getItems());
 		Assert.Equal(2, data.getStashItems().Count);
 	}
 
@@ -203,7 +212,7 @@ public class ShopManagementTests : GameTest
 		call("TransformDialog", "doTransform");
 		call("GameScene", "doSwitchPause");
 		EngineHost.Wait(7);
-		Assert.Empty(rack.getItems());
+		Assert.Empty(((Rack)data.getEquipments(Equipment.Type.WeaponRack)[0]).getItems());
 		Assert.True(Assert.Single(data.getLostItems()).bTransformed);
 	}
 
@@ -309,6 +318,13 @@ public class ShopManagementTests : GameTest
 		call("SkillTreeDialog", "doLearn");
 		Assert.Equal("Not enough skill points.", alertText());
 		Assert.Equal(0, data.getSkillLevel(PlayerSkill.Type.Speecher));
+		// closing the tree resumes the shop, without the "Paused" label
+		call("MyAlertDialog", "doOkay");
+		call("SkillTreeDialog", "doClose");
+		EngineHost.Wait(1);
+		Assert.False(scene.isPaused());
+		Assert.Null(EngineHost.FindActive("lblPaused"));
+		Assert.True(scene.btnPause.GetComponent<UnityEngine.UI.Button>().interactable);
 	}
 
 	[Fact]

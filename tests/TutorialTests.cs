@@ -109,6 +109,30 @@ public class TutorialTests : GameTest
 	}
 
 	[Fact]
+	public void TheMarketStepLeadsBackToTheShopOnceItsLastLineIsTapped()
+	{
+		saveGame(40);
+		playFromMenu();
+		Assert.True(EngineHost.Call("GameScene", "doMarket"));
+		EngineHost.Wait(5);
+		next();
+		Assert.True(EngineHost.Tap("tavern/area"));
+		EngineHost.Wait(3);
+		next(2);
+		Assert.True(EngineHost.Tap("tavernDlg/displayPanel/Monster Block"));
+		Assert.True(EngineHost.Call("TavernDialog", "doInvite"));
+		EngineHost.Wait(1);
+		Assert.True(EngineHost.Call("MyConfirmDialog", "doOkay"));
+		EngineHost.Wait(5);
+		Assert.Equal((int)Tutorial.State.PubToolsDone, MarketScene.instance.tutorial.state);
+		next();
+		Assert.True(EngineHost.Call("MarketScene", "doBack"));
+		EngineHost.Wait(5);
+		Assert.Equal("GameScene", scene());
+		Assert.Equal(57, GameScene.instance.tutorial.state);
+	}
+
+	[Fact]
 	public void TheMarketCheckpointResumesInTheShopAndGoesOn()
 	{
 		saveGame((int)Tutorial.State.GoBack);

@@ -203,10 +203,11 @@ namespace UnityEngine
 		// The component that code asks a placeholder object for, added on the spot: one of an outside library
 		// (engine or plug-in, in a namespace; the SpriteMask plug-in sits in the global namespace), or a game class
 		// (global namespace) when asked of the object itself, as the scene object would carry it (frontWalls,
-		// shop furniture with MyObject...).
+		// shop furniture with MyObject...). As in Unity, an engine base type (Component, Behaviour, MonoBehaviour)
+		// finds only what the object already carries.
 		internal static Component Supply(GameObject go, Type type, bool asked)
 		{
-			if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type) || (!asked && !Outside(type))) {
+			if (!typeof(Component).IsAssignableFrom(type) || typeof(Transform).IsAssignableFrom(type) || (!asked && !Outside(type)) || type == typeof(Component) || type == typeof(Behaviour) || type == typeof(MonoBehaviour)) {
 				return null;
 			}
 			Type concrete = PickConcrete(type, go.name);
