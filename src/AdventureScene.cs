@@ -83,6 +83,8 @@ public class AdventureScene : MyScene
 	private MonsterSprite bribeTaker;
 	private bool bShowingResult;
 	private bool bReadyToLeave;
+	// Waves survived on a village-attack quest.
+	private int villageWave;
 
 	private float natureElapsedTime;
 	private float totemElapsedTime;
@@ -670,9 +672,25 @@ public class AdventureScene : MyScene
 		}
 	}
 
+	/// <summary>
+	/// A quest is won when the land's enemies are down: a loot quest's carriage opens; on a village
+	/// attack each wave survived is recorded and the next wave of the land's enemies comes.
+	/// </summary>
 	private void onMonsterDead(MonsterSprite ms)
 	{
 		showMonsterInfoPanel();
+
+		if (ms.bEnemy && land.bFromQuest && isAllEnemiesDead()) {
+			if (land.quest.type == Quest.Type.Loot) {
+				OpenableObject carriage = openableObjs.Find(obj => obj is Carriage);
+				if (carriage != null) {
+					carriage.open();
+				}
+			} else if (land.quest.type == Quest.Type.Attack_Village) {
+				GameData.instance.setMaxVillageWave(++villageWave);
+				createEnemies();
+			}
+		}
 	}
 
 	/// <summary>

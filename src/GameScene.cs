@@ -1075,9 +1075,9 @@ public class GameScene : MyScene
                 ms.initSortingOrder();
                 ms.showSign();
 
-                // A thief that was leaving when the state was saved comes back already in thief
-                // mode.
-                if (data.isThief() && data.status == Monster.Status.Leaving)
+                // A thief that still carried its stolen item when the state was saved comes back
+                // already in thief mode.
+                if (data.isThief() && data.stolenItem != null)
                     ms.becomeThief();
 
                 ms.onArriveCB = this.onMonsterArrived;

@@ -95,11 +95,11 @@ public class MapScene : MyScene
 	#region lands
 
 	/// <summary>
-	/// Land 1 is always open; clearing a land opens the next, up to unlockedLandIndex.
+	/// Land 1 is always open; clearing a land opens the next, up to the last land opened.
 	/// </summary>
 	private void createLandSprites()
 	{
-		int lastIndex = Mathf.Clamp(GameData.instance.unlockedLandIndex, 1, MAX_LAND_INDEX);
+		int lastIndex = getLastLandIndex();
 		for (int idx = 1; idx <= lastIndex; idx++) {
 			GameData.instance.addUnlockedLandIndex(idx);
 
@@ -123,6 +123,19 @@ public class MapScene : MyScene
 			myobj.custValue = idx;
 			myobj.onClickCB = onClickLand;
 		}
+	}
+
+	/// <summary>
+	/// Clearing an earlier land again sets unlockedLandIndex back to the land after it; the lands
+	/// opened before stay in the unlocked list.
+	/// </summary>
+	private int getLastLandIndex()
+	{
+		int lastIndex = GameData.instance.unlockedLandIndex;
+		foreach (int idx in GameData.instance.getUnlockedLandIndexs()) {
+			lastIndex = Mathf.Max(lastIndex, idx);
+		}
+		return Mathf.Clamp(lastIndex, 1, MAX_LAND_INDEX);
 	}
 
 	/// <summary>
@@ -171,7 +184,7 @@ public class MapScene : MyScene
 	/// </summary>
 	private void createQuests()
 	{
-		int lastIndex = Mathf.Clamp(GameData.instance.unlockedLandIndex, 1, MAX_LAND_INDEX);
+		int lastIndex = getLastLandIndex();
 		int count = GameData.instance.getNewQuestCount();
 		for (int i = 0; i < count; i++) {
 			Quest q = new Quest();

@@ -259,6 +259,64 @@ public class AdventureTests : GameTest
 		Assert.NotEmpty(world.enemyTypes);
 	}
 
+	// Each enemy of the land still standing falls to a blow of the player's.
+	static void StrikeDownEnemies()
+	{
+		AdventureScene a = AdventureScene.instance;
+		foreach (MonsterSprite ms in a.getEnemies().Where(ms => ms != null && ms.isAlive()).ToList()) {
+			ms.hurt(ms.dataobj.hp, 0, a.player);
+		}
+		EngineHost.Wait(2);
+	}
+
+	[Fact]
+	public void ClearingAnEarlierLandAgainKeepsTheLaterLandsOnTheMap()
+	{
+		GameData g = StartAtShop(d => d.unlockedLandIndex = 3);
+		OpenLand("Land 1");
+		PickCompanions(2);
+		Depart();
+		StrikeDownEnemies();
+		WalkTo("exitArea", () => EngineHost.FindActive("confirmDlg") != null);
+		Assert.True(EngineHost.Call("MyConfirmDialog", "doOkay"));
+		EngineHost.Wait(5);
+		Assert.Equal(2, g.unlockedLandIndex);
+		Assert.True(EngineHost.Call("AdventureScene", "doLeave"));
+		EngineHost.Wait(3);
+		Assert.True(EngineHost.Call("GameScene", "doMap"));
+		EngineHost.Wait(3);
+		Assert.NotNull(EngineHost.FindActive("Land 3"));
+	}
+
+	[Fact]
+	public void ALootQuestsCarriageOpensWhenTheLandsEnemiesAreDown()
+	{
+		StartAtShop(d => d.addQuest(new Quest { type = Quest.Type.Loot, landIndex = 1 }));
+		OpenLand("Quest 1");
+		Depart();
+		ItemMaterial[] load = EngineHost.FindActive("Carriage").GetComponentsInChildren<ItemMaterial>(true);
+		Assert.NotEmpty(load);
+		StrikeDownEnemies();
+
+		Assert.Null(EngineHost.FindActive("Carriage"));
+		Assert.All(load, mat => Assert.Equal(AdventureScene.instance.getObjectLayer(), mat.transform.parent));
+	}
+
+	[Fact]
+	public void EachVillageWaveSurvivedBringsTheNextAndIsRecorded()
+	{
+		GameData g = StartAtShop(d => d.addQuest(new Quest { type = Quest.Type.Attack_Village, landIndex = 1 }));
+		OpenLand("Quest 1");
+		Depart();
+		for (int wave = 1; wave <= 2; wave++) {
+			StrikeDownEnemies();
+			Assert.Equal(wave, g.getMaxVillageWave());
+			Assert.False(AdventureScene.instance.isAllEnemiesDead());
+		}
+		LeaveEarly();
+		Assert.Equal("GameScene", SceneManager.GetActiveScene().name);
+	}
+
 	[Fact]
 	public void AfterTheFinalBossTheShopTellsTheFinalStory()
 	{

@@ -367,6 +367,22 @@ public class ShopTests : GameTest
 	}
 
 	[Fact]
+	public void ThiefThatStoleNothingComesBackIntoTheShopAsNoThief()
+	{
+		// a passer-by that rolled Thief and walked off without stealing, as the shop takes it back from a scene
+		// change, with the thief tip not seen yet
+		Monster passer = null;
+		openShop(g => {
+			g.tutorialState = Tutorial.FINISH_STATE;
+			g.increaseTipCount(Tutorial.getTipKey(Tutorial.CLOSE_SHOP_TUTORIAL_STATE), 99);
+			passer = guest(Monster.Status.Leaving, -1f);
+			passer.customerType = Monster.CustomerType.Thief;
+		});
+		Assert.False(sprite(passer).isThiefIconExist());
+		Assert.False(GameScene.instance.tutorial.isThiefTutorial());
+	}
+
+	[Fact]
 	public void AdBoardRunsOnePromotionAtATimeAndBringsWavesOfCustomers()
 	{
 		GameData d = openShop(g => {
