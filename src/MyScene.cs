@@ -571,9 +571,7 @@ public class MyScene : MonoBehaviour {
 	/// </summary>
 	public virtual void doSwitchPause() {
 		if (bPaused) {
-			if (resume(true)) {
-				updatePauseLabel(false);
-			}
+			resume(true);
 		} else {
 			if (pause()) {
 				updatePauseLabel(true);

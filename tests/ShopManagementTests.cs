@@ -155,7 +155,7 @@ public class ShopManagementTests : GameTest
 		Assert.Single(rack.getItems());
 		Assert.Single(data.getStashItems());
 		call("ItemListDialog", "doAutoArrangeIntoStash");
-		Assert.Empty(((Rack)data.getEquipments(Equipment.Type.WeaponRack)[0]).getItems());
+		Assert.Empty(rack.getItems());
 		Assert.Equal(2, data.getStashItems().Count);
 	}
 
@@ -212,7 +212,7 @@ public class ShopManagementTests : GameTest
 		call("TransformDialog", "doTransform");
 		call("GameScene", "doSwitchPause");
 		EngineHost.Wait(7);
-		Assert.Empty(((Rack)data.getEquipments(Equipment.Type.WeaponRack)[0]).getItems());
+		Assert.Empty(rack.getItems());
 		Assert.True(Assert.Single(data.getLostItems()).bTransformed);
 	}
 
