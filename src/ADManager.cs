@@ -38,7 +38,7 @@ public class ADManager : Singleton<ADManager> {
             bInitialized = true;
 
             if (Advertisement.isSupported) {
-                Advertisement.Initialize(UNITY_ID_ANDROID, TESTING_DISABLE_UNITY_AD);
+                Advertisement.Initialize(Application.platform == RuntimePlatform.IPhonePlayer ? UNITY_ID_IOS : UNITY_ID_ANDROID, TESTING_DISABLE_UNITY_AD);
             }
 
             CBListenEvents();
