@@ -215,7 +215,8 @@ public class AdventureResultDialog : MyDialog
             }
 
             // Update data
-            GameData.instance.playerData.increaseMoney(earnedMoney);
+            if (bOnlyCollected == false)
+                GameData.instance.playerData.increaseMoney(earnedMoney);
         }
 
         // Create gem panel
@@ -237,7 +238,8 @@ public class AdventureResultDialog : MyDialog
             }
 
             // Update data
-            GameData.instance.increaseGem(earnedGems);
+            if (bOnlyCollected == false)
+                GameData.instance.increaseGem(earnedGems);
         }
 
         // Create material panel
@@ -263,7 +265,8 @@ public class AdventureResultDialog : MyDialog
             }
 
             // Update data
-            GameData.instance.increaseMaterial(type, num);
+            if (bOnlyCollected == false)
+                GameData.instance.increaseMaterial(type, num);
         }
 
 		// Create item panel
@@ -286,7 +289,8 @@ public class AdventureResultDialog : MyDialog
             }                
 
             // Update data
-            addShopItem(item);
+            if (bOnlyCollected == false)
+                addShopItem(item);
         }
 
         // Create recipe panel
@@ -309,6 +313,7 @@ public class AdventureResultDialog : MyDialog
             }
 
             // Update data
+            if (bOnlyCollected == false)
             foreach (Recipe recipe in recipeList)
             {
                 recipe.process ();
