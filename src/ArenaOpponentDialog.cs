@@ -14,6 +14,7 @@ public class ArenaOpponentDialog : MyDialog {
     public GameObject monsterTemplateBlock;
     List<Challenge> dataList;
     int currIndex;
+    float rowsHeight;
     Challenge.Category category;
     /// <summary>
     /// Templates are hidden here so they stay out of the layout and only their clones are shown.
@@ -45,6 +46,7 @@ public class ArenaOpponentDialog : MyDialog {
             category = aCategory;
             Utils.removeAllChildren(displayPanel);
             currIndex = 0;
+            rowsHeight = 0;
             RectTransform prt = gameObject.GetComponent<RectTransform>();
             // The v88 format leaves a smaller bottom margin than other formats, giving the dialog
             // more height.
@@ -76,8 +78,8 @@ public class ArenaOpponentDialog : MyDialog {
         RectTransform cprt = displayPanel.GetComponent<RectTransform>();
         float gap = 10;
         float height = 0;
-        // height is local to each coroutine run, so in the final run (the else branch) it is still
-        // 0. The content height then comes out as (total - 1) * gap, for example 3 rows give 20.
+        // height is local to each coroutine run, so the final run (the else branch) uses the
+        // rowsHeight field, which sums the heights of all rows built so far.
         if (currIndex < dataList.Count) {
             Challenge data = dataList[currIndex];
             height = createBlock(currIndex, data, gap);
@@ -86,7 +88,7 @@ public class ArenaOpponentDialog : MyDialog {
             StartCoroutine(showNextData());
         } else {
             int total = dataList.Count;
-            float totalHeight = total * height + (total - 1) * gap;
+            float totalHeight = rowsHeight + (total - 1) * gap;
             cprt.sizeDelta = new Vector2(cprt.sizeDelta.x, totalHeight);
         }
     }
@@ -114,7 +116,8 @@ public class ArenaOpponentDialog : MyDialog {
         // vertical stacking.
         float width = tmpSize.y;
         float x = 0;
-        float y = index * -(width + gap);
+        float y = -(rowsHeight + index * gap);
+        rowsHeight += width;
         tmpObj.transform.localPosition = new Vector2(x, y);
         tmpObj.SetActive(true);
 
