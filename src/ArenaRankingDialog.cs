@@ -431,7 +431,7 @@ public class ArenaRankingDialog : MyDialog {
                             // jumps to the page holding the player, for example rank 37 gives page
                             // 3.
                             if (uid != null && cnt == 0) {
-                                page = rd.ranking / 10;
+                                page = (rd.ranking - 1) / 10;
                             }
 
                             // Existing entries are replaced, so a refetch overwrites stale cached
@@ -457,14 +457,24 @@ public class ArenaRankingDialog : MyDialog {
                         }
                     } else {
                         logWarning("no data!");
+                        if (!bSearch && page > 0) {
+                            page--;
+                            TempData.instance.maxArenaRankPage = page;
+                        }
+                        updateDisplay();
                     }
                 } else {
                     logWarning("retrieve data failed! respCode: " + respCode);
-                    // Response code 3 is the one case that alerts with "no data"; other failures
-                    // are only logged.
+                    // Response code 3 is the one case that alerts with "no data" and, like an
+                    // empty answer, goes back to the last page; the page is redrawn either way.
                     if (respCode == 3) {
                         scene.alert("S_NO_DATA");
+                        if (!bSearch && page > 0) {
+                            page--;
+                            TempData.instance.maxArenaRankPage = page;
+                        }
                     }
+                    updateDisplay();
                 }
             });
         } else {

@@ -236,6 +236,27 @@ public class ArenaTests : ServerTests
 	}
 
 	[Fact]
+	public void AFailedRankingPageStillLetsThePlayerPageBack()
+	{
+		registeredPlayer("hero1");
+		Assert.True(EngineHost.Call("ArenaScene", "doShowRanking"));
+		EngineHost.Wait(3);
+		// Switching the category there and back opens paging again.
+		Assert.True(EngineHost.Call("ArenaRankingDialog", "doSwitchCategory"));
+		EngineHost.Wait(2);
+		Assert.True(EngineHost.Call("MyAlertDialog", "doOkay"));
+		Assert.True(EngineHost.Call("ArenaRankingDialog", "doSwitchCategory"));
+		EngineHost.Wait(2);
+		server.Stop();
+		Assert.True(EngineHost.Call("ArenaRankingDialog", "doNextPage"));
+		EngineHost.Wait(3);
+		Assert.True(ArenaScene.instance.rankingDlg.btnPrevPage.GetComponent<Button>().interactable);
+		Assert.True(EngineHost.Call("ArenaRankingDialog", "doPrevPage"));
+		EngineHost.Wait(2);
+		Assert.Equal("hero1", text("Data 0/Name"));
+	}
+
+	[Fact]
 	public void RankingRewardIsClaimedOnce()
 	{
 		registeredPlayer("hero1");
