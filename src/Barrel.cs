@@ -95,7 +95,7 @@ public class Barrel : OpenableObject {
 	{
 		// The explosion side effects only happen when the base class reports a successful first
 		// open.
-		if (base.open ()) {
+		if (base.open (bAutoDestroy)) {
             SoundManager.play("wood_debris");
 
             if (this.GetComponent<Animator>() != null) {
