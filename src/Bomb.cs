@@ -45,8 +45,8 @@ public class Bomb : MyObject {
             
             Bomb comp = duplicatedObj.GetComponent<Bomb>();
             comp.scene = AdventureScene.instance;
-            // The same sizeFactor also scales the damage, but only through the public field, which
-            // this method never sets.
+            // The same sizeFactor also scales the damage, through the public field set here.
+            comp.sizeFactor = sizeFactor;
             comp.transform.localScale = new Vector2(sizeFactor, sizeFactor);
             comp.transform.SetParent(comp.scene.getObjectLayer());
             comp.transform.position = startPos;
