@@ -295,10 +295,11 @@ abstract public class Building : MyObject {
                 }
             }
 
-            // If one kind falls short the search stops and nothing is deducted, but entries
-            // already recorded stay in consumedMatDic.
+            // If one kind falls short the search stops, nothing is deducted and entries
+            // already recorded are cleared from consumedMatDic.
             if (reqCount > 0) {
                 ret						= false;
+                consumedMatDic.Clear();
                 break;
             }
         }
