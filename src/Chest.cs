@@ -198,9 +198,8 @@ public class Chest : OpenableObject {
     }
     //----------------
     override public bool open(bool bAutoDestroy = true) {
-        // base.open() is called without bAutoDestroy, so its default applies whatever the caller
-        // passed.
-        if (base.open()) {
+        // base.open() receives bAutoDestroy as the caller passed it.
+        if (base.open(bAutoDestroy)) {
             SoundManager.play("open_chest");
             
             if (GetComponent<Animator>() != null) {
