@@ -83,6 +83,8 @@ public class DrawBoardDialog : MyDialog
 		base.Update();
 		if (Input.GetButtonDown("Fire1")) {
 			bMouseDown = true;
+			lastDrawX = int.MinValue;
+			lastDrawY = int.MinValue;
 		} else if (Input.GetButtonUp("Fire1")) {
 			bMouseDown = false;
 		}
@@ -93,10 +95,10 @@ public class DrawBoardDialog : MyDialog
 			OnDrop();
 		}
 
-		// A two-finger touch starts panning. Once all touches lift, panning ends.
+		// A two-finger touch starts panning. Once all touches lift and the right button is up, panning ends.
 		if (Input.touchCount == 2) {
 			OnDrag();
-		} else if (Input.touchCount == 0) {
+		} else if (Input.touchCount == 0 && !Input.GetButton("Fire2")) {
 			OnDrop();
 		}
 
