@@ -25,9 +25,9 @@ public class ExitArea : TriggerableObject
 		if (TempData.instance.currLand != null)
 		{
 			int landIdx = TempData.instance.currLand.index;
-			// The next land unlocks only for an index above 0 with every enemy dead; currLand is
-			// cleared either way.
-			if (landIdx > 0 && adventureScene.isAllEnemiesDead())
+			// The next land unlocks only for an index above 0 with every enemy dead, and never lowers the
+			// unlocked index; currLand is cleared either way.
+			if (landIdx > 0 && adventureScene.isAllEnemiesDead() && landIdx+1 > GameData.instance.unlockedLandIndex)
 			{
 				GameData.instance.unlockedLandIndex = landIdx+1;
 				MyObject.log("unlock next territory: " + (landIdx+1));

@@ -126,8 +126,8 @@ public class MapScene : MyScene
 	}
 
 	/// <summary>
-	/// Clearing an earlier land again sets unlockedLandIndex back to the land after it; the lands
-	/// opened before stay in the unlocked list.
+	/// A save may hold an unlockedLandIndex that clearing an earlier land again once set back; the
+	/// lands opened before stay in the unlocked list, so the highest of both counts.
 	/// </summary>
 	private int getLastLandIndex()
 	{

@@ -280,7 +280,7 @@ public class AdventureTests : GameTest
 		WalkTo("exitArea", () => EngineHost.FindActive("confirmDlg") != null);
 		Assert.True(EngineHost.Call("MyConfirmDialog", "doOkay"));
 		EngineHost.Wait(5);
-		Assert.Equal(2, g.unlockedLandIndex);
+		Assert.Equal(3, g.unlockedLandIndex);
 		Assert.True(EngineHost.Call("AdventureScene", "doLeave"));
 		EngineHost.Wait(3);
 		Assert.True(EngineHost.Call("GameScene", "doMap"));
