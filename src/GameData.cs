@@ -1438,9 +1438,11 @@ public class GameData : MyJsonObject
                     size /= 1024;
                     string content = Utils.readFile(filePath);
                     content = AES.Decrypt(content, "SAVE_DATA_ENCRYPTION_KEY");
-                    // load returns instance whatever this parse reports. After a failed parse,
-                    // that is the partly filled object set by parseJsonData.
-                    GameData.parseJsonString(content);
+                    // A failed parse leaves no game in memory (load returns null) instead
+                    // of the partly filled object set by parseJsonData.
+                    if (!GameData.parseJsonString(content)) {
+                        GameData.instance = null;
+                    }
                 } else {
                     Utils.logWarning("cannot find the game data file!");
                     GameData.reset();

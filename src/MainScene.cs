@@ -329,6 +329,10 @@ public class MainScene : MyScene
 	/// </summary>
 	public void createPlayer()
 	{
+		// A save that could not be read leaves no game, and no hero, in memory.
+		if (GameData.instance == null) {
+			return;
+		}
 		createPlayer(PLAYER_START_POS + PARA_OFFSET_POS);
 		player.onArriveCB = OnPlayerArrived;
 		player.activate();

@@ -51,4 +51,16 @@ public class SaveTests : GameTest
 
 		Assert.True(loaded == null || loaded.playerData.money != 99999);
 	}
+
+	[Fact]
+	public void SaveMissingAPartLoadsAsNoGame()
+	{
+		Assert.True(GameData.save());
+		string file = GameData.getLatestFile().FullName;
+		string content = GameData.getJsonString().Replace("\"weaponMaker\"", "\"maker\"");
+		File.WriteAllText(file, Common.Cryptography.AES.Encrypt(content, "SAVE_DATA_ENCRYPTION_KEY"));
+		GameData.instance = null;
+
+		Assert.Null(GameData.load());
+	}
 }
