@@ -1238,10 +1238,10 @@ public class ItemAttr : MyJsonObject
 		try
 		{
 			this.type = (ItemAttr.Type)obj["type"].AsInt;
-			// factor is read back as an integer while toJSON writes it as a double, so a saved
-			// factor of 1.5 loads as 1. value is read from its own field and not recomputed, so
+			// factor is read back with its fractional part, matching the double that toJSON
+			// writes. value is read from its own field and not recomputed, so
 			// the loaded value and factor can disagree until calculateValue() runs.
-			this.factor = obj["factor"].AsInt;
+			this.factor = obj["factor"].AsFloat;
 			this.value = obj["value"].AsInt;
 			return true;
 		}
