@@ -421,6 +421,10 @@ public class ItemListDialog : MyDialog {
 			}
 			else {
 				logWarning("cannot get sprite! spriteName: " + spriteName);
+				remainDatas.RemoveAt(0);
+				yield return new WaitForSeconds (0f);
+				
+				StartCoroutine (showNextData());
 			}
 		}
 		else {
