@@ -74,6 +74,7 @@ public class MagicSystem : MonoBehaviour
 						animObj.transform.DOMove(toPos, effectTime).SetEase(Ease.Linear).OnComplete(() => {
 							Bullet myBullet = animObj.GetComponent<Bullet>();
 							MonsterSprite target2 = myBullet.target;
+							if (Utils.isObjValid(target2) && target2.isAlive()) {
 
 							int resist = Monster.calculatePhysicalResist(target2.dataobj.getActualAC());
 							float resistFactor = Monster.getResistFactor(resist);
@@ -85,6 +86,7 @@ public class MagicSystem : MonoBehaviour
 							// 0.5 × 1.2 × 0.8 × 1.0 = 19.2, which rounds to 19.
 							int dmg = Mathf.RoundToInt((float)intePts * factor * resistFactor * extraEffectFactor);
 							target2.hurt(dmg, 0, caster, false, false);
+							}
 							
 							Destroy(animObj, 0.1f);
 						});
