@@ -2382,7 +2382,7 @@ public class Monster : MyJsonObject
 	// 拿掉防具
 	public void removeArmor(Armor.Type type)
 	{
-		this.setArmor (type, null);
+		this.armors.Remove (type);
 	}
 
 	// 清除防具
