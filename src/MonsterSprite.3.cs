@@ -1033,7 +1033,7 @@ public partial class MonsterSprite : MyObject {
 		} else if (dataobj.status == Monster.Status.Shopping) {
 			// continue to shop.
 			if (chance(CONTINUE_SHOPPING_CHANCE)) {
-			} else if (dataobj.chosenItems.Count >= 0) {
+			} else if (dataobj.chosenItems.Count > 0) {
 				dataobj.status = Monster.Status.CheckOut;
 			} else {
 				dataobj.status = Monster.Status.Leaving;
