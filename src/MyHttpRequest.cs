@@ -109,7 +109,7 @@ public class MyHttpRequest
 
 			Dictionary<String, String> postHeader = new Dictionary<String, String>();
 			postHeader.Add("Content-Type", "text/json");
-			postHeader.Add("Content-Length", postData.Length.ToString());
+			postHeader.Add("Content-Length", encoding.GetByteCount(postData).ToString());
 
 			request = new WWW(url, encoding.GetBytes(postData), postHeader);
 		} else {
