@@ -14,6 +14,7 @@ public class MyInputField : InputField
 	/// </summary>
 	public override void OnDeselect(UnityEngine.EventSystems.BaseEventData eventData)
 	{
+		base.OnDeselect (eventData);
 		log ("deselected..."+ this);
 		if (deselectCB != null) {
 			deselectCB (this);
