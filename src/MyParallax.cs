@@ -69,8 +69,8 @@ public class MyParallax : MonoBehaviour
 
             pos = transform.position;
             obj_size = getSize();
-            total_half_width = obj_size.x / 2.0f + marginX + offset.x;
-            pos.x = -total_half_width;
+            total_half_width = obj_size.x / 2.0f + marginX;
+            pos.x = -total_half_width + offset.x;
         }
 
         transform.position = pos;
