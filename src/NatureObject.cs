@@ -9,6 +9,7 @@ public abstract class NatureObject : TriggerableObject
 	public NatureObject.Type type;
 	protected List<MonsterSprite> victims = new List<MonsterSprite>();
 	protected Vector2 orgTargetPos = Vector2.zero;
+	private bool hasMoveTarget = false;
 	protected PolyNavAgent _agent;
 	protected AdventureScene scene;
 	
@@ -99,6 +100,7 @@ public abstract class NatureObject : TriggerableObject
 				if (agent.SetDestination(pos))
 				{
 					orgTargetPos = endPos;
+					hasMoveTarget = true;
 					return true;
 				}
 			}
@@ -138,7 +140,10 @@ public abstract class NatureObject : TriggerableObject
 	
 	public virtual void resumeMove()
 	{
-		moveTo(orgTargetPos);
+		if (hasMoveTarget)
+		{
+			moveTo(orgTargetPos);
+		}
 	}
 	
 	/// <summary>
