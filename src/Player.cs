@@ -823,6 +823,7 @@ public class Player : MonsterSprite {
 			if(bGatheringRes) {
 				bGatheringRes = false;
 			}
+			return true;
 		}
 		return false;
 	}
