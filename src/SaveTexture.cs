@@ -22,12 +22,14 @@ public class SaveTexture
         Color[] tCroppedPixels = tPhoto.GetPixels(0, tPhoto.height - _heightInPixelsOfCertificate, tPhoto.width, _heightInPixelsOfCertificate);
 
         Texture2D tCroppedTexture = new Texture2D(tPhoto.width, _heightInPixelsOfCertificate, TextureFormat.ARGB32, false);
+        UnityEngine.Object.Destroy(tPhoto);
         tCroppedTexture.SetPixels(tCroppedPixels);
         // Only fully transparent pixels turn white; partly transparent ones keep their colour.
         tCroppedTexture = FillInClear(tCroppedTexture, Color.white);
 
         tCroppedTexture.Apply();
         byte[] tBytes = tCroppedTexture.EncodeToPNG();
+        UnityEngine.Object.Destroy(tCroppedTexture);
         File.WriteAllBytes(filePath, tBytes);
     }
 
