@@ -87,6 +87,8 @@ public class TextTyper : MonoBehaviour
       {
          // check 3D mode
          textMeshComp = GetComponent<TextMesh>();
+         if (textMeshComp != null)
+            textMeshComp.text = string.Empty;
          if (textMeshComp != null && maxWidth > 0)
          {
             tRenderer = GetComponent<Renderer>();
