@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 // The shop after the tutorials: furniture, stock, machines, drawings, customers, info screens,
-// skills, rewards and events, as the player drives them (jobs 23-32, 34-39).
+// skills, rewards and events, as the player drives them.
 public class ShopManagementTests : GameTest
 {
 	static GameData data => GameData.instance;
@@ -87,7 +87,7 @@ public class ShopManagementTests : GameTest
 		call("MyConfirmDialog", "doOkay");
 		Assert.NotEqual(data.getEquipments(Equipment.Type.Decomposer)[0].guid, data.getEquipments(Equipment.Type.Decomposer)[1].guid);
 
-		// jobs 23 and 31: the operating table (and its face redrawing) is refused while unpaid
+		// The operating table (and its face redrawing) is refused while unpaid
 		pick("eqListDlg/displayPanel/Equipment Block[22]", "EquipmentListDialog", "doBuy");
 		Assert.Equal("This needs the full version.", alertText());
 		Assert.Empty(data.getEquipments(Equipment.Type.OperatingTable));
