@@ -142,7 +142,7 @@ public class ADManager : Singleton<ADManager> {
             scene.showMask ();
             scene.showLoadingAnim(1f, true);
             Utils.delayProcess(delay, ()=> { showChartboostStaticAD(); });
-            scene.autoHideLoading (3f, ()=> { });
+            scene.autoHideLoading (Const.AUTO_HIDE_LOADING_DURATION, ()=> { });
         }
     }
 
@@ -163,7 +163,7 @@ public class ADManager : Singleton<ADManager> {
             // After 3 s, Chartboost is tried if Unity has not shown anything yet. The Unity
             // coroutine keeps waiting, and whichever network is ready first clears bShowingVideoAd
             // so the other skips.
-            scene.autoHideLoading (3f, ()=> {
+            scene.autoHideLoading (Const.AUTO_HIDE_LOADING_DURATION, ()=> {
                 if (bShowingVideoAd) {
                     // Chartboost is the second-line ad network
                     showChartboostVideoAD();

@@ -323,9 +323,9 @@ public class ArenaHistoryDialog : MyDialog
 
         // Copies up to ten cached entries for the current page; any index past the cache is
         // skipped.
-        for(int i=0;i<10;i++)
+        for(int i=0;i<Const.ARENA_HISTORY_DATA_PER_PAGE;i++)
         {
-            int dataIndex = 10 * this.page + i;
+            int dataIndex = Const.ARENA_HISTORY_DATA_PER_PAGE * this.page + i;
             if(dataIndex < this.dataList.Count)
             {
                 this.remainList.Add(this.dataList[dataIndex]);

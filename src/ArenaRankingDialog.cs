@@ -409,7 +409,7 @@ public class ArenaRankingDialog : MyDialog {
         if (bSearch) {
             sendReq = true;
         } else {
-            int ranking = page * 10 + 1;
+            int ranking = page * Const.ARENA_RANKING_DATA_PER_PAGE + 1;
             sendReq = ((dataDic == null) || ((dataDic != null) && !dataDic.ContainsKey(ranking)));
         }
         string uid = UserPref.getUserId();
@@ -431,7 +431,7 @@ public class ArenaRankingDialog : MyDialog {
                             // jumps to the page holding the player, for example rank 37 gives page
                             // 3.
                             if (uid != null && cnt == 0) {
-                                page = (rd.ranking - 1) / 10;
+                                page = (rd.ranking - 1) / Const.ARENA_RANKING_DATA_PER_PAGE;
                             }
 
                             // Existing entries are replaced, so a refetch overwrites stale cached
@@ -467,7 +467,7 @@ public class ArenaRankingDialog : MyDialog {
                     logWarning("retrieve data failed! respCode: " + respCode);
                     // Response code 3 is the one case that alerts with "no data" and, like an
                     // empty answer, goes back to the last page; the page is redrawn either way.
-                    if (respCode == 3) {
+                    if (respCode == ConnManager.RESP_CODE_NO_DATA) {
                         scene.alert("S_NO_DATA");
                         if (!bSearch && page > 0) {
                             page--;
@@ -512,8 +512,8 @@ public class ArenaRankingDialog : MyDialog {
 
         // Only cached ranks are shown, so gaps in the dictionary simply leave rows out rather than
         // leaving blanks.
-        for (int i = 0; i < 10; i++) {
-            int ranking = page * 10 + 1 + i;
+        for (int i = 0; i < Const.ARENA_RANKING_DATA_PER_PAGE; i++) {
+            int ranking = page * Const.ARENA_RANKING_DATA_PER_PAGE + 1 + i;
             if ((dataDic != null) && (dataDic.ContainsKey(ranking))) {
                 remainList.Add(dataDic[ranking]);
             }

@@ -170,7 +170,7 @@ public class ArenaScene : MyScene
 			hideMask();
 
 			// Code 3 is the server's "no data": no challenge registered.
-			if (result || respCode == 3) {
+			if (result || respCode == ConnManager.RESP_CODE_NO_DATA) {
 				Challenge challenge = (result && data != null && data.IsObject && data.AsObject.ContainsKey("pkey")) ? parseChallenge(data) : null;
 				TempData.instance.arenaData = challenge;
 				if (challenge != null) {
@@ -229,7 +229,7 @@ public class ArenaScene : MyScene
 			hideMask();
 
 			// Code 5001: a challenge is already registered; it is loaded instead.
-			if (result || respCode == 5001) {
+			if (result || respCode == ConnManager.RESP_CODE_ARENA_DATA_HAS_EXISTED) {
 				if (result) {
 					// A new challenge may meet every opponent again.
 					GameData.instance.matchedArenaUidList.Clear();

@@ -371,8 +371,8 @@ public class Armor : Item
 		// The caps are applied after the additional attributes, so bonuses cannot push the stats
 		// past them. Dodge is capped at 800, move speed at 500, and each resist at
 		// ELEMENTAL_RESIST. There is no lower bound.
-		this.r_dodgeChance = (this.r_dodgeChance > 800)? 800: this.r_dodgeChance;
-		this.r_moveSpeed = (this.r_moveSpeed > 500)? 500: this.r_moveSpeed;
+		this.r_dodgeChance = (this.r_dodgeChance > Monster.MAX_DODGE_RATE)? Monster.MAX_DODGE_RATE: this.r_dodgeChance;
+		this.r_moveSpeed = (this.r_moveSpeed > Monster.MAX_MOVE_SPEED_RATE)? Monster.MAX_MOVE_SPEED_RATE: this.r_moveSpeed;
 		if ( this.r_fireResist > Armor.ELEMENTAL_RESIST ) 
 		{
 			this.r_fireResist = Armor.ELEMENTAL_RESIST;

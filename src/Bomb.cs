@@ -123,7 +123,7 @@ public class Bomb : MyObject {
         return ret;
     }
 
-    public void startPeriodCall(float interval = 0.1f)
+    public void startPeriodCall(float interval = PERIOD_CALL_INTERVAL)
     {
         // Stopping any running tick loop first keeps two loops from draining remainTime twice as
         // fast.
@@ -146,7 +146,7 @@ public class Bomb : MyObject {
     /// remainTime reaches zero the bomb explodes, waits one more interval and then destroys itself,
     /// so it explodes exactly once.
     /// </summary>
-    public IEnumerator processPeriodCall(float interval = 0.1f)
+    public IEnumerator processPeriodCall(float interval = PERIOD_CALL_INTERVAL)
     {
         while (true) {
             yield return new WaitForSeconds(interval);

@@ -113,7 +113,7 @@ public class Challenge : MyJsonObject
 		case Challenge.Rule.GemReward:
 			int rewardForMaxWins = Challenge.getGemReward(Challenge.MAX_WINS);
 			// The format arguments are 20, MAX_WINS, and the reward for MAX_WINS wins (50).
-			desc = Utils.getString("S_ARENA_RULE_DESC_WITH_GEM", new object[]{ 20, Challenge.MAX_WINS, rewardForMaxWins });
+			desc = Utils.getString("S_ARENA_RULE_DESC_WITH_GEM", new object[]{ Const.REGISTER_ARENA_PARTY_GEM_NUMBER, Challenge.MAX_WINS, rewardForMaxWins });
 			break;
 		default:
 			break;

@@ -64,7 +64,7 @@ public class DailyRewardDialog : MyDialog
 	{
 		// Builds one block per coroutine step and restarts itself, so the seven days are added
 		// across frames; the panel height is set only after the last one.
-		if (tmpIndex < 7) {
+		if (tmpIndex < Const.MAX_DAILY_REWARDS) {
 
 			createBlock (tmpIndex++);
 

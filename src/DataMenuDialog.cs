@@ -109,8 +109,8 @@ public class DataMenuDialog : MyDialog
 		int elapsedSec = Utils.getElapsedSeconds(lastSaveTime);
 		// Waiting exactly 300 seconds still blocks. For example, 120 s elapsed leaves 300 - 120 =
 		// 180 s shown in the alert.
-		if(elapsedSec <= 300) {
-			int leftSec = 300 - elapsedSec;
+		if(elapsedSec <= Const.SAVE_LOAD_DATA_INTERVAL) {
+			int leftSec = Const.SAVE_LOAD_DATA_INTERVAL - elapsedSec;
 			string text = Utils.getString("S_SECONDS", leftSec);
 			text = Utils.getString("S_ALERT_SAVE_LOAD_TOO_FREQUENT", text);
 			scene.alert(text);
@@ -225,8 +225,8 @@ public class DataMenuDialog : MyDialog
 		int elapsedSec = Utils.getElapsedSeconds(lastLoadTime);
 		// This uses its own load timestamp, so a recent backup doesn't block a restore and vice
 		// versa.
-		if(elapsedSec <= 300) {
-			int leftSec = 300 - elapsedSec;
+		if(elapsedSec <= Const.SAVE_LOAD_DATA_INTERVAL) {
+			int leftSec = Const.SAVE_LOAD_DATA_INTERVAL - elapsedSec;
 			string text = Utils.getString("S_SECONDS", leftSec);
 			text = Utils.getString("S_ALERT_SAVE_LOAD_TOO_FREQUENT", text);
 			scene.alert(text);

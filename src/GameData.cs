@@ -352,7 +352,7 @@ public class GameData : MyJsonObject
         instance.pickedRecipes = new List<Recipe>();
 
         // Starts with three material offers, the same count updateMaterialProducts refills.
-        for (int i = 0; i < 3; i++) {
+        for (int i = 0; i < Const.MAX_MARKET_MATERIAL_PRODUCTS; i++) {
             instance.generateMaterialProduct();
         }
 
@@ -453,8 +453,8 @@ public class GameData : MyJsonObject
     /// </summary>
     public void startPromotion()
     {
-        remainPromotionTime = 180;
-        remainPromotionMonsterWaves = 3;
+        remainPromotionTime = Const.PROMOTION_TIME;
+        remainPromotionMonsterWaves = Const.PROMOTION_MONSTER_WAVES;
     }
 
     /// <summary>
@@ -531,10 +531,10 @@ public class GameData : MyJsonObject
     public void updateMaterialProducts()
     {
         int seconds = getElapsedSecondsFromLastGenerateMaterialProductTime();
-        if (seconds > 7200) { // two hours
+        if (seconds > Const.REFRESH_MATERIAL_PRODUCT_INTERVAL) { // two hours
             resetGenerateMaterialProductTime(-1);
             materialProducts.Clear();
-            for (int i = 0; i < 3; i++) {
+            for (int i = 0; i < Const.MAX_MARKET_MATERIAL_PRODUCTS; i++) {
                 generateMaterialProduct();
             }
         }
@@ -558,7 +558,7 @@ public class GameData : MyJsonObject
     public void updateRewardVideos()
     {
         int seconds = getElapsedSecondsFromLastGenerateRewardVideoTime();
-        int amount = seconds / 3600;
+        int amount = seconds / Const.GENERATE_REWARD_VIDEO_INTERVAL;
         // A negative count means the clock is earlier than the stored time. The timer restarts at
         // now and nothing is granted.
         if (amount < 0) {
@@ -567,17 +567,17 @@ public class GameData : MyJsonObject
             return;
         }
 
-        int val = 3600 * amount;
+        int val = Const.GENERATE_REWARD_VIDEO_INTERVAL * amount;
         resetGenerateRewardVideoTime(val);
 
-        int max = 10 - remainRewardVideo;
+        int max = Const.MAX_REWARD_VIDEOS - remainRewardVideo;
         if (amount > max) {
             amount = max;
         }
         remainRewardVideo += amount;
         // Once the count is full, the timer restarts at now, so no hours build up while it sits at
         // 10. Example: 9 remaining and 3 hours elapsed gives 1 video, then the restart.
-        if (remainRewardVideo >= 10) {
+        if (remainRewardVideo >= Const.MAX_REWARD_VIDEOS) {
             resetGenerateRewardVideoTime(-1);
         }
     }
@@ -590,16 +590,16 @@ public class GameData : MyJsonObject
     public int getNewQuestCount()
     {
         int seconds = getElapsedSecondsFromLastGenerateQuestTime();
-        int amount = seconds / 14400;
-        int val = 14400 * amount;
+        int amount = seconds / Const.GENERATE_QUEST_INTERVAL;
+        int val = Const.GENERATE_QUEST_INTERVAL * amount;
         resetGenerateQuestTime(val);
 
-        int max = 4 - quests.Count;
+        int max = Const.MAX_QUESTS - quests.Count;
         if (amount > max) {
             amount = max;
         }
         // With the cap reached, the timer restarts at now, so time spent full earns nothing later.
-        if (quests.Count >= 4) {
+        if (quests.Count >= Const.MAX_QUESTS) {
             resetGenerateQuestTime(-1);
         }
         return amount;
@@ -623,7 +623,7 @@ public class GameData : MyJsonObject
 
     public bool isAbleToPutMoreGarbage()
     {
-        return garbages.Count < 10;
+        return garbages.Count < Const.MAX_GARBAGES;
     }
 
     public int getDepositoryCapacity()
@@ -874,8 +874,7 @@ public class GameData : MyJsonObject
     {
         int elapsedSeconds = getElapsedLastGenerateStaminaTime();
         if (elapsedSeconds > 0) {
-            int requiredMinutes = 3;
-            int requiredSeconds = requiredMinutes * 60;
+            int requiredSeconds = Const.GENERATE_STAMINA_INTERVAL;
             // Despite its name, elapsedMinutes counts whole 180-second intervals, not minutes.
             int elapsedMinutes = elapsedSeconds / requiredSeconds;
             if (elapsedMinutes > 0) {
@@ -973,7 +972,7 @@ public class GameData : MyJsonObject
             int secondsSpecial = getElapsedLastGenerateSpecialEventTime();
 
             int secondsRegular = getElapsedLastGenerateEventTime();
-            if(secondsRegular > 7200 || bForceGenerate){
+            if(secondsRegular > Const.GENERATE_EVENT_INTERVAL || bForceGenerate){
                 resetLastGenerateEventTime(-1);
 
                 return GameEvent.getInstance(GameEvent.Type.Unknown);
@@ -1487,13 +1486,13 @@ public class GameData : MyJsonObject
     public bool checkLastRefreshTavernTime()
     {
         int secondsElapsed = getElapsedSecondsFromLastRefreshTavernTime();
-        int val = 14400 - secondsElapsed; // 4 hours
+        int val = Const.REFRESH_TAVERN_INTERVAL - secondsElapsed; // 4 hours
         if (val <= 0) { 
             generateTavernMonsters();
             if (val < - 4 * 3600) {
                 resetRefreshTavernTime(-1);
             } else {
-                resetRefreshTavernTime(14400); // 4 hours
+                resetRefreshTavernTime(Const.REFRESH_TAVERN_INTERVAL); // 4 hours
             }
             return true;
         }
@@ -1557,7 +1556,7 @@ public class GameData : MyJsonObject
     /// </summary>
     public bool isAbleToAddCustomer(Monster m)
     {
-        return !customers.Contains(m) && customers.Count < 30;
+        return !customers.Contains(m) && customers.Count < Const.MAX_CUSTOMERS;
     }
 
     public Monster getCustomerById(string guid)
@@ -1651,7 +1650,7 @@ public class GameData : MyJsonObject
     {
         if (m != null && !deadCustomers.Contains(m)) {
             int size = deadCustomers.Count;
-            if (size >= 20) {
+            if (size >= Const.MAX_DEAD_CUSTOMERS) {
                 deadCustomers.RemoveAt(size - 1);
             }
             deadCustomers.Insert(0, m);
@@ -1894,8 +1893,8 @@ public class GameData : MyJsonObject
     {
         gem += val;
         // Gems are capped at 999999.
-        if (gem > 999999) {
-            gem = 999999;
+        if (gem > Const.MAX_GEM) {
+            gem = Const.MAX_GEM;
         }
     }
 
@@ -2389,7 +2388,7 @@ public class GameData : MyJsonObject
     public bool addQuest(Quest q)
     {
         // At most four quests.
-        if (quests.Count < 4) {
+        if (quests.Count < Const.MAX_QUESTS) {
             quests.Add(q);
             return true;
         }
@@ -2865,7 +2864,7 @@ public class GameData : MyJsonObject
     public bool isSystemTimeError()
     {
         // An adjustment beyond 600 in either direction counts as a clock error.
-        return Mathf.Abs(systemTimeAdjustment) > 600;
+        return Mathf.Abs(systemTimeAdjustment) > Const.SYSTEM_TIME_ERROR_BUFFER;
     }
 
     public void resetPartialDataByErrorSystemTime()

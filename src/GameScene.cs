@@ -409,7 +409,7 @@ public class GameScene : MyScene
         {
             int elapsedSeconds = TempData.instance.getElapsedSecondsFromLastShowADTime();
             // An elapsed value below -200000000 also lets the ad through.
-            if (elapsedSeconds > 3600 * 1 || elapsedSeconds < -200000000)
+            if (elapsedSeconds > Const.SHOW_AD_INTERVAL || elapsedSeconds < -200000000)
             {
                 ADManager.Instance.showStaticAD(1f);
                 // The timer resets only when an ad is actually shown, so a refusal does not delay
@@ -933,9 +933,9 @@ public class GameScene : MyScene
             {
                 // The tip count is raised before starting, so shouldShowRichmanTutorial stops
                 // picking new richmen.
-                String tipKey = Tutorial.getTipKey(1100);
+                String tipKey = Tutorial.getTipKey(Tutorial.RICHMAN_TUTORIAL_STATE);
                 GameData.instance.increaseTipCount(tipKey, 99);
-                this.tutorial.start(1100, 0f);
+                this.tutorial.start(Tutorial.RICHMAN_TUTORIAL_STATE, 0f);
             }
         }
 
@@ -2513,7 +2513,7 @@ public class GameScene : MyScene
             price = item.getAdvanceRepairCost(false);
             extraPrice = item.getAdvanceRepairCost(true);
             // All three costs are checked before anything is charged.
-            if (m.money >= price && GameData.instance.playerData.money >= extraPrice && GameData.instance.getGem() >= 5)
+            if (m.money >= price && GameData.instance.playerData.money >= extraPrice && GameData.instance.getGem() >= Const.INCR_MAX_DURABILITY_REQ_GEM_NUMBER)
             {
                 bPass = true;
             }
@@ -2551,7 +2551,7 @@ public class GameScene : MyScene
                 // hand just below.
                 GameData.instance.playerData.increaseMoney(price);
                 GameData.instance.playerData.decreaseMoney(extraPrice);
-                GameData.instance.decreaseGem(5);
+                GameData.instance.decreaseGem(Const.INCR_MAX_DURABILITY_REQ_GEM_NUMBER);
                 this.showPlayerInfo(true);
                 item.repairMaxDurability();
                 SoundManager.play("cash_register", 0f, false);
@@ -3880,7 +3880,7 @@ public class GameScene : MyScene
                 {
                     Sprite spGold = Utils.getSpriteFromSheet("icon_gold", null);
                     // The cost scales with player level, 30 gold per level. Level 12 costs 360.
-                    int cost = 30 * player.dataobj.level;
+                    int cost = Const.PROMOTION_REQ_MONEY_FACTOR * player.dataobj.level;
                     String costStr = cost.ToString();
                     this.confirmCust("S_CONFIRM_PROCESS_PROMOTION", delegate ()
                         {
@@ -4257,7 +4257,7 @@ public class GameScene : MyScene
     private void confirmedPromotion()
     {
         int money = GameData.instance.playerData.money;
-        int cost = 30 * this.player.dataobj.level;
+        int cost = Const.PROMOTION_REQ_MONEY_FACTOR * this.player.dataobj.level;
         
         if (money >= cost)
         {
@@ -5066,7 +5066,7 @@ public class GameScene : MyScene
     {
         // Shows the download event once, to players of level 5 or above, outside tutorials and not
         // in English.
-        if (!this.isShowingTutorial() && this.player.dataobj.level >= 5)
+        if (!this.isShowingTutorial() && this.player.dataobj.level >= Const.TL_EVENT_DOWNLOAD_APP)
         {
             if (!GameManager.isEnglish()) // only for non-English users
             {
@@ -5454,7 +5454,7 @@ public class GameScene : MyScene
         }
         else if (Tutorial.isFinishedAll() && !this.tutorial.isThiefTutorial())
         {
-            int stateCode = 1000;
+            int stateCode = Tutorial.THIEF_TUTORIAL_STATE;
             String tipKey = Tutorial.getTipKey(stateCode);
             int count = GameData.instance.getTipCount(tipKey);
             if (count == 0)
@@ -5480,7 +5480,7 @@ public class GameScene : MyScene
         }
         else if (Tutorial.isFinishedAll() && !this.tutorial.isRichmanTutorial())
         {
-            int stateCode = 1100;
+            int stateCode = Tutorial.RICHMAN_TUTORIAL_STATE;
             String tipKey = Tutorial.getTipKey(stateCode);
             int count = GameData.instance.getTipCount(tipKey);
             if (count == 0)
@@ -5500,19 +5500,19 @@ public class GameScene : MyScene
         switch (eqType)
         {
             case Equipment.Type.Decomposer:
-                stateCode = 7100;
+                stateCode = Tutorial.DECOMPOSER_TUTORIAL_STATE;
                 break;
             case Equipment.Type.Repairer:
-                stateCode = 7200;
+                stateCode = Tutorial.REPAIRER_TUTORIAL_STATE;
                 break;
             case Equipment.Type.Enchanter:
-                stateCode = 7300;
+                stateCode = Tutorial.ENCHANTER_TUTORIAL_STATE;
                 break;
             case Equipment.Type.Transformer:
-                stateCode = 7400;
+                stateCode = Tutorial.TRANSFORMER_TUTORIAL_STATE;
                 break;
             case Equipment.Type.OperatingTable:
-                stateCode = 7500;
+                stateCode = Tutorial.OPERATING_TABLE_TUTORIAL_STATE;
                 break;
         }
         return stateCode;
@@ -5558,11 +5558,11 @@ public class GameScene : MyScene
         if (Tutorial.isFinishedAll() && !this.tutorial.isCloseShopTutorial())
         {
             int level = GameData.instance.getPlayerLevel();
-            int stateCode = 3000;
+            int stateCode = Tutorial.CLOSE_SHOP_TUTORIAL_STATE;
 
             String tipKey = Tutorial.getTipKey(stateCode);
             int count = GameData.instance.getTipCount(tipKey);
-            if (count == 0 && level >= 7)
+            if (count == 0 && level >= Const.TL_TUTORIAL_CLOSE_SHOP)
             {
                 GameData.instance.increaseTipCount(tipKey, 99);
                 this.tutorial.start(stateCode, 0f);

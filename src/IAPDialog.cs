@@ -332,6 +332,6 @@ public class IAPDialog : MyDialog {
         Utils.delayProcess(ANIM_DURATION_SLIDE, delegate {
             IAPManager.getInstnace().RestorePurchases();
         });
-        scene.autoHideLoading(3);
+        scene.autoHideLoading(Const.AUTO_HIDE_LOADING_DURATION);
     }
 }

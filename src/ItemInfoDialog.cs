@@ -897,7 +897,7 @@ public class ItemInfoDialog : MyDialog {
     /// </summary>
     private void confirmedIncrMaxDur() {
         int gold = item.getAdvanceRepairCost(true);
-        int gem = 5;
+        int gem = Const.INCR_MAX_DURABILITY_REQ_GEM_NUMBER;
         if (GameData.instance.playerData.money >= gold && GameData.instance.getGem() >= gem) {           
             MonsterSprite ms = GameScene.instance.findMonsterSpriteByData(item.owner);
             if (ms != null) {

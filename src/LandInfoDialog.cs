@@ -539,7 +539,7 @@ public class LandInfoDialog : MyDialog {
                 else {
                     // show recover stamina dialog
                     Sprite gemIconSprite = Utils.getSpriteFromSheet("icon_gem");
-                    int reqNumber = 10;
+                    int reqNumber = Const.RESTORE_STAMINA_REQ_GEM_NUMBER;
                     scene.confirmCust("S_CONFIRM_RESTORE_STAMINA",
                         () => {
                             // on decide to buy

@@ -146,7 +146,7 @@ public class LoginDialog : MyDialog {
                             string msg = null;
                             // Code 302 has its own message; any other code is passed to the
                             // generic failure text.
-                            if (respCode == 302) {
+                            if (respCode == ConnManager.RESP_CODE_INVALID_DEVICE_ID) {
                                 msg = Utils.getString("S_ALERT_LOGIN_FAILED_302");
                             } else {
                                 msg = Utils.getString("S_ALERT_LOGIN_FAILED", respCode);
@@ -199,7 +199,7 @@ public class LoginDialog : MyDialog {
         string fieldValue = inputer.text;
         // The ID must pass the 4–20 length check and be alphanumeric. Both failures show the same
         // message.
-        if (Utils.checkStringLength(fieldValue, 4, 20)) {
+        if (Utils.checkStringLength(fieldValue, Const.MIN_USERID_LENGTH, Const.MAX_USERID_LENGTH)) {
             if (Utils.isAlphaNumber(fieldValue)) {
                 result = true;
             } else {

@@ -452,7 +452,7 @@ public class MagicSystem : MonoBehaviour
 			iconObj.transform.position = target.getBodyPos();
 			iconObj.transform.localScale = new Vector2(0.4f, 0.4f);
 			// 32767 is the highest sorting order Unity allows, so the leaf draws above everything.
-			Utils.setSortingOrder(iconObj, 32767);
+			Utils.setSortingOrder(iconObj, Const.SORTING_ORDER_TOPMOST);
 			Utils.blinkFadeOut(iconObj, 2.0f, 10, true);
 
 			SoundManager.play("rejuvenation", caster.transform.position);

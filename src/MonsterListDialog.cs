@@ -76,7 +76,7 @@ public class MonsterListDialog : MyDialog
 		if (bPressed) {
 			pressedTime += Time.deltaTime;
 			// Half a second of holding counts as a long press.
-			if (pressedTime >= 0.5f && !bLongPressTriggered) {
+			if (pressedTime >= Const.LONG_PRESS_DURATION && !bLongPressTriggered) {
 				bLongPressTriggered = true;
 
 				didLongPressed();

@@ -158,7 +158,7 @@ public class RegisterDialog : MyDialog
             });
           });
 
-        } else if (respCode == 98) {
+        } else if (respCode == ConnManager.RESP_CODE_RESGISTER_DENY) {
           // Response code 98 gets its own message instead of the generic failure text.
           showErrorMessage("S_ID_ALREADY_EXISTED");
           SoundManager.playError();
@@ -209,7 +209,7 @@ public class RegisterDialog : MyDialog
     {
       hideInputerIcon(inputer);
 
-    } else if (Utils.checkStringLength(userId, 4, 20)) {
+    } else if (Utils.checkStringLength(userId, Const.MIN_USERID_LENGTH, Const.MAX_USERID_LENGTH)) {
       if (Utils.isAlphaNumber(userId)) {
         changeInputerIcon(inputer, true);
         valid = true;
@@ -232,7 +232,7 @@ public class RegisterDialog : MyDialog
     {
       lastInputUserId = userId;
       Singleton<ConnManager>.Instance.checkUserIdExist(userId, delegate(bool result, int respCode, JsonData data) {
-        if (result || respCode == 301)
+        if (result || respCode == ConnManager.RESP_CODE_INVALID_UID)
         {
           showErrorMessage("S_ID_ALREADY_EXISTED");
           changeInputerIcon(inputer, false);

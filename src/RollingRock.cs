@@ -36,7 +36,7 @@ public class RollingRock : NatureObject {
 
         Utils.setSortingOrder(body, z);
         // The shadow goes 100 behind so it never covers the body.
-        Utils.setSortingOrder(shadow, z - 100);
+        Utils.setSortingOrder(shadow, z - Const.SORTING_ORDER_SHADOW_OFFSET);
     }
 
     public bool moveTo(MonsterSprite refMonster) {

@@ -62,7 +62,7 @@ public class TempData {
 	public int maxArenaHistoryPage = 999;
 	public int maxArenaRewardPage = 999;
 
-	public int autoSaveRemain = 180;
+	public int autoSaveRemain = Const.AUTO_SAVE_INTERVAL;
 
 	public MonsterSprite focusedMonster = null;
 

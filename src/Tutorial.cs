@@ -513,7 +513,7 @@ public class Tutorial : MonoBehaviour {
 			break;
 		// States 41-49 have no case, so the market part starts here, after a jump driven from
 		// outside. Nothing here advances 40 to 50.
-		case 50:
+		case (int)State.ShopIntro:
 			if (marketScene != null) {
 				speak ("S_TUTORIAL_50");
 				
@@ -526,7 +526,7 @@ public class Tutorial : MonoBehaviour {
 			hide();
 			
 			break;
-		case 52:	
+		case (int)State.PubToolsIntro:	
 			
 			if (marketScene != null) {
 				marketScene.clearIndicators();
@@ -552,7 +552,7 @@ public class Tutorial : MonoBehaviour {
 			
 			hide();
 			break;
-		case 55:
+		case (int)State.PubToolsDone:
 			if (marketScene != null) {
 				speak("S_TUTORIAL_53");
 				
@@ -562,7 +562,7 @@ public class Tutorial : MonoBehaviour {
 				backMark.transform.localScale = new Vector2(1f, -1f);
 			}
 			break;
-		case 56:
+		case (int)State.GoBack:
 			
 			// Step 56 is reached in the market scene as a checkpoint. If it is resumed in the game
 			// scene instead, it advances at once to 57 (the tap-skip delay does not apply).
@@ -1336,7 +1336,7 @@ public class Tutorial : MonoBehaviour {
 	/// with the step numbers. All return false when GameData is missing.
 	/// </summary>
 	public static bool isFinishedPreBasic() {
-		return (GameData.instance != null && GameData.instance.tutorialState >= 56);
+		return (GameData.instance != null && GameData.instance.tutorialState >= (int)State.GoBack);
 	}
 
 	public static bool isFinishedBasic() {

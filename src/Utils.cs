@@ -671,7 +671,7 @@ public static class Utils
 		go.transform.position = pos;
 		go.transform.localScale = new Vector3(0.1f, 0.1f, 1f);
 		setColor(go, Color.red);
-		setSortingOrder(go, 32767);
+		setSortingOrder(go, Const.SORTING_ORDER_TOPMOST);
 		tempObjects.Add(go);
 	}
 

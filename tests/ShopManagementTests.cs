@@ -16,7 +16,7 @@ public class ShopManagementTests : GameTest
 		Assert.True(EngineHost.LoadScene("MainScene"));
 		EngineHost.Wait(1);
 		data.tutorialState = Tutorial.FINISH_STATE;
-		foreach (int t in new[] { 1000, 1100, 3000, 7100, 7200, 7400 }) {
+		foreach (int t in new[] { Tutorial.THIEF_TUTORIAL_STATE, Tutorial.RICHMAN_TUTORIAL_STATE, Tutorial.CLOSE_SHOP_TUTORIAL_STATE, Tutorial.DECOMPOSER_TUTORIAL_STATE, Tutorial.REPAIRER_TUTORIAL_STATE, Tutorial.TRANSFORMER_TUTORIAL_STATE }) {
 			data.increaseTipCount(Tutorial.getTipKey(t), 99);
 		}
 		data.playerData.level = 30;
