@@ -306,7 +306,7 @@ public class Equipment : MyJsonObject {
         // Types run from WeaponRack + 0 to WeaponRack + 15, which covers every type from
         // WeaponRack through MaterialExchanger.
         for (int i = 0; i < TOTAL_TYPE; i++) {
-            var type = (Type)(Type.WeaponRack + i);
+            var type = Type.WeaponRack + i;
             int level = 1;
 
             int count = 1;

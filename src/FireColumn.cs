@@ -22,7 +22,7 @@ public class FireColumn : MyObject
 
 	public static FireColumn getInstance(Vector2 pos)
 	{
-		GameObject prefab = (GameObject)Resources.Load("Prefabs/FireColumn", typeof(GameObject)) as GameObject;
+		GameObject prefab = (GameObject)Resources.Load("Prefabs/FireColumn", typeof(GameObject));
 		if (prefab != null)
 		{
 			GameObject clone = GameObject.Instantiate(prefab) as GameObject;

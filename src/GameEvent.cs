@@ -74,11 +74,11 @@ public class GameEvent : MyJsonObject {
     public static Type getRandomType() {
         // Picks 1 + randomInt(2), assuming randomInt(n) returns 0 to n-1, which gives OrderItems
         // or OrderMaterials.
-        return (Type)(Type.Unknown + 1 + Utils.randomInt((int)Type.Order_End - 1));
+        return Type.Unknown + 1 + Utils.randomInt((int)Type.Order_End - 1);
     }
 
     public static Type getRandomSpecialType() {
-        return (Type)(Type.SP_CompetitonWeapon + Utils.randomInt(TOTAL_SPECIAL_TYPE));
+        return Type.SP_CompetitonWeapon + Utils.randomInt(TOTAL_SPECIAL_TYPE);
     }
 
     public bool isOrder() {
@@ -137,7 +137,7 @@ public class GameEvent : MyJsonObject {
                 // The quality is offset from Normal by 0 to 3, which assumes Normal, Magic, Rare
                 // and Epic are consecutive.
                 int nQuality = Utils.randomInt(4);
-                targetQuality = (Item.Quality)(Item.Quality.Normal + nQuality);
+                targetQuality = Item.Quality.Normal + nQuality;
                 float priceFactorWithQuality = 1f;
                 switch (targetQuality) {
                 case Item.Quality.Normal: targetNumber = Utils.randomIntWithin(5, 10); priceFactorWithQuality = 1f; break;
@@ -282,11 +282,11 @@ public class GameEvent : MyJsonObject {
         if (random == 0) {
             // Material level steps from each family's Begin value, so lv must stay within that
             // family's range.
-            materialType = (ItemMaterial.Type)(ItemMaterial.Type.BodyBegin + lv - 1);
+            materialType = ItemMaterial.Type.BodyBegin + lv - 1;
         } else if (random == 1) {
-            materialType = (ItemMaterial.Type)(ItemMaterial.Type.VineBegin + lv - 1);
+            materialType = ItemMaterial.Type.VineBegin + lv - 1;
         } else if (random == 2) {
-            materialType = (ItemMaterial.Type)(ItemMaterial.Type.BacteriaBegin + lv - 1);
+            materialType = ItemMaterial.Type.BacteriaBegin + lv - 1;
         }
 
         ItemMaterial material = ItemMaterial.getInstance(materialType);

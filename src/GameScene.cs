@@ -4705,7 +4705,7 @@ public class GameScene : MyScene
                 else if (item.isArmor)
                 {
                     Armor ar = (Armor) item;
-                    Armor oldAr = (Armor) ms.dataobj.getArmor(ar.type);
+                    Armor oldAr = ms.dataobj.getArmor(ar.type);
                     if (oldAr != null)
                     {
                         float valueA = ms.caluclateArmorValue(oldAr);

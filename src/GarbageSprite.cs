@@ -9,7 +9,7 @@ public class GarbageSprite : CollectableObject
 
 	public static GarbageSprite getInstance(Garbage aDataobj)
 	{
-		GameObject prefab = (GameObject)Resources.Load("Prefabs/Garbage", typeof(GameObject)) as GameObject;
+		GameObject prefab = (GameObject)Resources.Load("Prefabs/Garbage", typeof(GameObject));
 		if (prefab != null)
 		{
 			GameObject clone = GameObject.Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;

@@ -11,7 +11,7 @@ public class Gem : CollectableObject
 
 	public static Gem getInstance(int val = 0)
 	{
-		GameObject prefab = (GameObject)Resources.Load("Prefabs/gem", typeof(GameObject)) as GameObject;
+		GameObject prefab = (GameObject)Resources.Load("Prefabs/gem", typeof(GameObject));
 		if (prefab != null)
 		{
 			GameObject clone = GameObject.Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;

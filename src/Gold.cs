@@ -22,7 +22,7 @@ public class Gold : CollectableObject
 	
 	public static Gold getInstance(int val = 0)
 	{
-		GameObject prefab = (GameObject)Resources.Load("Prefabs/Gold", typeof(GameObject)) as GameObject;
+		GameObject prefab = (GameObject)Resources.Load("Prefabs/Gold", typeof(GameObject));
 		if (prefab != null)
 		{
 			GameObject clone = GameObject.Instantiate(prefab, Vector3.zero, Quaternion.identity) as GameObject;

@@ -312,7 +312,7 @@ public class MonsterEqDialog: MyDialog
 			ItemSprite chessModSP = obj.GetComponent<ItemSprite>();
 			if(chessModSP != null && scene != null)
 			{
-				Item item = chessModSP.dataobj as Item;
+				Item item = chessModSP.dataobj;
 				scene.showItemInfo(item, mode);
 			}
 			else

@@ -496,7 +496,7 @@ public class MonsterListDialog : MyDialog
 
 		// Ceiling division: 7 blocks at 5 per row gives 2 rows. Height uses width, valid because
 		// cells are square.
-		int rows = (int)total / numberPerRow;
+		int rows = total / numberPerRow;
 		if (total % numberPerRow > 0) {
 			rows += 1;
 		}

@@ -177,7 +177,7 @@ public class Tower : Building
 			des.x += des.x < src.x ? xAbsoluteErr : -xAbsoluteErr; // preventing blink and very small jump from left to right
 
 			Bullet bullet = Bullet.getInstance (Bullet.Type.Arrow, src, des, this.gameObject, target, (Bullet aBullet) => {
-				attemptHurtTarget((MonsterSprite)aBullet.target);
+				attemptHurtTarget(aBullet.target);
 			});
 
 			if (bullet != null) {
