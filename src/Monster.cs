@@ -510,14 +510,14 @@ public class Monster : MyJsonObject
 	{
 		// check monster
 		for (int i = 0 ; i < TOTAL_TYPE ; i++) {
-			Monster.Type t = (Monster.Type)(Monster.Type.Orc + i);
+			Monster.Type t = Monster.Type.Orc + i;
 			if(t.ToString().ToLower() == filename)
 				return t;
 		}
 		
 		// check human
 		for (int i = 0 ; i < HUMAN_TOTAL_TYPE ; i++) {
-			Monster.Type t = (Monster.Type)(Monster.Type.Swordman + i);
+			Monster.Type t = Monster.Type.Swordman + i;
 			if(t.ToString().ToLower() == filename)
 				return t;
 		}
@@ -545,7 +545,7 @@ public class Monster : MyJsonObject
 	{
 		int index = Utils.randomInt (TOTAL_TYPE);
 		
-		Monster.Type type = (Monster.Type) (Monster.Type.Orc + index);
+		Monster.Type type = Monster.Type.Orc + index;
         return type;
 	}
 
@@ -553,7 +553,7 @@ public class Monster : MyJsonObject
 	{
 		int index = Utils.randomInt (HUMAN_TOTAL_TYPE);
 		
-		Monster.Type type = (Monster.Type) (Monster.Type.Swordman + index);
+		Monster.Type type = Monster.Type.Swordman + index;
 		return type;
 	}
 
@@ -889,7 +889,7 @@ public class Monster : MyJsonObject
 
 		if (bDeep) {
 			if (this.weapon != null)
-				obj.weapon = (Weapon)this.weapon.copy();
+				obj.weapon = this.weapon.copy();
 			
 			obj.armors = new Dictionary<Armor.Type, Armor> ();
 			foreach (Armor item in this.armors.Values) {
@@ -898,7 +898,7 @@ public class Monster : MyJsonObject
 
 			obj.potions = new List<Potion> ();
 			foreach (Potion item in this.potions) {
-				obj.potions.Add ((Potion)item.copy ());
+				obj.potions.Add (item.copy ());
 			}
 			
 			// The magic levels are copied into a new dictionary, since they are plain ints.
@@ -1474,7 +1474,7 @@ public class Monster : MyJsonObject
 				this.feedSkill(Skill.Type.Berserk, true);
 
 				// 武器
-				Weapon swordWeapon = (Weapon)Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
+				Weapon swordWeapon = Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
 				swordWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
 				swordWeapon.feedNewAttr(ItemAttr.Type.CriticalChance);
 				swordWeapon.feedNewAttr(ItemAttr.Type.FireDmg);
@@ -1489,7 +1489,7 @@ public class Monster : MyJsonObject
 				// 護甲
 				for (int i = 0; i < 8; i++) {
 					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
-					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
+					Armor item = Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.DodgeChance);
 					item.feedNewAttr(ItemAttr.Type.ExtraStr);
@@ -1522,7 +1522,7 @@ public class Monster : MyJsonObject
 				this.feedSkill(Skill.Type.Anger, true);
 
 				// 武器
-				Weapon guardWeapon = (Weapon)Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
+				Weapon guardWeapon = Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
 				guardWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
 				guardWeapon.feedNewAttr(ItemAttr.Type.StunChance);
 				guardWeapon.feedNewAttr(ItemAttr.Type.StunChance);
@@ -1539,7 +1539,7 @@ public class Monster : MyJsonObject
 				for (int i = 0; i < 8; i++) {
 
 					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
-					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
+					Armor item = Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
 					item.feedNewAttr(ItemAttr.Type.ExtraCon);
@@ -1574,7 +1574,7 @@ public class Monster : MyJsonObject
 				this.feedSkill(Skill.Type.WarStomp, true);
 				
 				// 武器
-				Weapon pikeWeapon = (Weapon)Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
+				Weapon pikeWeapon = Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
 				pikeWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
 				pikeWeapon.feedNewAttr(ItemAttr.Type.StunChance);
 				pikeWeapon.feedNewAttr(ItemAttr.Type.CriticalChance);
@@ -1591,7 +1591,7 @@ public class Monster : MyJsonObject
 				for (int i = 0; i < 8; i++) {
 					
 					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
-					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
+					Armor item = Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
 					item.feedNewAttr(ItemAttr.Type.DodgeChance);
@@ -1626,7 +1626,7 @@ public class Monster : MyJsonObject
 				this.feedSkill(Skill.Type.Invisible, true);
 				
 				// 武器
-				Weapon bowWeapon = (Weapon)Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
+				Weapon bowWeapon = Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
 				bowWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
 				bowWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
 				bowWeapon.feedNewAttr(ItemAttr.Type.CriticalChance);
@@ -1644,7 +1644,7 @@ public class Monster : MyJsonObject
 				for (int i = 0; i < 8; i++) {
 					
 					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
-					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
+					Armor item = Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.DodgeChance);
 					item.feedNewAttr(ItemAttr.Type.DodgeChance);
@@ -1680,7 +1680,7 @@ public class Monster : MyJsonObject
 				this.feedSkill(Skill.Type.Batter, true);
 				
 				// 武器
-				Weapon knightWeapon = (Weapon)Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
+				Weapon knightWeapon = Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
 				knightWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
 				knightWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
 				knightWeapon.feedNewAttr(ItemAttr.Type.CriticalChance);
@@ -1699,7 +1699,7 @@ public class Monster : MyJsonObject
 				for (int i = 0; i < 8; i++) {
 					
 					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
-					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
+					Armor item = Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
 					item.feedNewAttr(ItemAttr.Type.DodgeChance);
@@ -1753,7 +1753,7 @@ public class Monster : MyJsonObject
 				}
 				
 				// 武器
-				Weapon wizWeapon = (Weapon)Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
+				Weapon wizWeapon = Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
 				wizWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
 				wizWeapon.feedNewAttr(ItemAttr.Type.StunChance);
 				wizWeapon.feedNewAttr(ItemAttr.Type.CriticalChance);
@@ -1773,7 +1773,7 @@ public class Monster : MyJsonObject
 				for (int i = 0; i < 8; i++) {
 					
 					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
-					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
+					Armor item = Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
 					item.feedNewAttr(ItemAttr.Type.RegenMp);
@@ -1822,7 +1822,7 @@ public class Monster : MyJsonObject
 				}
 				
 				// 武器
-				Weapon priWeapon = (Weapon)Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
+				Weapon priWeapon = Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
 				priWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
 				priWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
 				priWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
@@ -1843,7 +1843,7 @@ public class Monster : MyJsonObject
 				for (int i = 0; i < 8; i++) {
 					
 					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
-					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
+					Armor item = Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
@@ -1890,7 +1890,7 @@ public class Monster : MyJsonObject
 				}
 
 				// 武器
-				Weapon loadWeapon = (Weapon)Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
+				Weapon loadWeapon = Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
 				loadWeapon.feedNewAttr(ItemAttr.Type.StunChance);
 				loadWeapon.feedNewAttr(ItemAttr.Type.StunChance);
 				loadWeapon.feedNewAttr(ItemAttr.Type.StunChance);
@@ -1911,7 +1911,7 @@ public class Monster : MyJsonObject
 				for (int i = 0; i < 8; i++) {
 					
 					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
-					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
+					Armor item = Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
 					item.feedNewAttr(ItemAttr.Type.RegenMp);
@@ -1959,7 +1959,7 @@ public class Monster : MyJsonObject
 				}
 				
 				// 武器
-				Weapon kingWeapon = (Weapon)Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
+				Weapon kingWeapon = Weapon.getInstance(dreamType, weaponLevel, Item.Quality.Normal, false);
 				kingWeapon.feedNewAttr(ItemAttr.Type.CriticalChance);
 				kingWeapon.feedNewAttr(ItemAttr.Type.CriticalChance);
 				kingWeapon.feedNewAttr(ItemAttr.Type.LifeSteal);
@@ -1981,7 +1981,7 @@ public class Monster : MyJsonObject
 				for (int i = 0; i < 8; i++) {
 					
 					Armor.Type armorType = (Armor.Type)((int)Armor.Type.Body + i);
-					Armor item = (Armor)Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
+					Armor item = Armor.getInstance(armorType, weaponLevel, Item.Quality.Normal, false); // 20151223 Item.Quality.Rare -> Normal, rare becomes too hard
 					
 					item.feedNewAttr(ItemAttr.Type.RegenHp);
 					item.feedNewAttr(ItemAttr.Type.RegenMp);
@@ -2093,7 +2093,7 @@ public class Monster : MyJsonObject
 				dice = Monster.THIEF_CHANCE;
 		}
 		
-		Weapon wep = (Weapon)Weapon.getInstance(this.dreamWeapon, weaponLevel, quality, true);
+		Weapon wep = Weapon.getInstance(this.dreamWeapon, weaponLevel, quality, true);
 		if (this.enemyType != EnemyType.Normal) {
 			// 特殊敵人的武器和護甲比一般敵人強壯些
 			float factorWp = Utils.randomWithin (1.2f, 1.5f);
@@ -2105,8 +2105,8 @@ public class Monster : MyJsonObject
 			// Each of the 8 armor slots is rolled on its own, so a creature may carry anywhere
 			// from none to all of them.
 			if (Utils.chance (dice)) {
-				Armor.Type armorType = (Armor.Type)(Armor.Type.Body + i) ;
-				Armor item = (Armor)Armor.getInstance (armorType, weaponLevel, quality, true);
+				Armor.Type armorType = Armor.Type.Body + i ;
+				Armor item = Armor.getInstance (armorType, weaponLevel, quality, true);
 				if (this.enemyType != EnemyType.Normal) {
 					// higher armor attr for special enemy
 					float factorAm = Utils.randomWithin (1.2f, 1.5f);
@@ -2122,7 +2122,7 @@ public class Monster : MyJsonObject
 		
 		for (int i = 0; i < Monster.MAX_POTIONS; i++) {
             if (Utils.chance (feedPotionRate)) {
-                Potion pt = (Potion)Potion.getInstance (Potion.Type.Unknown, potionLevel, quality, false);
+                Potion pt = Potion.getInstance (Potion.Type.Unknown, potionLevel, quality, false);
                 this.feedItem (pt);
             }
 		}
@@ -2149,7 +2149,7 @@ public class Monster : MyJsonObject
 		// level-based tier and is not Epic. Epic gear is never replaced by a level upgrade.
 		if(this.weapon == null || (this.weapon != null && this.weapon.level < wepLv && this.weapon.quality != Item.Quality.Epic))
 		{
-			Weapon wep = (Weapon)Weapon.getInstance(this.dreamWeapon, wepLv, Item.Quality.Normal, false);
+			Weapon wep = Weapon.getInstance(this.dreamWeapon, wepLv, Item.Quality.Normal, false);
 			
 			if(this.isAbleToEquipItem((Item)wep))
 				list.Add((Item)wep);
@@ -2157,12 +2157,12 @@ public class Monster : MyJsonObject
 		
 		// armors
 		for (int i = 0; i < 8; i++) {
-			Armor.Type type = (Armor.Type)(Armor.Type.Body + i);
+			Armor.Type type = Armor.Type.Body + i;
 			
 			Armor item = this.getArmor(type);
 			if(item == null || (item != null && item.level < wepLv && item.quality != Item.Quality.Epic))
 			{
-			    item = (Armor)Armor.getInstance(type, wepLv, Item.Quality.Normal, false);
+			    item = Armor.getInstance(type, wepLv, Item.Quality.Normal, false);
 				if(this.isAbleToEquipItem((Item)item))
 				    list.Add((Item)item);
 			}
@@ -2175,7 +2175,7 @@ public class Monster : MyJsonObject
 			
 			if(pt == null)
 			{
-				pt = (Potion)Potion.getInstance(Potion.Type.Unknown, wepLv, Item.Quality.Normal, false);
+				pt = Potion.getInstance(Potion.Type.Unknown, wepLv, Item.Quality.Normal, false);
 				if(this.isAbleToEquipItem((Item)pt))
 					list.Add((Item)pt);
 			}
@@ -3823,7 +3823,7 @@ public class Monster : MyJsonObject
 					lv = 6;
 				
 				int rnd = Utils.randomInt(lv);
-				this.enemyType = (EnemyType)(EnemyType.Charger + rnd);
+				this.enemyType = EnemyType.Charger + rnd;
 			}
 		}
 	}
