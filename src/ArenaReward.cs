@@ -95,8 +95,7 @@ public class ArenaReward : MyJsonObject
 
         // The format receives the team size first and the placement second, for example "4v4" and
         // "1st".
-        string strTitle = Utils.getString("S_ARENA_REWARD_TITLE", strCategory, strRanking);
-        return strTitle;
+        return Utils.getString("S_ARENA_REWARD_TITLE", strCategory, strRanking);
     }
 
     public bool isClaimable()

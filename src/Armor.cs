@@ -453,8 +453,7 @@ public class Armor : Item
 	public override Int32 getRequiredLevel()
 	{
 		// Level 1 needs 0 and level 10 needs 90.
-		int requiredLevel = (level - 1) * 10;
-		return requiredLevel;
+		return (level - 1) * 10;
 	}
 
 	/// <summary>

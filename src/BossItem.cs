@@ -303,10 +303,7 @@ public class BossItem : WeaponSprite {
 
     public static int getReqPlayerLevel(int level)
     {
-        int lvGap = UPGRADE_REQ_LEVEL_GAP;
-        int reqLv = level * lvGap;
-
-        return reqLv;
+        return level * UPGRADE_REQ_LEVEL_GAP;
     }
 
     #endregion

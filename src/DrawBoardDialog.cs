@@ -312,8 +312,7 @@ public class DrawBoardDialog : MyDialog
 	private Texture2D getTexture()
 	{
 		Image image = drawingPanel.GetComponent<Image>();
-		Texture2D texture = Utils.readTextureFromSprite(image.sprite);
-		return texture;
+		return Utils.readTextureFromSprite(image.sprite);
 	}
 
 	private Texture2D createNewTexture()
@@ -413,8 +412,7 @@ public class DrawBoardDialog : MyDialog
 		Vector2 imageSize = getOutputImageSize();
 		// Only the width is used, so the panel must keep the image's 96:72 aspect for the y
 		// coordinates to line up.
-		float scale = displaySize.x / imageSize.x;
-		return scale;
+		return displaySize.x / imageSize.x;
 	}
 
 	public virtual string getFilePath()

@@ -216,8 +216,7 @@ public class Equipment : MyJsonObject {
         if (type == Type.CheckoutCounter) {
             // Each level above 1 adds 10%, e.g. level 3 gives 1.2; non-counter equipment returns
             // 0.
-            float factor = 1f + (level - 1) * CHECKOUT_COUNTER_SELLING_FACTOR_PER_LEVEL;
-            return factor;
+            return 1f + (level - 1) * CHECKOUT_COUNTER_SELLING_FACTOR_PER_LEVEL;
         }
         return 0f;
     }
@@ -241,8 +240,7 @@ public class Equipment : MyJsonObject {
 
     public int getOccupiedCount() {
         var rowCol = getOccupiedRowCol();
-        int count = (int)(rowCol.x * rowCol.y);
-        return count;
+        return (int)(rowCol.x * rowCol.y);
     }
 
     /// <summary>
@@ -295,10 +293,8 @@ public class Equipment : MyJsonObject {
     }
 
     public int getRequiredLevel() {
-        int levelGap = LEVEL_GAP;
         // Each level above 1 adds LEVEL_GAP, e.g. reqLevel 5 at level 3 needs 5 + 2 * 20 = 45.
-        int requiredLevel = reqLevel + (level - 1) * levelGap;
-        return requiredLevel;
+        return reqLevel + (level - 1) * LEVEL_GAP;
     }
 
     public static List<Equipment> getAllAvailableEquipments() {

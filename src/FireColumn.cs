@@ -60,8 +60,7 @@ public class FireColumn : MyObject
 
 	public override Vector2 getSize()
 	{
-		Vector2 sz = Utils.getBoundarySize(column);
-		return sz;
+		return Utils.getBoundarySize(column);
 	}
 
     /*===================================================================
@@ -116,8 +115,7 @@ public class FireColumn : MyObject
 
 	public override int getSortingOrder()
 	{
-		int zOrder = Utils.getSortingOrder(this);
-		return zOrder;
+		return Utils.getSortingOrder(this);
 	}
 
 	public void hurtMonsters()

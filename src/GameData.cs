@@ -639,8 +639,7 @@ public class GameData : MyJsonObject
         int level
     )
     {
-        int val = level * 10;
-        return val;
+        return level * 10;
     }
 
     public bool isAbleToPutStashItem()
@@ -735,10 +734,9 @@ public class GameData : MyJsonObject
     public List<ItemMaterial.Type> getLostMaterials()
     {
         // ConvertAll builds a new list, so changes to the result do not reach lostMaterials.
-        var list = lostMaterials.ConvertAll(
+        return lostMaterials.ConvertAll(
             x => (ItemMaterial.Type)x
         );
-        return list;
     }
 
     /// <summary>
@@ -1040,8 +1038,7 @@ public class GameData : MyJsonObject
 
     public int getElapsedLastGenerateStaminaTime()
     {
-        int secs = Utils.getElapsedSeconds(lastGenerateStaminaTime);
-        return secs;
+        return Utils.getElapsedSeconds(lastGenerateStaminaTime);
     }
 
     public bool isInPromotion()
@@ -1223,8 +1220,7 @@ public class GameData : MyJsonObject
 
     public static string getDirPath()
     {
-        string dirPath = Application.persistentDataPath + "/SavedGames";
-        return dirPath;
+        return Application.persistentDataPath + "/SavedGames";
     }
 
     /// <summary>
@@ -1232,16 +1228,13 @@ public class GameData : MyJsonObject
     /// </summary>
     public static string getUserDataDirPath()
     {
-        string dirPath = Application.persistentDataPath + "/UserData";
-        return dirPath;
+        return Application.persistentDataPath + "/UserData";
     }
 
     public static string getFilePath_org()
     {
         string dirPath = GameData.getDirPath();
-        string filePath = dirPath + "/Data_AutoSave.gd";
-
-        return filePath;
+        return dirPath + "/Data_AutoSave.gd";
     }
 
     public static string getFilePath()
@@ -1249,9 +1242,7 @@ public class GameData : MyJsonObject
         string dirPath = GameData.getDirPath();
         // The name carries the time to the second, so two saves within the same second share one
         // file name.
-        string filePath = dirPath + "/Data_AutoSave_" + Utils.getNow("yyyyMMddHHmmss") + ".gd";
-
-        return filePath;
+        return dirPath + "/Data_AutoSave_" + Utils.getNow("yyyyMMddHHmmss") + ".gd";
     }
 
     /// <summary>
@@ -1320,8 +1311,7 @@ public class GameData : MyJsonObject
 
     public static string getJsonString()
     {
-        string content = GameData.instance.toJSON().ToJson();
-        return content;
+        return GameData.instance.toJSON().ToJson();
     }
 
     /// <summary>
@@ -1941,8 +1931,7 @@ public class GameData : MyJsonObject
                 // Returns 0 when there are no entries.
                 sum += (int)rev.score;
             }
-            float avg = (float)sum / count;
-            return avg;
+            return (float)sum / count;
         }
         return 0;
     }
@@ -1973,8 +1962,7 @@ public class GameData : MyJsonObject
 
     public List<Monster.Type> getUnlockedCreatureTypes()
     {
-        List<Monster.Type> list = Utils.getKeyList(unlockedCreatureTypes);
-        return list;
+        return Utils.getKeyList(unlockedCreatureTypes);
     }
 
     public List<Monster.Type> getUnlockedMonsterTypes()
@@ -2015,8 +2003,7 @@ public class GameData : MyJsonObject
 
     public List<ItemAttr.Type> getUnlockedItemAttrTypes()
     {
-        List<ItemAttr.Type> list = Utils.getKeyList(unlockedItemAttrTypes);
-        return list;
+        return Utils.getKeyList(unlockedItemAttrTypes);
     }
 
     public bool unlockItemAttrType(ItemAttr.Type attrType)
@@ -2309,8 +2296,7 @@ public class GameData : MyJsonObject
         // Land 1 maps to the first entry, so valid indexes run from 1 to the list length. Anything
         // else gives Unknown.
         if (landIndex - 1 < landAssociatedMonsterTypes.Count && landIndex > 0) {
-            Monster.Type type = (Monster.Type)landAssociatedMonsterTypes[landIndex - 1];
-            return type;
+            return (Monster.Type)landAssociatedMonsterTypes[landIndex - 1];
         }
         return Monster.Type.Unknown;
     }
@@ -2988,8 +2974,7 @@ public class GameData : MyJsonObject
     {
         if (savedColorDic.ContainsKey(index)) {
             string hex = savedColorDic[index];
-            Color color = Utils.Hex2Color(hex);
-            return color;
+            return Utils.Hex2Color(hex);
         }
         return Color.clear;
     }

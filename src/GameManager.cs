@@ -158,9 +158,7 @@ public class GameManager : Singleton<GameManager> {
 	 */
 	public JsonData getMonsterBasicData(Monster.Type type) {
 		string strType = ((int)type).ToString();
-		JsonData data = monsterBasicDatas[strType];
-		
-		return data;
+		return monsterBasicDatas[strType];
 	}
 	
 	/**
@@ -168,9 +166,7 @@ public class GameManager : Singleton<GameManager> {
 	 */
     public JsonData getEquipmentBasicData(Equipment.Type type) {
         string strType = type.ToString();
-        JsonData data = equipmentBasicDatas[strType];
-
-        return data;
+        return equipmentBasicDatas[strType];
     }
 	
 	/**
@@ -425,8 +421,7 @@ public class GameManager : Singleton<GameManager> {
 		
 		// 如果属于需要特殊处理的NPC角色
 		if(bossIdx > 0) {
-			Monster.Type bossType = Monster.Type.Swordman + bossIdx - 1;
-			return bossType;
+			return Monster.Type.Swordman + bossIdx - 1;
 		}
 		
 		return Monster.Type.Unknown;
@@ -825,8 +820,7 @@ public class GameManager : Singleton<GameManager> {
 	 */
 	public static string generatePlayerToken(string userId, string password) {
 		string str = userId + "_" + password + "_TOKEN_SALT_PLACEHOLDER";
-		string token = Utils.md5(str);
-		return token;
+		return Utils.md5(str);
 	}
 	
 	/**
@@ -837,8 +831,7 @@ public class GameManager : Singleton<GameManager> {
 			timestamp = Utils.getNow();
 		}
 		string str = token + "_TOKEN_SALT_PLACEHOLDER_" + timestamp;
-		string md5Token = Utils.md5(str);
-		return md5Token;
+		return Utils.md5(str);
 	}
 	
 	/**

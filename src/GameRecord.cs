@@ -30,8 +30,7 @@ public class GameRecord : MyJsonObject {
     /// Records are only parsed; serialising produces an empty object.
     /// </summary>
     public override JsonData toJSON() {
-        JsonData jsonData = new JsonData();
-        return jsonData;
+        return new JsonData();
     }
 
     public override bool parseJSON(JsonData jsonData) {

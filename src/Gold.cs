@@ -40,8 +40,7 @@ public class Gold : CollectableObject
 	{
 		float lvFactor = 1f + ((float)level/99f)*5f;
 		// Uses the fixed base 15, the midpoint of the 10 to 20 roll, with the same level factor.
-		int val = Mathf.RoundToInt(Gold.BASE_VALUE*lvFactor);
-		return val;
+		return Mathf.RoundToInt(Gold.BASE_VALUE*lvFactor);
 	}
 
 	protected override void OnCollect ()

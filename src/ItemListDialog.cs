@@ -523,8 +523,7 @@ public class ItemListDialog : MyDialog {
 		// For example, tool level 2 needs player level 40, and level 0 needs none.
 		int level = GameData.instance.getToolLevel(BossItem.Type.Depository);
         int gap = UPGRADE_REQ_LEVEL_GAP; // because the req level of upgrading tool is "tool level + 1", we have to amplify the effect of increasing level
-		int reqLevel = level * gap;
-		return reqLevel;
+		return level * gap;
 	}
 	
 	public virtual void doUpgrade() {

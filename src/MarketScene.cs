@@ -735,8 +735,7 @@ public class MarketScene : MyScene
 	{
 		Transform bossObj = shopObj.transform.Find("Boss");
 		if (bossObj != null) {
-			MonsterSprite ms = bossObj.GetComponent<MonsterSprite>();
-			return ms;
+			return bossObj.GetComponent<MonsterSprite>();
 		}
 		return null;
 	}

@@ -545,16 +545,14 @@ public class Monster : MyJsonObject
 	{
 		int index = Utils.randomInt (TOTAL_TYPE);
 		
-		Monster.Type type = Monster.Type.Orc + index;
-        return type;
+		return Monster.Type.Orc + index;
 	}
 
 	public static Monster.Type getRandomHumanType()
 	{
 		int index = Utils.randomInt (HUMAN_TOTAL_TYPE);
 		
-		Monster.Type type = Monster.Type.Swordman + index;
-		return type;
+		return Monster.Type.Swordman + index;
 	}
 
 	public static Monster.Type getRandomHumanTypeFromList(List<Monster.Type> typeList)
@@ -577,8 +575,7 @@ public class Monster : MyJsonObject
                 break;
             }
         }
-		Monster.Type type = typeList [index];
-		return type;
+		return typeList [index];
 	}
 
 	public static Monster.Type getRandomUnlockedMonsterType()
@@ -587,8 +584,7 @@ public class Monster : MyJsonObject
 		int count = typeList.Count;
 		if (count > 0) {
 			int index = Utils.randomInt (count);
-			Monster.Type type = typeList [index];
-			return type;
+			return typeList [index];
 		} else {
 			return Monster.Type.Unknown;
 		}
@@ -1424,20 +1420,17 @@ public class Monster : MyJsonObject
 
 	public float getDestructiveMagicFactor()
 	{
-		float factor = 1.0f + this.r_extraDestMagicPower / 1000.0f ;
-		return factor;
+		return 1.0f + this.r_extraDestMagicPower / 1000.0f ;
 	}
 	
 	public float getPositiveeMagicFactor()
 	{
-		float factor = 1.0f + this.r_extraPosMagicPower / 1000.0f ;
-		return factor;
+		return 1.0f + this.r_extraPosMagicPower / 1000.0f ;
 	}
 
 	public float getSummonMagicFactor()
 	{
-		float factor = 1.0f + this.r_extraSumMagicPower / 1000.0f ;
-		return factor;
+		return 1.0f + this.r_extraSumMagicPower / 1000.0f ;
 	}
 	
 	public void feedBossAttrAndItems()
@@ -2330,16 +2323,14 @@ public class Monster : MyJsonObject
 	public int getNextLvDiffExp()
 	{
 		int needExp = Monster.calculateReqExp(level + 1);
-		int result = needExp - exp;
-		return result;
+		return needExp - exp;
 	}
 	// 取得升級所需經驗值 (需求經驗值 - 當前等級需求經驗值)
 	public int getTotalNextLvDiffExp()
 	{
 		int needExp1 = Monster.calculateReqExp(level);
 		int needExp2 = Monster.calculateReqExp(level + 1);
-		int result = needExp2 - needExp1;
-		return result;
+		return needExp2 - needExp1;
 	}
 
 	// 檢查是否可升級
@@ -2576,24 +2567,20 @@ public class Monster : MyJsonObject
 		// 500 dex adds 30%, so a base of 1000 becomes 1300.
 		float tFactor = aDex / 500.0f;
 		float bFactor = 1.0f + 0.3f * tFactor;
-		int attackSpeed = Mathf.RoundToInt(baseAttackSpeed * bFactor);
-
-		return attackSpeed;
+		return Mathf.RoundToInt(baseAttackSpeed * bFactor);
 	}
 
 	// 計算移動速度
 	public static int calculateMoveSpeed(int aDex)
 	{
 		// Per mille speed rate: 1000 is standard, and each 10 dex adds 1.
-		int extraMoveSpeed = Mathf.RoundToInt(1000.0f + 0.1f * aDex);
-		return extraMoveSpeed;
+		return Mathf.RoundToInt(1000.0f + 0.1f * aDex);
 	}
 
 	// 計算護甲值
 	private int calculateAC(int con, int str, int dex)
 	{
-		int ac = Mathf.RoundToInt(0.08f * con + 0.03f * str + 0.15f * dex);
-		return ac;
+		return Mathf.RoundToInt(0.08f * con + 0.03f * str + 0.15f * dex);
 	}
 
 	// 計算致命一擊率
@@ -2873,8 +2860,7 @@ public class Monster : MyJsonObject
 	{
 		int min = Mathf.RoundToInt( (float)(this.inte) / 2.0f);
 		int max = Mathf.RoundToInt( (float)(this.inte) * 1.5f);
-		int rtn = Utils.randomIntWithin(min, max);
-		return rtn;
+		return Utils.randomIntWithin(min, max);
 	}
 
 	public Monster.WeaponFamiliar getEquippedWeaponFamiliar()
@@ -3245,8 +3231,7 @@ public class Monster : MyJsonObject
 		// The cost rises 5% per level from 50. Level 21 gives 100, with a reward of 50 and a
 		// training cost of 50.
 		float r = 1.0f + 0.05f * (aLevel - 1);
-		int price = Mathf.RoundToInt(50 * r);
-		return price;
+		return Mathf.RoundToInt(50 * r);
 	}
 
 	public int getAdventureCost()
@@ -3256,16 +3241,12 @@ public class Monster : MyJsonObject
 
 	public int getTraningCost()
 	{
-		int traningCost = this.getAdventureCost() / 2;
-
-		return traningCost;
+		return this.getAdventureCost() / 2;
 	}
 
 	public int getTraningMagicCost()
 	{
-		int moneyForMagic = this.getAdventureCost();
-
-		return moneyForMagic;
+		return this.getAdventureCost();
 	}
 
 	// 戰鬥獲勝後可拿到的金錢
@@ -3276,8 +3257,7 @@ public class Monster : MyJsonObject
 	
 	public static int getReward(int aLevel)
 	{
-		int reward = Monster.getAdventureCost (aLevel) / 2;
-		return reward;
+		return Monster.getAdventureCost (aLevel) / 2;
 	}
 
 	public void resetMoney()

@@ -292,8 +292,7 @@ public partial class MonsterSprite : MyObject
 
 	private WeaponSprite getHoldingWeapon() {
 		if (holdingItem != null) {
-			WeaponSprite sprite = holdingItem.GetComponent<WeaponSprite>();
-			return sprite;
+			return holdingItem.GetComponent<WeaponSprite>();
 		}
 		return null;
 	}
@@ -321,8 +320,7 @@ public partial class MonsterSprite : MyObject
 
 	private PotionSprite getHoldingPotion() {
 		if (holdingItem != null) {
-			PotionSprite sprite = holdingItem.GetComponent<PotionSprite>();
-			return sprite;
+			return holdingItem.GetComponent<PotionSprite>();
 		}
 		return null;
 	}
@@ -500,8 +498,7 @@ public partial class MonsterSprite : MyObject
 	}
 
 	public virtual Vector2 getBoundarySize() {
-		Vector2 size = Utils.getBoundarySize(head);
-		return size;
+		return Utils.getBoundarySize(head);
 	}
 
 	public void playSmokeAnimation(bool bPlaySoundEffect = true) {

@@ -233,9 +233,7 @@ public partial class MonsterSprite : MyObject
 	public float caluclateArmorValue(Armor arm)
 	{
 		// Armor value is the plain price with no familiarity factor.
-		int price = arm.evalPrice(false);
-
-		return price;
+		return arm.evalPrice(false);
 	}
 
 	/// <summary>

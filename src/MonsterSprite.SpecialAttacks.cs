@@ -262,9 +262,7 @@ public partial class MonsterSprite : MyObject
 			sizeFactor  = Utils.randomWithin(0.5f, 1.0f);
 		}
 		
-		Bomb bomb = Bomb.getInstance(orgPos, pos, sizeFactor, true, true);
-		
-		return bomb;
+		return Bomb.getInstance(orgPos, pos, sizeFactor, true, true);
 	}
 	
 	public void callFireColumns()
@@ -292,9 +290,7 @@ public partial class MonsterSprite : MyObject
 		int angle = Utils.randomInt(360);
 		Vector2 pos = Utils.getPosWithAngleFromPos(orgPos, angle, distance);
 		
-		FireColumn column = FireColumn.getInstance(pos);
-		
-		return column;
+		return FireColumn.getInstance(pos);
 	}
 	
 	public NeedleRain callNeedleRain()
@@ -305,9 +301,7 @@ public partial class MonsterSprite : MyObject
 		bCallingNeedle = true;
 		spRemainTime = 2;
 		
-		NeedleRain needle = NeedleRain.getInstance(getFootPos());
-		
-		return needle;
+		return NeedleRain.getInstance(getFootPos());
 	}
 	
 	public void playSpeedUpEffect()

@@ -93,8 +93,7 @@ public class PersistentData : MyJsonObject
 
 	public static string getJsonString()
 	{
-		string jsonString = PersistentData.instance.toJSON().ToJson();
-		return jsonString;
+		return PersistentData.instance.toJSON().ToJson();
 	}
 	public static bool parseJsonString(string content)
 	{
@@ -121,8 +120,7 @@ public class PersistentData : MyJsonObject
 			// The instance is replaced before parsing, so on a parse failure it holds default
 			// values, not the previous data.
 			PersistentData.instance = new PersistentData();
-			bool bRet = PersistentData.instance.parseJSON(jsonobj);
-			return bRet;
+			return PersistentData.instance.parseJSON(jsonobj);
 		}
 		catch (System.Exception e)
 		{

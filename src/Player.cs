@@ -649,8 +649,7 @@ public class Player : MonsterSprite {
 
 	public MonsterSprite getTalkingMonster() {
 		if(targetObj != null) {
-			MonsterSprite monsterAttr = targetObj.GetComponent<MonsterSprite>();
-			return monsterAttr;
+			return targetObj.GetComponent<MonsterSprite>();
 		}
 		return null;
 	}
@@ -1509,8 +1508,7 @@ public class Player : MonsterSprite {
 	}
 
 	public Trap createTrap() {
-		Trap trap = Trap.getInstance(getFootPos(), bFaceRight);
-		return trap;
+		return Trap.getInstance(getFootPos(), bFaceRight);
 	}
 
 	protected override void testing() {
