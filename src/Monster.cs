@@ -1436,9 +1436,9 @@ public class Monster : MyJsonObject
 	public void feedBossAttrAndItems()
 	{
 		// 設定較高級的武器
-		int weaponLevel = this.level / Monster.SPECIAL_ENEMY_CHANCE + 1;
-		if(weaponLevel > Monster.SPECIAL_ENEMY_CHANCE)
-			weaponLevel = Monster.SPECIAL_ENEMY_CHANCE;
+		int weaponLevel = this.level / 10 + 1;
+		if(weaponLevel > Weapon.MAX_LEVEL)
+			weaponLevel = Weapon.MAX_LEVEL;
 		
 		// 設定較高級的藥水
 		int potionLevel = this.level / 20 + 1;
@@ -2011,9 +2011,9 @@ public class Monster : MyJsonObject
 	public void feedHumanItems()
 	{
 		// 設定較高級的武器
-		int weaponLevel = this.level / Monster.SPECIAL_ENEMY_CHANCE + 1;
-		if(weaponLevel > Monster.SPECIAL_ENEMY_CHANCE)
-			weaponLevel = Monster.SPECIAL_ENEMY_CHANCE;
+		int weaponLevel = this.level / 10 + 1;
+		if(weaponLevel > Weapon.MAX_LEVEL)
+			weaponLevel = Weapon.MAX_LEVEL;
 		
 		// 設定較高級的藥水
 		int potionLevel = this.level / 20 + 1;
@@ -2082,8 +2082,8 @@ public class Monster : MyJsonObject
 			feedPotionRate *= 2;
 			
 			// at least 70
-			if(dice < Monster.THIEF_CHANCE)
-				dice = Monster.THIEF_CHANCE;
+			if(dice < 70)
+				dice = 70;
 		}
 		
 		Weapon wep = Weapon.getInstance(this.dreamWeapon, weaponLevel, quality, true);
@@ -2137,7 +2137,7 @@ public class Monster : MyJsonObject
 		List<Item> list = new List<Item> ();
 		
 		// weapon
-		int wepLv = this.level / Monster.SPECIAL_ENEMY_CHANCE + 1;
+		int wepLv = this.level / 10 + 1;
 		// A weapon is wished for when there is none, or when the current one is below the
 		// level-based tier and is not Epic. Epic gear is never replaced by a level upgrade.
 		if(this.weapon == null || (this.weapon != null && this.weapon.level < wepLv && this.weapon.quality != Item.Quality.Epic))
@@ -3198,7 +3198,7 @@ public class Monster : MyJsonObject
 	{
 		int deadExp = this.calculateDeadExp ();
 		deadExp = Mathf.RoundToInt (deadExp * factor);
-		return deadExp / SPECIAL_ENEMY_CHANCE;
+		return deadExp / 10;
 	}
 
 	// 被打死後，可拿到的經驗值
@@ -3792,13 +3792,13 @@ public class Monster : MyJsonObject
 	{
 		// Special types appear only above level 10 and only for enemies that are still Normal, so
 		// bosses set by setAsBoss keep their type.
-		if(this.enemyType == EnemyType.Normal && level > Monster.SPECIAL_ENEMY_CHANCE)
+		if(this.enemyType == EnemyType.Normal && level > 10)
 		{
 			if(Utils.chance(chanceNum))
 			{
 				// Every 10 levels unlocks one more special type, up to 6. Level 35 can pick
 				// Charger, Bomber or LightningAura; the cap reaches FireMaster.
-				int lv = level / Monster.SPECIAL_ENEMY_CHANCE;
+				int lv = level / 10;
 				if(lv > 6)
 					lv = 6;
 				
@@ -3945,7 +3945,7 @@ public class Monster : MyJsonObject
 
 			for (int i = 0 ; i < times ; i++) {
 				// Each interval pays a tenth of the adventure cost, so 5 at level 1.
-				int plusMoney = this.getAdventureCost() / SPECIAL_ENEMY_CHANCE;
+				int plusMoney = this.getAdventureCost() / 10;
 				this.increaseMoney(plusMoney);
 
                 plusTotal += plusMoney;

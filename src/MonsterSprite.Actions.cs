@@ -203,7 +203,7 @@ public partial class MonsterSprite : MyObject {
 			float objWidthMargin = 0.3f;
 			float width = getSpriteSize().x;
 			float disX = (width / 2 + objWidthMargin) * localScale;
-			float disY = Utils.randomWithin(-0.1f, PERIOD_CALL_INTERVAL);	// add random value for randomly blinking.
+			float disY = Utils.randomWithin(-0.1f, 0.1f);	// add random value for randomly blinking.
 
 			pos.x += (bFromLeft) ? -disX : disX;
 			pos.y += disY;
@@ -223,7 +223,7 @@ public partial class MonsterSprite : MyObject {
 			// foot position
 			pos = getFootPos();
 
-			pos.y += PERIOD_CALL_INTERVAL * localScale;
+			pos.y += 0.1f * localScale;
 		}
 
 		return pos;
@@ -252,7 +252,7 @@ public partial class MonsterSprite : MyObject {
 
 		Vector2 pos = getBodyPos();
 
-		float disX = Utils.randomWithin(-0.2f, DEFAULT_WALK_INTERVAL);
+		float disX = Utils.randomWithin(-0.2f, 0.2f);
 		float disY = Utils.randomWithin(-0.3f, 0.3f);
 		pos.x += disX;
 		pos.y += disY;
@@ -557,7 +557,7 @@ public partial class MonsterSprite : MyObject {
 
 			// 겁에 질림... 자포자기한 몹들이 막 돌아다님.
 			if (dataobj.hasEffect(Effect.Type.Fear) || bFake) {
-				moveRandom(DEFAULT_WALK_INTERVAL);	// 임의로 이동함.
+				moveRandom(0.2f);	// 임의로 이동함.
 				resetDetectNoActionCount();			// 임의 이동하므로 diagnose리셋하고 간다...
 				yield return new WaitForSeconds(1f);
 				bDidAction = true;
@@ -620,7 +620,7 @@ public partial class MonsterSprite : MyObject {
 									break;
 								}
 							}
-						} else if (ms.isHpLower(PROCESS_ACTION_IN_SHOP_DELAY)) {
+						} else if (ms.isHpLower(0.7f)) {
 							bool bGoAhead = true;
 							List<Magic.Type> exceptList = new List<Magic.Type>();
 							exceptList.Add(Magic.Type.Resurrect);
@@ -828,7 +828,7 @@ public partial class MonsterSprite : MyObject {
 					if (arenaScene != null) {
 						// resister has no barrier line in arenaScene
 						if (!moveToArenaCenter()) {
-							moveRandom(DEFAULT_WALK_INTERVAL);
+							moveRandom(0.2f);
 						}
 					} else {
 						switch(command) {
@@ -837,7 +837,7 @@ public partial class MonsterSprite : MyObject {
 							if (boss != null) {
 								followBoss(0.02f);
 							} else {
-								moveRandom(DEFAULT_WALK_INTERVAL);	// if player creatures exist, those exist but boss is null.
+								moveRandom(0.2f);	// if player creatures exist, those exist but boss is null.
 							}
 							break;
 							
@@ -845,7 +845,7 @@ public partial class MonsterSprite : MyObject {
 							if (boss != null) {
 								followBoss(0.3f);  
 							} else {
-								moveRandom(DEFAULT_WALK_INTERVAL);
+								moveRandom(0.2f);
 							}
 							break;
 							
@@ -862,7 +862,7 @@ public partial class MonsterSprite : MyObject {
 				}
 				else		// 적일 경우
 				{
-					moveRandom(DEFAULT_WALK_INTERVAL);
+					moveRandom(0.2f);
 				}
 
 				resetDetectNoActionCount();

@@ -8,7 +8,7 @@ public partial class MonsterSprite : MyObject
 	public void showFlyingCriticalHit() {
 		if (myScene != null && myScene.bShowOtherFlyingText) {
 			Vector2 pos = getHigherHeadPos();
-			pos.y += PERIOD_CALL_INTERVAL;
+			pos.y += 0.1f;
 			myScene.showFlyingCriticalHit(pos);
 		}
 	}
@@ -243,7 +243,7 @@ public partial class MonsterSprite : MyObject
 		Utils.changeMaterial(obj, "FlashMaterial");
 	}
 
-	public virtual void shine(float interval = DEFAULT_WALK_INTERVAL) {
+	public virtual void shine(float interval = 0.2f) {
 		stopShine();
 		shineCoroutine = processShine(interval);
 		StartCoroutine(shineCoroutine);
@@ -269,7 +269,7 @@ public partial class MonsterSprite : MyObject
 	public virtual void shaking(){
 		// Players and bosses do not shake.
 		if (!dataobj.isPlayer() && !dataobj.isBoss) {
-			transform.DOShakePosition(DEFAULT_WALK_INTERVAL, new Vector3(0.07f, 0, 0), 10, 90, false);
+			transform.DOShakePosition(0.2f, new Vector3(0.07f, 0, 0), 10, 90, false);
 		}
 	}
 
@@ -365,7 +365,7 @@ public partial class MonsterSprite : MyObject
 			Vector2 objPos = transform.position;
 			Vector2 offset = itemSprite.getOffset();
 			if (dataobj.isBoss) {
-				factor += DEFAULT_WALK_INTERVAL;
+				factor += 0.2f;
 			}
 			offset.x *= factor;
 			offset.y *= factor;
@@ -375,7 +375,7 @@ public partial class MonsterSprite : MyObject
 				if (factor > 1.4f) {
 					WeaponSprite wep = (WeaponSprite)itemSprite;
 					if (wep.animType == WeaponSprite.AnimationType.Waving) {
-						offset.y += PERIOD_CALL_INTERVAL;
+						offset.y += 0.1f;
 					}
 				}
 			}
@@ -819,7 +819,7 @@ public partial class MonsterSprite : MyObject
 				Vector3 pos = gobj.transform.localPosition;
 				// This sets the local x position to an absolute value rather than adding an
 				// offset.
-				pos.x = DEFAULT_WALK_INTERVAL;
+				pos.x = 0.2f;
 				gobj.transform.localPosition = pos;
 			}
 		}

@@ -498,7 +498,7 @@ public partial class MonsterSprite : MyObject
 				hidePackage();
 					
 				// open bad score review <
-				speak("S_SPEAK_CANNOT_CHECKOUT", PROCESS_ACTION_IN_SHOP_DELAY, true, 2.5f);
+				speak("S_SPEAK_CANNOT_CHECKOUT", 0.7f, true, 2.5f);
 									
 				Review.Score score = Review.Score.Bad;
 				if (dataobj.bRush) {

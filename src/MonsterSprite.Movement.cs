@@ -77,9 +77,9 @@ public partial class MonsterSprite : MyObject {
 		// player can enchant.
 		if (player != null && player.isAbleToEnchant() && (int) review.score >= 4) {
 			int shuffle = Utils.randomInt(100);
-			// RETRY_MOVE_TO_COUNT doubles as a percentage threshold against a 0..99 roll; a Good
+			// 12 is a percentage threshold against a 0..99 roll; a Good
 			// review gets a third of the chance an Excellent one gets.
-			int needShuffle = RETRY_MOVE_TO_COUNT;
+			int needShuffle = 12;
 			if (review.score == Review.Score.Good) {
 				needShuffle = needShuffle/3;
 			}
@@ -314,7 +314,7 @@ public partial class MonsterSprite : MyObject {
 			pos.x += 0.5f;
 		}
 
-		float r = Utils.randomInt(10) * PERIOD_CALL_INTERVAL - 0.5f;
+		float r = Utils.randomInt(10) * 0.1f - 0.5f;
 		pos.y += r;
 
 		float dist = Utils.getDistance(myPos, pos);
@@ -416,7 +416,7 @@ public partial class MonsterSprite : MyObject {
 	protected void becomeInvincible(bool bPlayAnim=false) { 
 		bInvincible = true;
 		if (bPlayAnim) {
-			shine(DEFAULT_WALK_INTERVAL);
+			shine(0.2f);
 		}
 	}
 	
@@ -615,7 +615,7 @@ public partial class MonsterSprite : MyObject {
 
 				// Rack visits wait longer: 1-2 s, plus 2.5 s of thinking, plus 2-4 s deciding,
 				// each stage halved when rushing.
-				float waitSec = Utils.randomWithin(PERIOD_CALL_INTERVAL, 0.3f);
+				float waitSec = Utils.randomWithin(0.1f, 0.3f);
 				if (targetEquipment.isRack()) {
 					waitSec = Utils.randomWithin(1f, 2f);
 
@@ -856,7 +856,7 @@ public partial class MonsterSprite : MyObject {
 					targetBldg.hurt(damage);
 
 					// play sound
-					takeAndIdle(DEFAULT_WALK_INTERVAL);
+					takeAndIdle(0.2f);
 					SoundManager.play("hit2", 0, true);
 				}
 			}

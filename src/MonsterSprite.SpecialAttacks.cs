@@ -206,10 +206,10 @@ public partial class MonsterSprite : MyObject
 	{
 		Vector2 fromPos = getFootPos();
 		// Spawns 3 to 5 bolts from the foot position, each at a random delay of up to
-		// DEFAULT_WALK_INTERVAL, while the sound plays once straight away.
+		// 0.2 s, while the sound plays once straight away.
 		int num = Utils.randomIntWithin(3, 5);
 		for (int i = 0; i < num; i++) {
-			float interval = Utils.randomWithin(0f, DEFAULT_WALK_INTERVAL);
+			float interval = Utils.randomWithin(0f, 0.2f);
 			
 			// The delegate captures fromPos, so each bolt starts where the caster stood at the
 			// time of the cast.
@@ -335,8 +335,8 @@ public partial class MonsterSprite : MyObject
 	public void playPoisionFog()
 	{
 		playEffectsPack("poisonous_fog__appear");
-		// The retained fog starts after TRACE_ENEMY_DELAY, following the appear effect.
-		delayProcess(TRACE_ENEMY_DELAY, delegate {
+		// The retained fog starts after 0.4 s, following the appear effect.
+		delayProcess(0.4f, delegate {
 			playEffectsPack("poisonous_fog__retain");
 		} );
 	}

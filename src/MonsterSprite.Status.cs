@@ -301,7 +301,7 @@ public partial class MonsterSprite : MyObject {
 		// The old icon is removed first, so the new shaker is not stacked on an existing one.
 		hideThiefIcon();
 
-		GameObject go = showSpecialIcon("icon_thief", PROCESS_ACTION_IN_SHOP_DELAY);
+		GameObject go = showSpecialIcon("icon_thief", 0.7f);
 		if (go != null) {
 			Utils.setColor(go, new Color32(32,32,32,255));
 			MyShaker shaker = go.AddComponent<MyShaker>();
@@ -389,7 +389,7 @@ public partial class MonsterSprite : MyObject {
 		if (magicalShield == null) {
 			GameObject prefab = Resources.Load("Prefabs/MagicalShield", typeof(GameObject)) as GameObject;
 			if (prefab != null) {
-				float fadeDuration = PERIOD_CALL_INTERVAL;
+				float fadeDuration = 0.1f;
 				GameObject go = (GameObject)Instantiate(prefab);
 				go.name = "MagicShield";
 				go.transform.SetParent(effectPanel.transform);
@@ -605,8 +605,7 @@ public partial class MonsterSprite : MyObject {
 		go.name = "Message";
 		go.transform.SetParent(dialogue.transform);
 		go.transform.localPosition = localPos;
-		// The shop delay constant is reused as the text scale.
-		go.transform.localScale = new Vector2(PROCESS_ACTION_IN_SHOP_DELAY, PROCESS_ACTION_IN_SHOP_DELAY);
+		go.transform.localScale = new Vector2(0.7f, 0.7f);
 		Utils.setSortingOrder(go, getCanvasSortingOrder()+1);
 
 		CameraFacingBillboard cfb = go.AddComponent<CameraFacingBillboard>();
@@ -690,7 +689,7 @@ public partial class MonsterSprite : MyObject {
 			return false;
 		}
 
-		showDialogue(sprite, ATTACK_RANGE_FACTOR);
+		showDialogue(sprite, 0.6f);
 		SoundManager.play("cough", 0.3f);
 
 		stopCanelWaitingRoutine();
@@ -755,7 +754,7 @@ public partial class MonsterSprite : MyObject {
 	public void think(float duration, int category=-1) {
 		Sprite sprite = null;
 		float scale = 0;
-		float offsetY = PERIOD_CALL_INTERVAL;
+		float offsetY = 0.1f;
 		if (category < 0) {
 			int random = Utils.randomInt(100);
 			// Picks category 0, 1 or 2. Values 0..99 are not split evenly, so 0 comes up 34 times
@@ -767,12 +766,12 @@ public partial class MonsterSprite : MyObject {
 		case 0:
 			string sn1 = "icon_gold";
 			sprite = Utils.getSpriteFromSheet (sn1, "main_atlas");
-			scale = TRACE_ENEMY_DELAY;
+			scale = 0.4f;
 			break;
 		case 1:
 			string sn2 = "icon_gem";
 			sprite = Utils.getSpriteFromSheet (sn2, "main_atlas");
-			scale = TRACE_ENEMY_DELAY;
+			scale = 0.4f;
 			break;
 		case 2:
 			Item item = dataobj.getAWishedItem ();
@@ -803,7 +802,7 @@ public partial class MonsterSprite : MyObject {
 		if (sprite == null) {
 			this.logWarning("sprite is null! spriteName: " + spriteName);
 		}
-		think(duration, sprite, 0.5f, PERIOD_CALL_INTERVAL);
+		think(duration, sprite, 0.5f, 0.1f);
 	}
 
 	public void think(float duration, Sprite sprite, float scale=1, float offsetY=0) {
@@ -822,7 +821,7 @@ public partial class MonsterSprite : MyObject {
 				GameObject go = (GameObject)Instantiate(prefab);
 				go.name = "thinking bubble";
 				go.transform.SetParent(transform);
-				float x = bFaceRight ? PERIOD_CALL_INTERVAL : -0.1f;
+				float x = bFaceRight ? 0.1f : -0.1f;
 				go.transform.localPosition = new Vector2(x, 1.8f);
 				Utils.setSortingOrder(go, getCanvasSortingOrder());
 				thinkingBubble = go;

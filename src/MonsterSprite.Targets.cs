@@ -243,7 +243,7 @@ public partial class MonsterSprite : MyObject
             if (moneyEyesCoroutine != null)
                 StopCoroutine(moneyEyesCoroutine);
 
-            moneyEyesCoroutine = playMoneyEyeAnimation(TRACE_ENEMY_DELAY);
+            moneyEyesCoroutine = playMoneyEyeAnimation(0.4f);
             StartCoroutine(moneyEyesCoroutine);
         }
     }
@@ -261,7 +261,7 @@ public partial class MonsterSprite : MyObject
 
     /// <summary>
     /// Loops until stopped, swapping the eye scale every duration/2 seconds. A scale under 0.41 is
-    /// switched to ATTACK_RANGE_FACTOR, and anything else to TRACE_ENEMY_DELAY.
+    /// switched to 0.6, and anything else to 0.4.
     /// </summary>
     IEnumerator playMoneyEyeAnimation(float duration)
     {
@@ -277,13 +277,13 @@ public partial class MonsterSprite : MyObject
 
             if (scale < 0.41f)
             {
-                float newScale = ATTACK_RANGE_FACTOR;
+                float newScale = 0.6f;
                 left_eye.transform.localScale = new Vector2(newScale, newScale);
                 right_eye.transform.localScale = new Vector2(newScale, newScale);
             }
             else
             {
-                float newScale = TRACE_ENEMY_DELAY;
+                float newScale = 0.4f;
                 left_eye.transform.localScale = new Vector2(newScale, newScale);
                 right_eye.transform.localScale = new Vector2(newScale, newScale);
             }
@@ -709,8 +709,8 @@ public partial class MonsterSprite : MyObject
 
             if (btype == Bullet.Type.Arrow || btype == Bullet.Type.Crossbow_Arrow || btype == Bullet.Type.Fireball || btype == Bullet.Type.IceArrow)
             {
-                float bias = DEFAULT_WALK_INTERVAL;
-                // Moves the aim point toward the shooter by DEFAULT_WALK_INTERVAL, so projectiles
+                float bias = 0.2f;
+                // Moves the aim point toward the shooter by 0.2, so projectiles
                 // land on the near side of the target.
                 targetPos.x += (targetPos.x < pos.x) ? +bias : -bias;
             }
@@ -787,7 +787,7 @@ public partial class MonsterSprite : MyObject
                         // Cooldown and the cast animation only apply when perform reports success.
                         skillCooldown = dataobj.skill.cooldown;
                         takeAndIdle(1.5f);
-                        playCastMagicAnimation(DEFAULT_WALK_INTERVAL);
+                        playCastMagicAnimation(0.2f);
                         return true;
                     }
                 }
@@ -826,7 +826,7 @@ public partial class MonsterSprite : MyObject
         }
 
         //濒死时吃重生药!
-        if (!bTaken && isHpLower(PROCESS_ACTION_IN_SHOP_DELAY))
+        if (!bTaken && isHpLower(0.7f))
         {
             Potion p = findRevivePotion();
 
@@ -837,7 +837,7 @@ public partial class MonsterSprite : MyObject
         }
 
         //mp少的时候吃药!
-        if (!bTaken && isMpLower(PROCESS_ACTION_IN_SHOP_DELAY))
+        if (!bTaken && isMpLower(0.7f))
         {
             Potion p = findManaPotion();
 
@@ -898,7 +898,7 @@ public partial class MonsterSprite : MyObject
                         setMagicCD(type, m.cooldownTime);
 
                         takeAndIdle(1.5f);
-                        playCastMagicAnimation(DEFAULT_WALK_INTERVAL);
+                        playCastMagicAnimation(0.2f);
 
                         // gain exp for casting any magic
                         if (dataobj.isMonster(true))

@@ -276,7 +276,7 @@ public partial class MonsterSprite : MyObject
 
 			{
 				var pos = shadow.transform.localPosition;
-				pos.x = DEFAULT_WALK_INTERVAL;
+				pos.x = 0.2f;
 				shadow.transform.localPosition = pos;
 			}
 		}
@@ -848,7 +848,7 @@ public partial class MonsterSprite : MyObject
 	public override Rect getResponsibleArea() {
 		Vector2 pos = Vector2.zero;
 		if (bWaitingResponse) {
-			pos = new Vector2(TRACE_ENEMY_DELAY, ATTACK_RANGE_FACTOR);
+			pos = new Vector2(0.4f, 0.6f);
 		}
 		return base.getResponsibleArea(Vector2.zero, pos);
 	}
@@ -919,7 +919,7 @@ public partial class MonsterSprite : MyObject
 				float distance = Utils.getDistance(mouseDownPos, toPos);
 				// A drag longer than 0.1 units commands this unit to the release point; a shorter
 				// one is treated as a tap and moves the player there instead.
-				if (distance > PERIOD_CALL_INTERVAL) {
+				if (distance > 0.1f) {
 					onControl(toPos);
 				}
 				else {

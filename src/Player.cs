@@ -195,7 +195,7 @@ public class Player : MonsterSprite {
 		cursor.transform.localScale = new Vector2(.3f, .3f);
 		cursor.transform.position = pos;
 		cursor.transform.DOKill();
-		cursor.transform.DOScale(0.5f, Player.TRACE_ENEMY_DELAY);
+		cursor.transform.DOScale(0.5f, 0.4f);
 
 		float fadeTime = 0.5f;
 		Utils.setOpacity(cursor, 1);
@@ -859,7 +859,7 @@ public class Player : MonsterSprite {
 					GameObject percentObj = gameScene.updateCraftingItemPanelWithPercent(guid, craftingItemPercent);
 					if(percentObj != null && craftingType == Const.CraftingItemType.EnchantingItem) {
 						
-						GameObject obj = playCastMagicAnimation(TRACE_ENEMY_DELAY);
+						GameObject obj = playCastMagicAnimation(0.4f);
 						obj.transform.position = percentObj.transform.position;
 						int canvasOrder = Utils.getSortingOrder(percentObj);
 						// Three orders above the progress panel so the magic effect draws on top
@@ -925,7 +925,7 @@ public class Player : MonsterSprite {
 				}
 
 				Vector2 pos = res.getCenterBottomPos();
-				pos.y += PROCESS_ACTION_IN_SHOP_DELAY;
+				pos.y += 0.7f;
 
 				for(int i = 0; i < count; i++) {
 					ItemMaterial mat = adventureScene.createMaterial(res.matType, pos);
@@ -1463,7 +1463,7 @@ public class Player : MonsterSprite {
 								// split 50/50 between stunning the target for 1 second and
 								// taunting it onto the hero for 3 seconds.
 								if(stunnedChance < 5) {
-									int chance = SUCCESS_INVITE_CHANCE;
+									int chance = 50;
 									if(Utils.chance(chance)) {
 										target.affectEffect(Effect.Type.Stunned, 1, 0);
 									} else {
@@ -1490,7 +1490,7 @@ public class Player : MonsterSprite {
 			createHoldingTool(BossItem.Type.Hammer);
 			playHoldingWeaponAnim(interval);
 		}
-		while(elapsedOperatingTime < IDLE_CEHCK_DURATION) {
+		while(elapsedOperatingTime < 10f) {
 			yield return new WaitForSeconds(interval);
 			elapsedOperatingTime += interval;
 		}
