@@ -112,12 +112,12 @@ public class ArenaOpponentDialog : MyDialog {
         }
         
         Vector2 tmpSize = tmpObj.GetSize();
-        // Despite its name, width holds the block's height (size.y), which is used for the
+        // The block's height (size.y) is used for the
         // vertical stacking.
-        float width = tmpSize.y;
+        float blockHeight = tmpSize.y;
         float x = 0;
         float y = -(rowsHeight + index * gap);
-        rowsHeight += width;
+        rowsHeight += blockHeight;
         tmpObj.transform.localPosition = new Vector2(x, y);
         tmpObj.SetActive(true);
 
@@ -141,7 +141,7 @@ public class ArenaOpponentDialog : MyDialog {
 
         createMonsterBlocks(tmpObj, opponentData.monsters);
 
-        return width;
+        return blockHeight;
     }
     private void createMonsterBlocks(GameObject block, List<Monster> list) 
     {

@@ -128,9 +128,9 @@ public class ArenaRankingDialog : MyDialog {
         // background.
         if (rank <= 3) { tmpl = templateBlock2; }
         Vector2 tmpSize = tmpl.GetSize();
-        // Despite its name, width holds the template's height (size.y) and is returned as the row
+        // The template's height (size.y) is returned as the row
         // height.
-        float width = tmpSize.y;
+        float rowHeight = tmpSize.y;
         float x = 0;
         float y = offsetY;
 
@@ -210,7 +210,7 @@ public class ArenaRankingDialog : MyDialog {
             Utils.fadeColor(tmpObj, MyColor.yellow, new Color32(54, 139, 146, 255), 0.5f);
         }
 
-        return width;
+        return rowHeight;
     }
 
     public void showPartyInfoPanel(List<Monster> list)

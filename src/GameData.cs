@@ -873,16 +873,16 @@ public class GameData : MyJsonObject
         int elapsedSeconds = getElapsedLastGenerateStaminaTime();
         if (elapsedSeconds > 0) {
             int requiredSeconds = Const.GENERATE_STAMINA_INTERVAL;
-            // Despite its name, elapsedMinutes counts whole 180-second intervals, not minutes.
-            int elapsedMinutes = elapsedSeconds / requiredSeconds;
-            if (elapsedMinutes > 0) {
-                increaseStamina(elapsedMinutes);
+            // elapsedIntervals counts whole 180-second intervals.
+            int elapsedIntervals = elapsedSeconds / requiredSeconds;
+            if (elapsedIntervals > 0) {
+                increaseStamina(elapsedIntervals);
                 // More than 100 intervals is enough to fill the 100-point cap from empty, so the
                 // timer restarts at now instead of carrying a remainder.
-                if (elapsedMinutes > 100) {
+                if (elapsedIntervals > 100) {
                     resetLastGenerateStaminaTime(-1);
                 } else {
-                    int addonValue = elapsedMinutes * requiredSeconds;
+                    int addonValue = elapsedIntervals * requiredSeconds;
                     resetLastGenerateStaminaTime(addonValue);
                 }
             }

@@ -727,10 +727,10 @@ public class ItemListDialog : MyDialog {
 			if (curMonsterSprite != null) {
 				// Runs only when the button is shown for PickForRecommend. It shows the waiting
 				// monster's head, its color, and the VIP mark for customers.
-				GameObject morobj = btnViewMonsterInfo.transform.Find ("Image").gameObject;
+				GameObject monsterHeadImage = btnViewMonsterInfo.transform.Find ("Image").gameObject;
 				Sprite sprite = curMonsterSprite.dataobj.getHeadSprite ();
-				Utils.changeImage (morobj, sprite);
-				Utils.setColor (morobj, curMonsterSprite.dataobj.displayColor);
+				Utils.changeImage (monsterHeadImage, sprite);
+				Utils.setColor (monsterHeadImage, curMonsterSprite.dataobj.displayColor);
 
 				GameObject vip = btnViewMonsterInfo.transform.Find ("VIP").gameObject;
 				vip.gameObject.SetActive (curMonsterSprite.dataobj.bCustomer);

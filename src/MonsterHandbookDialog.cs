@@ -148,23 +148,23 @@ public class MonsterHandbookDialog : MyDialog
         Utils.removeAllChildren(panel);
 
         // A fractional part rounds up to a half star, so 2.3 shows two full stars and one half.
-        int fullStar = (int)number;
-        bool showDownStar = false;
-        float chaZhi = number - fullStar;
-        if (chaZhi > 0)
+        int starCount = (int)number;
+        bool showHalfStar = false;
+        float fraction = number - starCount;
+        if (fraction > 0)
         {
-            fullStar ++;
-            showDownStar = true;
+            starCount ++;
+            showHalfStar = true;
         }
 
         // Up to four stars are drawn, 35 apart; above that a single star sits next to the value in
         // one decimal, e.g. "4.5".
-        if (fullStar <= 4)
+        if (starCount <= 4)
         {
-            for (int i = 0; i < fullStar; i++)
+            for (int i = 0; i < starCount; i++)
             {
                 string filename = "icon_star";
-                if (i == fullStar - 1 && showDownStar)
+                if (i == starCount - 1 && showHalfStar)
                 {
                     filename = "icon_star_half";
                 }

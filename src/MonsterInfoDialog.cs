@@ -341,10 +341,10 @@ public class MonsterInfoDialog : MyDialog
 			dreamWeaponPanel.SetActive(false);
 		}
 
-		float valueOfDreamWeaponFieldWidth = Utils.getActualWidth(dreamWeaponField);
+		float labelWidth = Utils.getActualWidth(dreamWeaponField);
 		// The dream weapon icon is placed 40 units past the field's drawn text width. It is hidden
 		// when no sprite exists for the weapon type at level 1.
-		dreamWeaponPanel.transform.localPosition = new Vector2(valueOfDreamWeaponFieldWidth + 40f, dreamWeaponPanel.transform.localPosition.y);
+		dreamWeaponPanel.transform.localPosition = new Vector2(labelWidth + 40f, dreamWeaponPanel.transform.localPosition.y);
 
 
 		// weapon familiarity
@@ -399,10 +399,8 @@ public class MonsterInfoDialog : MyDialog
 		} else {
 			Utils.changeText(skillValue, Utils.getString("S_NONE"));
 		}
-		// The dream-weapon width variable is reused here only as scratch for the skill label
-		// width; the same holds for the talent label below.
-		valueOfDreamWeaponFieldWidth = Utils.getActualWidth(skillField);
-		skillValue.transform.localPosition = new Vector2(valueOfDreamWeaponFieldWidth + 30f, skillValue.transform.localPosition.y);
+		labelWidth = Utils.getActualWidth(skillField);
+		skillValue.transform.localPosition = new Vector2(labelWidth + 30f, skillValue.transform.localPosition.y);
 
 		// talent
 		Utils.changeText(talentField, Utils.getString("S_TALENT") + ":");
@@ -411,8 +409,8 @@ public class MonsterInfoDialog : MyDialog
 		} else {
 			Utils.changeText(talentValue, Utils.getString("S_NONE"));
 		}
-		valueOfDreamWeaponFieldWidth = Utils.getActualWidth(talentField);
-		talentValue.transform.localPosition = new Vector2(valueOfDreamWeaponFieldWidth + 30f, talentValue.transform.localPosition.y);
+		labelWidth = Utils.getActualWidth(talentField);
+		talentValue.transform.localPosition = new Vector2(labelWidth + 30f, talentValue.transform.localPosition.y);
 
 
 

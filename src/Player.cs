@@ -1253,8 +1253,8 @@ public class Player : MonsterSprite {
 
 		float speedUpEffect = 0;
 		if(dataobj != null && dataobj.hasEffect(Effect.Type.SpeedAura)) {
-			Effect speturbo = dataobj.getEffect(Effect.Type.SpeedAura);
-			speedUpEffect = (float)speturbo.workingPoints / 100;
+			Effect speedAura = dataobj.getEffect(Effect.Type.SpeedAura);
+			speedUpEffect = (float)speedAura.workingPoints / 100;
 			actual += speedUpEffect;
 		}
 
