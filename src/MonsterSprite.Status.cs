@@ -764,13 +764,11 @@ public partial class MonsterSprite : MyObject {
 
 		switch (category) {
 		case 0:
-			string sn1 = "icon_gold";
-			sprite = Utils.getSpriteFromSheet (sn1, "main_atlas");
+			sprite = Utils.getSpriteFromSheet ("icon_gold", "main_atlas");
 			scale = 0.4f;
 			break;
 		case 1:
-			string sn2 = "icon_gem";
-			sprite = Utils.getSpriteFromSheet (sn2, "main_atlas");
+			sprite = Utils.getSpriteFromSheet ("icon_gem", "main_atlas");
 			scale = 0.4f;
 			break;
 		case 2:
@@ -782,8 +780,7 @@ public partial class MonsterSprite : MyObject {
 			}
 			// Category 2 always yields an item here, so the sprite depends only on the atlas
 			// lookup.
-			string sn3 = item.getSpriteFilename ();
-			sprite = Utils.getSpriteFromSheet (sn3, "items_atlas");
+			sprite = Utils.getSpriteFromSheet (item.getSpriteFilename (), "items_atlas");
 			scale = 0.5f;
 			break;
 		default:
