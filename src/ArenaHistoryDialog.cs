@@ -266,7 +266,7 @@ public class ArenaHistoryDialog : MyDialog
 
         // Each page holds 10 entries; e.g. page 2 starts at index 20, and the server is only asked
         // when the cache has fewer than 21 entries.
-        int startIndex = 10 * this.page;
+        int startIndex = Const.ARENA_HISTORY_DATA_PER_PAGE * this.page;
         if(this.dataList.Count < startIndex + 1)
         {
             scene.showLoadingAnim(1f, true);
@@ -335,7 +335,7 @@ public class ArenaHistoryDialog : MyDialog
         if(this.remainList.Count > 0)
         {
             // A page with fewer than 10 entries is taken as the last page.
-            if(this.remainList.Count < 10)
+            if(this.remainList.Count < Const.ARENA_HISTORY_DATA_PER_PAGE)
             {
                 TempData.instance.maxArenaHistoryPage = this.page;
             }

@@ -446,7 +446,7 @@ public class ArenaRankingDialog : MyDialog {
 
                         // Fewer than ten rows means this is the last page, which also disables
                         // Next.
-                        if (list.Count < 10) {
+                        if (list.Count < Const.ARENA_RANKING_DATA_PER_PAGE) {
                             TempData.instance.maxArenaRankPage = page;
                         }
 
