@@ -457,10 +457,7 @@ public class ArenaRankingDialog : MyDialog {
                         }
                     } else {
                         logWarning("no data!");
-                        if (!bSearch && page > 0) {
-                            page--;
-                            TempData.instance.maxArenaRankPage = page;
-                        }
+                        backFromEmptyPage(bSearch);
                         updateDisplay();
                     }
                 } else {
@@ -469,16 +466,24 @@ public class ArenaRankingDialog : MyDialog {
                     // empty answer, goes back to the last page; the page is redrawn either way.
                     if (respCode == ConnManager.RESP_CODE_NO_DATA) {
                         scene.alert("S_NO_DATA");
-                        if (!bSearch && page > 0) {
-                            page--;
-                            TempData.instance.maxArenaRankPage = page;
-                        }
+                        backFromEmptyPage(bSearch);
                     }
                     updateDisplay();
                 }
             });
         } else {
             updateDisplay();
+        }
+    }
+    /// <summary>
+    /// An empty page ends the paging: a page turn goes back to the page before, which becomes the
+    /// last one. A search keeps its page.
+    /// </summary>
+    private void backFromEmptyPage(bool bSearch)
+    {
+        if (!bSearch && page > 0) {
+            page--;
+            TempData.instance.maxArenaRankPage = page;
         }
     }
     private void viewArenaChallenge(int pkey)
