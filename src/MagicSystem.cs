@@ -143,12 +143,12 @@ public class MagicSystem : MonoBehaviour
 					Utils.setSortingOrder(explosionObj, target.getSortingOrder() + 10);
 				}
 
-				// Splash radius is 1.0 around the struck target. The target is added last, so when
-				// targetNumber is smaller than the crowd, the nearby allies may use up the slots
-				// first. If the lookup returns null, nothing is damaged.
+				// Splash radius is 1.0 around the struck target. The target comes first, so it is
+				// hit before its nearby allies use up the slots. If the lookup returns null (the
+				// target is gone), nothing is damaged.
 				List<MonsterSprite> friends = target.getFriendlyTargetsWithin(1.0f, true, false);
 				if (friends != null) {
-					friends.Add(target);
+					friends.Insert(0, target);
 
 					float lvFactor = magic.getLevelFactor();
 					int maxCount = magic.targetNumber;

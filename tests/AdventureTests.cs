@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -267,6 +268,31 @@ public class AdventureTests : GameTest
 			ms.hurt(ms.dataobj.hp, 0, a.player);
 		}
 		EngineHost.Wait(2);
+	}
+
+	[Fact]
+	public void AMeteorHurtsTheEnemyItStrikesBeforeThoseBesideIt()
+	{
+		StartAtShop();
+		OpenLand("Land 1");
+		PickCompanions(1);
+		Depart();
+		AdventureScene a = AdventureScene.instance;
+		// One enemy within the spell's reach; another beside it, beyond the reach; the rest far away.
+		List<MonsterSprite> enemies = a.getEnemies().Where(ms => ms != null && ms.isAttackable).ToList();
+		Vector2 from = a.player.transform.position;
+		for (int i = 0; i < enemies.Count; i++) {
+			enemies[i].transform.position = from + new Vector2(i == 0 ? 4.5f : i == 1 ? 5.2f : 1000f, 0);
+		}
+		int[] hp = { enemies[0].dataobj.hp, enemies[1].dataobj.hp };
+		Magic meteor = Magic.getInstance(Magic.Type.Meteor, 1);
+		meteor.magicSystem = a.magicSystem;
+		meteor.targetNumber = 1;
+		a.player.dataobj.mp = meteor.getActualManaCost();
+		Assert.True(meteor.perform(a.player, null));
+		EngineHost.Wait(1);
+		Assert.True(enemies[0].dataobj.hp < hp[0]);
+		Assert.Equal(hp[1], enemies[1].dataobj.hp);
 	}
 
 	[Fact]
