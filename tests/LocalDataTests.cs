@@ -17,6 +17,8 @@ public class LocalDataTests : GameTest
 		foreach (int money in moneys) {
 			GameData.instance.playerData.money = money;
 			Assert.True(GameData.save(GameData.getDirPath() + "/Data_" + money + ".gd"));
+			// Saves are listed by creation time, which the file system counts in ticks of a few milliseconds.
+			System.Threading.Thread.Sleep(50);
 		}
 		restart();
 	}
